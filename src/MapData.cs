@@ -1,0 +1,9 @@
+[System.Serializable]
+public class MapData
+{
+    public string id;
+
+    public int valueToUnlock;
+
+    public bool isUnlocked;
+}

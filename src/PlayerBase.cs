@@ -1,0 +1,27 @@
+using System;
+using System.Collections.Generic;
+
+[Serializable]
+public class PlayerBase
+{
+    public string id;
+
+    public string email;
+
+    public string name;
+
+    public bool removedAds;
+
+    public bool vip;
+
+    public string updateTime;
+
+    public List<Stage> stages;
+
+    public PlayerBase()
+    {
+        updateTime = 0L
+            .ToString();
+        stages = new List<Stage>();
+    }
+}
