@@ -193,7 +193,7 @@ public class CharacterListView : MonoBehaviour
             {
                 GameUIManager.curCharView.data.isUnlocked = true;
                 GameUIManager.curCharView.FillData();
-                GameUIManager.SaveUserData();
+                GameUIManager.SaveUserData(false);
                 SuggestChar();
             }
             else

@@ -547,7 +547,7 @@ public class FirebaseHelper : MonoBehaviour
 			int.TryParse(e.Message.Data["infinityLife"], out infinityLifeGift);
 			if (GameUIManager.UserData != null && LifeCountdownHelper.instance != null && GameUIManager.instance.menuTop.state == UIAnimation.State.IsShow)
 			{
-				LifeCountdownHelper.InfiniteLife(infinityLifeGift * 60, isSaveData: true);
+				LifeCountdownHelper.InfiniteLife(infinityLifeGift * 60, emitParticle: true);
 				infinityLifeGift = 0;
 			}
 		}

@@ -512,7 +512,7 @@ public partial class GameUIManager : MonoBehaviour
     {
         // Both download callbacks and the game-start callbacks write into loadStage. Any non-Done
         // value stops the later steps and triggers a rollback.
-        loadStage = AssetBundleStatus.Checking;
+        loadStage = AssetBundleStatus.Done;
         UserData.lastPlayStage = curStage.index;
 
         float maxFillAmount = MapRegenaration.startFillAmount;
@@ -604,7 +604,7 @@ public partial class GameUIManager : MonoBehaviour
 
         UIManager.usePatterns = false;
         MapRegenaration.instance.player.Generator(
-            curTrack.urlMidi,
+            curTrack.note,
             (isLoaded) =>
             {
                 if (!isLoaded)
@@ -625,7 +625,7 @@ public partial class GameUIManager : MonoBehaviour
                         loadStage = AssetBundleStatus.Done;
 
                         // ********Rhythm*******
-                        RhythmHelper.instance.SetOnActionOnBeat(UIManager.graphicQuality > GraphicQualitySetting.Low);
+                        RhythmHelper.instance.SetOnActionOnBeat(UIManager.graphicQuality > UIManager.Quality.Low);
 
                         // AppsFlyer
                         if (GameUIManager.UserData.lastPlayStageId != GameUIManager.curStage.id)
@@ -930,10 +930,11 @@ public partial class GameUIManager : MonoBehaviour
 				}
 			}
 			
+			LoadStagesUnlock();
 			LocalizationHelper.UpdateView();
 
 			// -1 means the last played stage is already unlocked, so no unlock scroll is needed.
-			// This indexes stages by lastPlayStage and throws if it is out of range.
+			// The stages are indexed by lastPlayStage, which LoadStagesUnlock keeps in range.
 			newTrackUnlock = UserData.stages[UserData.lastPlayStage].unlock == 1 ? -1 : UserData.lastPlayStage;
 
 			// Turn off the Splash creen

@@ -117,7 +117,7 @@ public class MapRegenaration : MonoBehaviour
     /// Flies a star or circle from the origin to the checkpoint slider handle. Only the star
     /// variant recolours a checkpoint when it lands, with a negative starCount choosing the circle.
     /// </summary>
-    public static void SpawnObjMoveEfx(float delayEfxSpawn, int starCount)
+    public static void SpawnObjMoveEfx(float delayEfxSpawn, int starCount = -1)
     {
         var worldPos = instance.checkPointSlider.sliderHandle.position;
         var objMoveDir = ObjectMoveEfx.RandomDir();

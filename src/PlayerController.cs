@@ -8,7 +8,7 @@ using UnityEngine.UI;
 /// tap lands to the next action point, saves progress at star checkpoints, and raycasts to detect
 /// falling off or reaching the end.
 /// </summary>
-public class PlayerController : MonoBehaviour
+public partial class PlayerController : MonoBehaviour
 {
     public bool isAutoPlay = false;
 
@@ -940,7 +940,7 @@ public class PlayerController : MonoBehaviour
 
     public void CheckParticleCollision()
     {
-        character.SetMoveParticleCollisionEnable(UIManager.graphicQuality > GraphicQuality.Low);
+        character.SetMoveParticleCollisionEnable(UIManager.graphicQuality > UIManager.Quality.Low);
     }
     
 	void Jump()

@@ -63,7 +63,7 @@ public class PopupGameOver : MonoBehaviour
         try
         {
             currentRank = rank;
-            adSkip.Load();
+            adSkip.Load(false);
 
             UILogView.Log("[GameOver] " + GameUIManager.curTrack.name + " dieCount: " + dieCount + " / " + dieCountToShowAds + " rebornCount: " + rebornCount + " / " + rebonrCountToShowAds + "\ntotalPlay: " + GameUIManager.curStage.totalPlay + " totalTime: " + totalPlayTime + "/" + GameUIManager.curStage.totalTime);
 

@@ -1,6 +1,6 @@
 using UnityEngine;
 
-public class TapStreamHelper : MonoBehaviour
+public class TapstreamHelper : MonoBehaviour
 {
   /// <summary>
   /// Both are serialized fields, so values set in the Inspector replace these initializers.

@@ -13,6 +13,7 @@ public class UIManager : MonoBehaviour
 
     public static UIManager instance;
     public static int maxMusics = 2;
+    public static bool usePatterns;
 
     [Header("Graphic Quality")]
     [SerializeField]

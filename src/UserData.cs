@@ -32,6 +32,10 @@ public class UserData : PlayerOnCloud
 
     public int adsRewardedClick;
 
+    public int niceDay;
+
+    public int useContentVer;
+
     public UserData()
     {
         gameConfig = new GameConfig();

@@ -1,0 +1,11 @@
+/// <summary>
+/// Kind of message UIToast is showing.
+/// </summary>
+public enum ToastType
+{
+    Notice,
+    Loading,
+    Error,
+    Warning,
+    Unlock
+}

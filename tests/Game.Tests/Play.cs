@@ -1,0 +1,58 @@
+// Test helper: boots the start program's scene in simulated time on a fresh data folder and drives it with the
+// console device's commands, as a player would.
+using System;
+using System.IO;
+using UnityEngine;
+using Xunit;
+
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
+
+public static class Play
+{
+    public static string DataPath { get; private set; }
+    static StringWriter output = new StringWriter();
+
+    /// <summary>A new install: empty data folder, optional database JSON, scene built and booted for 5 s.</summary>
+    public static void Boot(string databaseJson = null)
+    {
+        EngineLoop.Reset();
+        StandInSettings.Clear();
+        DataPath = Path.Combine(Path.GetTempPath(), "game-test-" + Guid.NewGuid().ToString("N"));
+        StandInSettings.Set("GAME_DATA_PATH", DataPath);
+        if (databaseJson != null)
+        {
+            Directory.CreateDirectory(DataPath);
+            File.WriteAllText(Path.Combine(DataPath, "database.json"), databaseJson);
+            StandInSettings.Set("GAME_DATABASE", Path.Combine(DataPath, "database.json"));
+        }
+        Restart(quit: false);
+    }
+
+    /// <summary>Quits the program (unless told not to) and starts it again on the same data.</summary>
+    public static void Restart(bool quit = true)
+    {
+        if (quit) Do("quit");
+        EngineLoop.Reset();
+        output = new StringWriter();
+        Device.Output = output;
+        Application.logMessageReceived += (condition, stack, type) => output.WriteLine("[" + type + "] " + condition);
+        Scene.Build();
+        Do("wait 5");
+    }
+
+    public static void Do(params string[] commands)
+    {
+        foreach (var command in commands) Device.Execute(command);
+    }
+
+    /// <summary>What `screen` prints now.</summary>
+    public static string Screen()
+    {
+        var before = output.ToString().Length;
+        Do("screen");
+        return output.ToString().Substring(before);
+    }
+
+    /// <summary>Everything printed since the (re)start: log lines and command answers.</summary>
+    public static string Log => output.ToString();
+}
