@@ -867,8 +867,8 @@ public partial class GameUIManager : MonoBehaviour
 			FirebaseStatus checkedGameConfig = FirebaseStatus.Null;
 			// The remote config is loaded before the tracks because later checks, such as the
 			// unlock rank, read GameConfig.
-			yield return FirebaseManager.instance.DoLoadGameConfig(
-				firebaseConfig,
+			yield return FirebaseHelper.CheckStatus(null);
+			yield return FirebaseHelper.GetGameConfig(
 				(result, firebaseStatus) =>
 				{
 					if (result != null && firebaseStatus == FirebaseStatus.Completed)
@@ -878,17 +878,14 @@ public partial class GameUIManager : MonoBehaviour
 					}
 
 					checkedGameConfig = firebaseStatus;
-				}
+				}, firebaseConfig
 			);
-
-			UpdateTrackList();
 
 			// QC internal
 			if (PlayerPrefs.GetInt("CheckContent", 0) == 1)
 			{
-				yield return FirebaseManager.instance.DoLoadTracks<List<Track>>
+				yield return FirebaseHelper.GetGameContents
 				(
-					GameUIManager.UserData.useContentVer.ToString(),
 					(result, firebaseStatus) =>
 					{
 						checkContentStatus = CheckContent(result, firebaseStatus);
@@ -896,25 +893,23 @@ public partial class GameUIManager : MonoBehaviour
 						{
 							AnalyticsHelper.ContentVersion(this.firebaseContent);
 						}
-					}
+					}, GameUIManager.UserData.useContentVer.ToString()
 				);
 			}
 			else
 			{
-				yield return FirebaseManager.instance.DoLoadTracks<List<Track>>
+				yield return FirebaseHelper.GetGameContents
 				(
-					firebaseContent,
 					(result, firebaseStatus) =>
 					{
 						checkContentStatus = CheckContent(result, firebaseStatus);
-					}
+					}, firebaseContent
 				);
 
 				if (checkContentStatus != FirebaseStatus.Completed)
 				{
-					yield return FirebaseManager.instance.DoLoadTracks<List<Track>>
+					yield return FirebaseHelper.GetGameContents
 					(
-						firebaseContentDefault,
 						(result, firebaseStatus) =>
 						{
 							CheckContent(result, firebaseStatus);
@@ -925,12 +920,14 @@ public partial class GameUIManager : MonoBehaviour
 							// The fallback load is marked Completed whatever it returned, so
 							// loading always goes on to the menu.
 							checkContentStatus = FirebaseStatus.Completed;
-						}
+						}, firebaseContentDefault
 					);
 				}
 			}
 			
+			UpdateTrackList();
 			LoadStagesUnlock();
+			MapListView.instance.FillData(); // the saved theme becomes curMapView, which the stage load builds with
 			LocalizationHelper.UpdateView();
 
 			// -1 means the last played stage is already unlocked, so no unlock scroll is needed.

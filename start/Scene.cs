@@ -62,6 +62,7 @@ public static class Scene
         var gm = Add<GameUIManager>(C);
         Set(gm, "localizationHelper", localization.gameObject);
         Set(gm, "firebaseHelper", firebase.gameObject);
+        Set(gm, "firebaseContent", "contents"); // the database's track list (config under "config")
 
         gm.splashCanvas = Anim(C, "Splash", UIAnimation.Kind.Navigation);
         Label(gm.splashCanvas.transform, "Loading");
@@ -170,11 +171,14 @@ public static class Scene
         {
             var t = Tgl(group.transform, code, code == "en-UK", null);
             t.targetGraphic = Add<Image>(t.transform, "flag");
+            ((Image)t.targetGraphic).sprite = new Sprite { name = code }; // the language's flag
             t.group = group;
             flags.Add(t);
         }
         Set(gm, "languagesToggles", flags);
         Set(gm, "currentLaguageImage", Add<Image>(S, "currentLanguage"));
+        // A language loaded re-labels the screen: labels, toggles, flag, and the quality label (set from base_Quality_N).
+        LocalizationHelper.onSetLocalized += ok => { if (ok) { gm.LocalizationUpdateView(); ui.GraphicCheck(); } };
         var debug = Go("Debug", S).transform;
         gm.ABToggle = Tgl(debug, "ABtesting", false, t => gm.SwitchABToggle());
         Tgl(debug, "unlockAll", false, gm.UnlockAllTracks);
@@ -272,6 +276,7 @@ public static class Scene
         map.objMoveEfxPrefab = Add<ObjectMoveEfx>(P, "ObjMoveEfx");
         On<Animator>(map.objMoveEfxPrefab.gameObject);
         On<TrailRenderer>(map.objMoveEfxPrefab.gameObject);
+        map.objMoveEfxPrefab.zoomClips = new[] { new AnimationClip { name = "Zoom", length = 0.5f } }; // its animator's one move
         map.checkPointSlider = progress;
         map.checkPoints = Enumerable.Range(0, 3).Select(i => Add<Image>(progress.transform, "checkPoint" + i)).ToList();
         map.defaultCheckpointColor = Color.gray;
@@ -491,6 +496,7 @@ public static class Scene
         Add<SpriteRenderer>(small, "image");
         Ground(Go("road", small), "map", new Vector2(0.5f, 1), new Vector2(0, 0.5f));
         Ground(Add<SpriteRenderer>(T, "action"), "map", Vector2.one, Vector2.zero); // the tap mark at each turn
+        Ground(Go("star", T), "map", Vector2.one, Vector2.zero); // a star checkpoint shows in place of the tap mark
         Ground(Go("jump", T), "jump", Vector2.one, Vector2.zero);
         Ground(Go("start", T), "start map", Vector2.one, Vector2.zero);
         Ground(Go("end", T), "start map", Vector2.one, Vector2.zero);

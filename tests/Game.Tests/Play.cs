@@ -12,6 +12,11 @@ public static class Play
     public static string DataPath { get; private set; }
     static StringWriter output = new StringWriter();
 
+    static Play()
+    {
+        Application.logMessageReceived += (condition, stack, type) => output.WriteLine("[" + type + "] " + condition);
+    }
+
     /// <summary>A new install: empty data folder, optional database JSON, scene built and booted for 5 s.</summary>
     public static void Boot(string databaseJson = null)
     {
@@ -35,7 +40,6 @@ public static class Play
         EngineLoop.Reset();
         output = new StringWriter();
         Device.Output = output;
-        Application.logMessageReceived += (condition, stack, type) => output.WriteLine("[" + type + "] " + condition);
         Scene.Build();
         Do("wait 5");
     }
