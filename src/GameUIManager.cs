@@ -542,6 +542,7 @@ public partial class GameUIManager : MonoBehaviour
                         {
                             UIManager.allMusics.Add(curTrack.source, content as AudioClip);
                         }
+                        UIManager.MusicPlay(curTrack.source, 0f, true); // the clip the run starts, as a bundled tile's preview is
                     }
                     else loadStage = (AssetBundleStatus)status;
                 },
@@ -608,7 +609,10 @@ public partial class GameUIManager : MonoBehaviour
             (isLoaded) =>
             {
                 if (!isLoaded)
+                {
                     loadStage = AssetBundleStatus.AssetNull;
+                    StartCoroutine(DoRollBack((int)loadStage));
+                }
             },
             null,
             (onDone) =>
@@ -638,6 +642,7 @@ public partial class GameUIManager : MonoBehaviour
                 else
                 {
                     loadStage = AssetBundleStatus.MapGenarateTimeOut;
+                    StartCoroutine(DoRollBack((int)loadStage));
                 }
             }
         );
@@ -903,7 +908,7 @@ public partial class GameUIManager : MonoBehaviour
 					(result, firebaseStatus) =>
 					{
 						checkContentStatus = CheckContent(result, firebaseStatus);
-					}, firebaseContent
+					}, useContentTest ? firebaseContentTest : firebaseContent
 				);
 
 				if (checkContentStatus != FirebaseStatus.Completed)
@@ -927,7 +932,9 @@ public partial class GameUIManager : MonoBehaviour
 			
 			UpdateTrackList();
 			LoadStagesUnlock();
+			LifeCountdownHelper.instance.StartUpdate();
 			MapListView.instance.FillData(); // the saved theme becomes curMapView, which the stage load builds with
+			StageListView.instance.FillData(true); // the tiles show the list just loaded (a reset or a content reload changes it)
 			LocalizationHelper.UpdateView();
 
 			// -1 means the last played stage is already unlocked, so no unlock scroll is needed.
@@ -1604,6 +1611,7 @@ public partial class GameUIManager : MonoBehaviour
 		}
 		// The 3-second wait keeps the splash screen up while the data is reset and reloaded.
 		yield return new WaitForSeconds(3);
+		stagesCanvas.gameObject.SetActive(true); menuTop.Show(true); // as at boot: the list (so that its tiles refill) and the top menu wake under the splash
 		SaveUserData(false, 0, 0, 0, 0, resetPlayerData);
 		FirebaseHelper.DatabaseOnline();
 		LoadGameData();
@@ -1902,6 +1910,7 @@ public partial class GameUIManager : MonoBehaviour
 			GooglePlayGamesHelper.isBusy = true;
 			GooglePlayGamesHelper.instance.LoadGameData<PlayerOnCloud>((onLoadDone, onCloud) =>
 			{
+				if (onLoadDone == 1 && onCloud == null) onCloud = new PlayerOnCloud(); // no cloud save yet: the local data is uploaded
 				if (onLoadDone == 1 && onCloud != null)
 				{
 					UILogView.Log("[GooglePlayGamesHelper]: LOAD from Cloud Perfect: " + onCloud.totalPerfect + "/"+ UserData.totalPerfect);
@@ -2114,6 +2123,7 @@ public partial class GameUIManager : MonoBehaviour
 			email = user.email,
 			name = user.email,
 			removedAds = user.removedAds,
+			vip = user.vip,
 			updateTime = user.updateTime,
 			stages = user.stages,
 			lastPlayStage = user.lastPlayStage,

@@ -134,14 +134,14 @@ public class GiftHelper : MonoBehaviour
             if (giftData == null)
             {
                 // default value
-                var giftDataTimeClamp = (long)PlayerPrefs.GetFloat("giftDataTimeClamp");
+                var giftDataTimeClamp = long.Parse(PlayerPrefs.GetString("giftDataTimeClamp", "0"));
                 var giftDataValue = PlayerPrefs.GetInt("giftDataValue", 30);
                 giftData = new GiftData(
                     GiftType.InfinityLive,
                     giftDataTimeClamp,
                     giftDataValue);
 
-                PlayerPrefs.SetFloat("giftDataTimeClamp", giftData.timeClamp);
+                PlayerPrefs.SetString("giftDataTimeClamp", giftData.timeClamp.ToString());
                 PlayerPrefs.SetInt("giftDataValue", giftData.value);
                 PlayerPrefs.Save();
             }
@@ -365,7 +365,7 @@ public class GiftHelper : MonoBehaviour
     {
         if (resetTimeClamp)
         {
-            PlayerPrefs.SetFloat("giftDataTimeClamp", 0);
+            PlayerPrefs.SetString("giftDataTimeClamp", "0");
             PlayerPrefs.SetInt("giftDataValue", 0);
             PlayerPrefs.Save();
         }

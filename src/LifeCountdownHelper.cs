@@ -66,8 +66,8 @@ public class LifeCountdownHelper : MonoBehaviour
     }
 
     /// <summary>
-    /// Catches up lives and timers for the time since updateTime; needs updateTime to parse as a
-    /// DateTime and lifeBySeconds to be non-zero, or the division throws.
+    /// Catches up lives and timers for the time since updateTime (none when it is not a date, as the
+    /// "0" of a profile never saved); needs lifeBySeconds to be non-zero, or the division throws.
     /// </summary>
     public void Check()
     {
@@ -76,7 +76,7 @@ public class LifeCountdownHelper : MonoBehaviour
             maxLife = GameUIManager.GameConfig.lifeMax;
             timePerLife = GameUIManager.GameConfig.lifeBySeconds;
 
-            seconds = (int)(System.DateTime.Now - DateTime.Parse(GameUIManager.UserData.updateTime)).TotalSeconds;
+            seconds = DateTime.TryParse(GameUIManager.UserData.updateTime, out DateTime updateTime) ? (int)(System.DateTime.Now - updateTime).TotalSeconds : 0;
             // A clock moved backwards gives negative elapsed time; it is treated as none.
             if (seconds < 0)
             {

@@ -55,6 +55,7 @@ public class NotifiHelper : MonoBehaviour
     void Awake()
     {
         instance = this;
+        SetListener();
     }
 
     void SetListener()
@@ -64,7 +65,7 @@ public class NotifiHelper : MonoBehaviour
             if (Ajc != null)
             {
                 Ajc.CallStatic("SetCallbackObject", "NotifiHelper");
-                Ajc.CallStatic("SetCallbackMethodSuccess", "OnNotifiReceice");
+                Ajc.CallStatic("SetCallbackMethodSuccess", "OnReceive");
             }
         }
     }
@@ -100,7 +101,7 @@ public class NotifiHelper : MonoBehaviour
         }
 
         // Spans at most a few days, well within int milliseconds (the limit is about 24.8 days).
-        var delayTime = (int)(time - DateTime.Today).TotalMilliseconds;
+        var delayTime = (int)(time - DateTime.Now).TotalMilliseconds;
 
         var notiData = new NotifiHelper.NotiData(NotifiHelper.NotifiId.RemiderOne, time, NotifiHelper.NotifiType.LiveInfinity, 15);
         UILogView.Log("RemiderOne: " + time.ToString() + " delay: " + delayTime);
@@ -118,7 +119,7 @@ public class NotifiHelper : MonoBehaviour
             time = time.AddDays(1);
         }
 
-        var delayTime = (int)(time - DateTime.Today).TotalMilliseconds;
+        var delayTime = (int)(time - DateTime.Now).TotalMilliseconds;
 
         var notiData = new NotifiHelper.NotiData(NotifiHelper.NotifiId.RemiderTwo, time, NotifiHelper.NotifiType.LiveInfinity, 30);
         UILogView.Log("RemiderTwo: " + time.ToString() + " delay: " + delayTime);
@@ -135,7 +136,7 @@ public class NotifiHelper : MonoBehaviour
         {
             time = time.AddDays(1);
         }
-        var delayTime = (int)(time - DateTime.Today).TotalMilliseconds;
+        var delayTime = (int)(time - DateTime.Now).TotalMilliseconds;
 
         var notiData = new NotifiHelper.NotiData(NotifiHelper.NotifiId.RemiderThree, time, NotifiHelper.NotifiType.LiveInfinity, 45);
         UILogView.Log("RemiderThree: " + time.ToString() + " delay: " + delayTime);

@@ -40,6 +40,7 @@ public class PickerHelper : MonoBehaviour
     void Awake()
     {
         instance = this;
+        SetListener();
     }
 
 
@@ -61,8 +62,8 @@ public class PickerHelper : MonoBehaviour
             // The native side calls back by GameObject name, so this object must be named
             // "PickerHelper" in the scene for results to arrive.
             Ajc.CallStatic("SetCallbackObject", "PickerHelper");
-            Ajc.CallStatic("SetCallbackMethodSuccess", "PickeCompleted");
-            Ajc.CallStatic("SetCallbackMethodFailure", "PickerFailed");
+            Ajc.CallStatic("SetCallbackMethodSuccess", "OnPickerComplete");
+            Ajc.CallStatic("SetCallbackMethodFailure", "OnPickerFailure");
         }
     }
 

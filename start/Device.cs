@@ -15,7 +15,7 @@ public static class Device
 {
     public const string Help = "commands: tap | click NAME | toggle NAME [on|off] | slide NAME VALUE | type NAME TEXT | back | suspend | resume | push KEY VALUE | wait SECONDS | screen | quit";
 
-    static bool realTime, quitRequested;
+    static bool realTime, quitRequested, suspended; // a suspended app runs no frames: time passes, nothing updates
     static readonly Stopwatch clock = new Stopwatch();
     static long frames;
 
@@ -27,7 +27,7 @@ public static class Device
     static Device()
     {
         Application.QuitRequested += () => quitRequested = true;
-        EngineLoop.OnReset += () => Quitted = false; // a new world (tests) runs again
+        EngineLoop.OnReset += () => Quitted = suspended = false; // a new world (tests) runs again
     }
 
     /// <summary>Runs commands from input until `quit` or the end of input (which quits).</summary>
@@ -72,8 +72,8 @@ public static class Device
             case "slide": done = arg != null && float.TryParse(rest, NumberStyles.Float, CultureInfo.InvariantCulture, out float v) && UIDevice.Slide(arg, v); break;
             case "type": done = arg != null && UIDevice.Type(arg, rest ?? ""); break;
             case "back": Input.SimulateKey(KeyCode.Escape); break;
-            case "suspend": EngineLoop.Pause(true); break;
-            case "resume": EngineLoop.Pause(false); break;
+            case "suspend": EngineLoop.Pause(suspended = true); break;
+            case "resume": EngineLoop.Pause(suspended = false); break;
             case "push":
                 if (arg == null) done = false;
                 else FirebaseMessaging.Deliver(new Dictionary<string, string> { { arg, rest ?? "" } });
@@ -103,7 +103,7 @@ public static class Device
     {
         for (int i = 0; i < n && !Quitted; i++)
         {
-            EngineLoop.Step();
+            if (!suspended) EngineLoop.Step();
             if (quitRequested) { Quit(); return; }
             if (!realTime) continue;
             if (!clock.IsRunning) { clock.Start(); frames = 0; }

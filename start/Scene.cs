@@ -33,6 +33,8 @@ public static class Scene
         var firebase = Add<FirebaseHelper>(R);
         Add<AssetBundlesHelper>(R);
         var helper = Add<GameHelper>(R);
+        helper.androidAppId = Application.identifier; // the store page Rate opens; the share text links it
+        helper.androidAppUrl = "https://play.google.com/store/apps/details?id=" + Application.identifier;
         Add<NotifiHelper>(R);
         var picker = Add<PickerHelper>(R);
         Add<EggsEventHelper>(R);
@@ -104,6 +106,7 @@ public static class Scene
         gm.textResume = Add<Text>(gm.resumeGroup.transform, "textResume");
         var progress = Add<ProcessSliderHelper>(hud, "Progress");
         progress.slider = On<Slider>(progress.gameObject);
+        progress.slider.maxValue = 100; // the run's progress in percent
         var perfect = Add<Text>(hud, "PerfectToast");
         On<PerfectToast>(perfect.gameObject);
         Add<RankAnimation>(hud, "Rank");
@@ -120,7 +123,8 @@ public static class Scene
         gm.menuBottom = Anim(gm.stagesCanvas.transform, "MenuBottom", UIAnimation.Kind.Menu); // the list's own menu
         var top = gm.menuTop.transform;
         var bottom = gm.menuBottom.transform;
-        var lives = Add<LifeCountdownHelper>(top, "Lives");
+        var lives = Add<Text>(top, "Lives"); // the lives display; its helper stays active, so its countdown runs on in play
+        Add<LifeCountdownHelper>(C).lifeText = lives;
         On<Button>(lives.gameObject);
         var gift = Anim(top, "Gift", UIAnimation.Kind.Menu).gameObject;
         var giftHelper = On<GiftHelper>(gift);
@@ -178,8 +182,9 @@ public static class Scene
         Set(gm, "languagesToggles", flags);
         Set(gm, "currentLaguageImage", Add<Image>(S, "currentLanguage"));
         // A language loaded re-labels the screen: labels, toggles, flag, and the quality label (set from base_Quality_N).
-        LocalizationHelper.onSetLocalized += ok => { if (ok) { gm.LocalizationUpdateView(); ui.GraphicCheck(); } };
+        LocalizationHelper.onSetLocalized += ok => { if (ok) { gm.LocalizationUpdateView(); ui.graphicText.text = LocalizationHelper.Key("base_Quality_" + (int)UIManager.graphicQuality); } };
         var debug = Go("Debug", S).transform;
+        Tgl(debug, "debugMode", UILogView.isDebugMode = false, t => UILogView.isDebugMode = t.isOn);
         gm.ABToggle = Tgl(debug, "ABtesting", false, t => gm.SwitchABToggle());
         Tgl(debug, "unlockAll", false, gm.UnlockAllTracks);
         Tgl(debug, "contentTest", false, gm.ChangeToContentTest);
@@ -292,6 +297,7 @@ public static class Scene
         Btn(top, "buttonShop", () => iap.Show());
         var buttonChars = Btn(bottom, "buttonCharacters", () => { charList.FillData(); charList.SuggestChar(); characters.Show(); });
         Set(charList, "notice", Go("notice", buttonChars.transform));
+        buttonChars.transform.Find("notice").gameObject.SetActive(false); // the new-unlock badge shows only once the list says so
         var buttonMaps = Btn(bottom, "buttonMaps", () => { mapList.FillData(); maps.Show(); });
         mapList.notice = Go("notice", buttonMaps.transform);
         var account = Btn(bottom, "buttonAccount", null);
@@ -299,7 +305,7 @@ public static class Scene
         gpg.authenticatedToggle = Add<Toggle>(account.transform, "authenticated");
         gpg.authenticatedToggle.interactable = false;
         Btn(bottom, "buttonLeaderboard", gm.GPGLeaderBoardPerfectShow);
-        Btn(bottom, "buttonAchievements", gm.GPGAchievementsShow);
+        Btn(bottom, "buttonAchievements", () => { gm.GPGAchievement(); gm.GPGAchievementsShow(); }); // reports the progress, then shows it
         Btn(bottom, "buttonRate", gm.RateMe);
         Btn(bottom, "buttonEdit", gm.EditTrack);
         Btn(bottom, "buttonAbout", () => gm.popupAbout.Show());
@@ -463,6 +469,11 @@ public static class Scene
     {
         var c = Add<DefaultCharacter>(prefabs, name);
         c.animator = On<Animator>(c.gameObject);
+        c.animator.clips = new[] // one cycle spans a jump (SetAnimationSpeed); the death bursts halfway through its clip
+        {
+            new AnimationClip { name = "Jump", events = new[] { new AnimationEvent { functionName = "IsJumping", intParameter = 1 } } },
+            new AnimationClip { name = "Die", events = new[] { new AnimationEvent { functionName = "DeadParticleEmit", time = 0.5f } } },
+        };
         return c.gameObject;
     }
 
@@ -484,8 +495,8 @@ public static class Scene
     static MapPrefab Theme(Transform prefabs, string name, Color[] bg, Color[] light)
     {
         // The player stays alive while a point test finds a collider tagged "map"/"jump" ("start map": start and finish)
-        // on the map layer: road segments are unit-wide boxes stretched from their origin by SetScale, the tap marks
-        // at the turns, the start and the end unit boxes.
+        // on the map layer: road segments are unit-wide boxes stretched from their origin by SetScale; the turns, the
+        // jumps, the start and the end are unit boxes (the tap mark and the star over a turn are looks only).
         var piece = Add<MapChild>(prefabs, name + "Road");
         var T = piece.transform;
         var normal = Go("normal", T).transform;
@@ -495,21 +506,24 @@ public static class Scene
         var small = Go("small", T).transform;
         Add<SpriteRenderer>(small, "image");
         Ground(Go("road", small), "map", new Vector2(0.5f, 1), new Vector2(0, 0.5f));
-        Ground(Add<SpriteRenderer>(T, "action"), "map", Vector2.one, Vector2.zero); // the tap mark at each turn
-        Ground(Go("star", T), "map", Vector2.one, Vector2.zero); // a star checkpoint shows in place of the tap mark
-        Ground(Go("jump", T), "jump", Vector2.one, Vector2.zero);
-        Ground(Go("start", T), "start map", Vector2.one, Vector2.zero);
-        Ground(Go("end", T), "start map", Vector2.one, Vector2.zero);
+        Add<SpriteRenderer>(T, "action"); // the tap mark
+        var unit = Vector2.one * 1.2f; // unit pieces overlap their neighbours a little, as drawn pieces do, so that a joint is road
+        foreach (var turn in new[] { "upleft", "upright", "leftup", "rightup" }) Ground(Go(turn, T), "map", unit, Vector2.zero); // the turns
+        Ground(Go("jump", T), "jump", unit, Vector2.zero);
+        Ground(Go("start", T), "start map", unit, Vector2.zero);
+        Ground(Go("end", T), "start map", unit, Vector2.zero);
         piece.normalSprites = Sprites(name + "Road", 4);
+        var jump = Add<MapJumpBorder>(prefabs, name + "Jump");
+        Ground(Go("child", jump.transform), "jump", unit, Vector2.zero); // the landing side of a jump's gap
         var corner = Add<MapCorner>(prefabs, name + "Corner");
-        Ground(Go("bottom", corner.transform), "map", Vector2.one, Vector2.zero);
-        Ground(Go("top", corner.transform), "map", Vector2.one, Vector2.zero);
+        Ground(Go("bottom", corner.transform), "map", unit, Vector2.zero);
+        Ground(Go("top", corner.transform), "map", unit, Vector2.zero);
         return new MapPrefab
         {
             name = name,
             childPrefab = piece,
             cornerPrefab = corner,
-            jumpPrefab = Add<MapJumpBorder>(prefabs, name + "Jump"),
+            jumpPrefab = jump,
             trashObjPrefabs = new[] { Add<TrashChild>(prefabs, name + "Decoration") },
             bgColors = bg,
             lightColors = light,

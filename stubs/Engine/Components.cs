@@ -53,6 +53,15 @@ namespace UnityEngine
     {
         public float length = 1f;
         public float frameRate = 60f;
+        public AnimationEvent[] events = new AnimationEvent[0];
+    }
+
+    /// <summary>A call the clip makes at its time on the animator's object (SendMessage with intParameter).</summary>
+    public class AnimationEvent
+    {
+        public string functionName;
+        public float time;
+        public int intParameter;
     }
 
     public class GUIContent
@@ -180,8 +189,25 @@ namespace UnityEngine
         public int triggerCount;
         Dictionary<string, float> parameters;
 
-        public void Play(string stateName, int layer = -1, float normalizedTime = 0f) { state = stateName; }
-        public void SetTrigger(string name) { lastTrigger = name; state = name; triggerCount++; }
+        /// <summary>The controller's clips: entering a state plays the clip of its name, whose events reach the object's scripts.</summary>
+        public AnimationClip[] clips = new AnimationClip[0];
+        AnimationClip playing;
+        float clipTime;
+
+        public void Play(string stateName, int layer = -1, float normalizedTime = 0f) { state = stateName; Enter(); }
+        public void SetTrigger(string name) { lastTrigger = name; state = name; triggerCount++; Enter(); }
+        void Enter() { playing = Array.Find(clips, c => c != null && c.name == state); clipTime = 0; }
+
+        void Update()
+        {
+            if (playing == null) return;
+            float from = clipTime;
+            clipTime += Time.deltaTime * speed;
+            var clip = playing;
+            foreach (var e in clip.events)
+                if (e.time >= from && e.time < clipTime && playing == clip) gameObject.SendMessage(e.functionName, e.intParameter, SendMessageOptions.DontRequireReceiver);
+            if (clipTime >= clip.length && playing == clip) playing = null;
+        }
         public void ResetTrigger(string name) { if (lastTrigger == name) lastTrigger = ""; }
         Dictionary<string, float> P => parameters ?? (parameters = new Dictionary<string, float>());
         public void SetBool(string name, bool v) => P[name] = v ? 1 : 0;

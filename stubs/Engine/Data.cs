@@ -176,7 +176,7 @@ namespace UnityEngine
     {
         static readonly string[] textExt = { ".bytes", ".txt", ".json", ".xml", ".csv", ".html", ".htm", ".yaml", ".yml", ".fnt" };
         static readonly Dictionary<string, Object> cache = new Dictionary<string, Object>();
-        static string Root => Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "Resources");
+        static string Root => Path.Combine(Application.dataPath, "Resources");
 
         public static Object Load(string path) => Load(path, typeof(Object));
         public static T Load<T>(string path) where T : Object => Load(path, typeof(T)) as T;

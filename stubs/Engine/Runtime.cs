@@ -61,7 +61,7 @@ namespace UnityEngine
                 return p;
             }
         }
-        public static string dataPath => AppDomain.CurrentDomain.BaseDirectory;
+        public static string dataPath => System.IO.Path.GetDirectoryName(typeof(Application).Assembly.Location); // the program's folder
         public static string temporaryCachePath => Path.GetTempPath();
         public static RuntimePlatform platform => RuntimePlatform.Android;
         public static bool isEditor => false;

@@ -10,7 +10,9 @@ using Xunit;
 public static class Play
 {
     public static string DataPath { get; private set; }
-    static StringWriter output = new StringWriter();
+    // The road is built on a worker thread that logs too: writes go through a synchronized writer, reads lock it.
+    static StringWriter text = new StringWriter();
+    static TextWriter output = TextWriter.Synchronized(text);
 
     static Play()
     {
@@ -38,8 +40,16 @@ public static class Play
     {
         if (quit) Do("quit");
         EngineLoop.Reset();
-        output = new StringWriter();
-        Device.Output = output;
+        // A new process: the game's static fields start over (the stand-ins' own do on EngineLoop.Reset).
+        foreach (var t in typeof(GameUIManager).Assembly.GetTypes())
+        {
+            if (t.ContainsGenericParameters) continue;
+            foreach (var f in t.GetFields(System.Reflection.BindingFlags.Static | System.Reflection.BindingFlags.Public | System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.DeclaredOnly))
+                if (!f.IsLiteral && !f.IsInitOnly) f.SetValue(null, f.FieldType.IsValueType ? Activator.CreateInstance(f.FieldType) : null);
+            t.TypeInitializer?.Invoke(null, null);
+        }
+        text = new StringWriter();
+        Device.Output = output = TextWriter.Synchronized(text);
         Scene.Build();
         Do("wait 5");
     }
@@ -52,11 +62,11 @@ public static class Play
     /// <summary>What `screen` prints now.</summary>
     public static string Screen()
     {
-        var before = output.ToString().Length;
+        var before = Log.Length;
         Do("screen");
-        return output.ToString().Substring(before);
+        return Log.Substring(before);
     }
 
     /// <summary>Everything printed since the (re)start: log lines and command answers.</summary>
-    public static string Log => output.ToString();
+    public static string Log { get { lock (output) return text.ToString(); } }
 }

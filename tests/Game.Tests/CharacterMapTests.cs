@@ -1,0 +1,130 @@
+// Characters and map themes (jobs 9, 10): lists, unlocks by stars or videos, the choice kept and used in play.
+using System.IO;
+using System.Linq;
+using UnityEngine;
+using Xunit;
+
+public class CharacterMapTests
+{
+    // The player earns stars: the saved stages get ranks (the first real track takes them), then the program starts again.
+    static void SetStars(int stars)
+    {
+        Play.Do("quit");
+        var path = Path.Combine(Play.DataPath, "UserData.json");
+        var user = JsonUtility.FromJson<UserData>(File.ReadAllText(path));
+        user.stages.First(s => s.id != "").rank = stars;
+        File.WriteAllText(path, JsonUtility.ToJson(user));
+        Play.Restart(quit: false);
+    }
+
+    static bool Notice(string menuButton) => GameObject.Find(menuButton).transform.Find("notice").gameObject.activeSelf;
+
+    // Loads the centred stage, as a tap on it does; the game spawns its character and builds the road.
+    static void LoadStage()
+    {
+        Play.Do("click StageTile(Clone)#1");
+        for (int i = 0; i < 60 && MapRegenaration.instance.player.character == null; i++) Play.Do("wait 0.5");
+        Assert.True(MapRegenaration.instance.player.character != null, "the stage did not load (play, issue 4)\n" + Play.Log);
+    }
+
+    static string PlayedCharacter() => MapRegenaration.instance.player.character.name.Replace("(Clone)", "");
+
+    static string[] RoadThemes() => EngineLoop.AllGameObjects.Where(g => g.activeInHierarchy && g.name.EndsWith("Road(Clone)"))
+        .Select(g => g.name.Replace("Road(Clone)", "")).Distinct().ToArray();
+
+    [Fact]
+    public void StarsUnlockACharacter_TheChosenOnePlaysAfterRestart()
+    {
+        Play.Boot();
+        Play.Do("click buttonCharacters", "wait 1");
+        var screen = Play.Screen();
+        Assert.Contains("Toggle ball on", screen);
+        Assert.Contains("collect\\n<color=#FFCC00>0/1*</color>", screen); // star needs one star
+        Play.Do("click star", "wait 1"); // a locked one shows what it needs but is not chosen
+        Assert.Contains("Collect <color=#FFCC00>0/1*</color>", Play.Screen());
+        Assert.Equal(0, GameUIManager.UserData.currentChar);
+
+        SetStars(1);
+        Play.Do("click buttonCharacters", "wait 1");
+        Assert.True(Notice("buttonCharacters")); // the new unlock is announced once
+        Assert.DoesNotContain("0/1*", Play.Screen());
+        Play.Do("click star", "wait 1", "click closeCharacters", "wait 1", "click buttonCharacters", "wait 1");
+        Assert.False(Notice("buttonCharacters"));
+        Assert.Contains("Toggle star on", Play.Screen());
+
+        Play.Restart();
+        Assert.Equal(1, GameUIManager.UserData.currentChar);
+        LoadStage();
+        Assert.Equal("Star", PlayedCharacter());
+    }
+
+    [Fact]
+    public void VideosUnlockACharacterAtItsCost_AndTheUnlockIsKept()
+    {
+        Play.Boot();
+        Play.Do("click buttonCharacters", "wait 1", "click star", "wait 1");
+        for (int i = 0; i < 4; i++) Play.Do("click buttonVideo", "wait 1");
+        var screen = Play.Screen();
+        Assert.Contains("<color=#FFCC00>1</color> left", screen); // five videos, four watched
+        Assert.Contains("0/1*", screen);
+        Assert.Equal(0, GameUIManager.UserData.currentChar);
+
+        Play.Do("click buttonVideo", "wait 1", "click star", "wait 1");
+        screen = Play.Screen();
+        Assert.DoesNotContain("0/1*", screen);
+        Assert.DoesNotContain("buttonVideo", screen);
+        Assert.Equal(1, GameUIManager.UserData.currentChar);
+
+        // Unlocks are worked out again on every opening: paid progress keeps it open with no stars.
+        Play.Restart();
+        Play.Do("click buttonCharacters", "wait 1");
+        screen = Play.Screen();
+        Assert.Contains("Toggle star on", screen);
+        Assert.DoesNotContain("0/1*", screen);
+    }
+
+    // "random" picks among the unlocked characters only (saved data entries, one ahead of the players).
+    [Theory]
+    [InlineData(0, "Ball")]
+    [InlineData(1, "Ball Star")]
+    public void RandomPlaysOneOfTheUnlockedCharacters(int stars, string unlocked)
+    {
+        Play.Boot();
+        SetStars(stars);
+        Play.Do("click buttonCharacters", "wait 1", "click random", "wait 1");
+        Assert.Equal(-1, GameUIManager.UserData.currentChar);
+        Play.Restart();
+        LoadStage();
+        Assert.Contains(PlayedCharacter(), unlocked.Split(' '));
+        Assert.DoesNotContain("CharaterIndex", Play.Log);
+    }
+
+    [Fact]
+    public void StarsUnlockAMapTheme_TheChosenThemeBuildsTheRoadAfterRestart()
+    {
+        Play.Boot();
+        Play.Do("click buttonMaps", "wait 1");
+        var screen = Play.Screen();
+        Assert.Contains("Toggle classic on", screen);
+        Assert.Contains("Toggle neon off (disabled)", screen);
+        Assert.Contains("0/3*", screen);
+        Play.Do("toggle neon on", "wait 1");
+        Assert.Equal(0, GameUIManager.UserData.currentMap);
+
+        SetStars(2);
+        Play.Do("click buttonMaps", "wait 1");
+        Assert.Contains("2/3*", Play.Screen()); // one short: still locked
+        Assert.False(MapListView.instance.notice.activeSelf);
+
+        SetStars(3);
+        Assert.True(MapListView.instance.notice.activeSelf); // announced on the menu at launch
+        Play.Do("click buttonMaps", "wait 1", "toggle neon on", "wait 1", "click closeMaps", "wait 1");
+        Assert.Equal(1, GameUIManager.UserData.currentMap);
+        Assert.False(MapListView.instance.notice.activeSelf); // once
+
+        // After a restart the theme reaches play without the popup being opened.
+        Play.Restart();
+        LoadStage();
+        Assert.Equal(new[] { "neon" }, RoadThemes());
+    }
+}

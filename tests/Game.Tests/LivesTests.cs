@@ -1,0 +1,119 @@
+// Lives (job 7): a start spends one, the countdown gives them back (also for the time away), videos give more,
+// infinite lives spend nothing.
+using System;
+using System.IO;
+using UnityEngine;
+using Xunit;
+
+public class LivesTests
+{
+    static string Database(int secondsPerLife = 10) =>
+        "{\"config\":{\"lifeMax\":15,\"lifeBySeconds\":" + secondsPerLife + ",\"lifeEachWatchAds\":5,\"lifeInfinityInHour\":24}}";
+
+    /// <summary>The program quits, its saved user data is edited, and it starts again.</summary>
+    static void Saved(Action<UserData> edit)
+    {
+        Play.Do("quit");
+        var path = Path.Combine(Play.DataPath, "UserData.json");
+        var user = JsonUtility.FromJson<UserData>(File.ReadAllText(path));
+        edit(user);
+        File.WriteAllText(path, JsonUtility.ToJson(user));
+        Play.Restart(quit: false);
+    }
+
+    /// <summary>The lives display on the top menu (shown again by a pause in play).</summary>
+    static string Lives()
+    {
+        var screen = Play.Screen();
+        int at = screen.IndexOf("Lives: \"");
+        Assert.True(at >= 0, "no lives display\n" + screen);
+        return screen.Substring(at + 8, screen.IndexOf('\n', at) - at - 9);
+    }
+
+    /// <summary>Loads the centred stage and taps to start (play: issue 4); the MIDI is parsed in real time on its thread.</summary>
+    static void Start()
+    {
+        Play.Do("click StageTile(Clone)#1");
+        for (int i = 0; i < 60 && !Play.Screen().Contains("buttonPause"); i++) Play.Do("wait 0.5");
+        Assert.True(Play.Screen().Contains("buttonPause"), "the stage did not load (play, issue 4)\n" + Play.Log);
+        Play.Do("tap", "wait 1");
+    }
+
+    [Fact]
+    public void AStartSpendsALife_ItComesBackAfterLifeBySeconds()
+    {
+        Play.Boot(Database()); // a fresh profile: never saved, so nothing to catch up
+        Assert.Equal("15/15", Lives());
+        Start();
+        Play.Do("click buttonPause", "wait 1");
+        Assert.StartsWith("14/15\\n<size=16>00:0", Lives());
+        Play.Do("wait 9");
+        Assert.Equal("15/15", Lives());
+    }
+
+    // Out of lives, a tap on the tile (StageViewSnap.CheckStageToPlay) or on a loaded stage (PlayerController.CheckCanPlay)
+    // shows the notice and spends nothing; the lives display opens the lives box.
+    [Fact]
+    public void TheLastLifeSpent_TheNextStartShowsTheNotice_TheDisplayOpensTheBox()
+    {
+        Play.Boot(Database(600));
+        Saved(u => u.currentLife = 1);
+        Start();
+        Assert.DoesNotContain("体力不足", Play.Screen());
+        Play.Do("wait 8", "click buttonRestart", "wait 1", "tap", "wait 0.5"); // fell off; a new start on the same stage
+        Assert.Contains("体力不足", Play.Screen());
+        Assert.False(MapRegenaration.instance.player.isStart);
+        Play.Do("click buttonPause", "wait 1");
+        Assert.StartsWith("0/15", Lives());
+
+        Play.Restart();
+        Play.Do("click StageTile(Clone)#1", "wait 1");
+        Assert.Contains("体力不足！", Play.Screen());
+        Assert.DoesNotContain("buttonPause", Play.Screen());
+        Play.Do("click Lives", "wait 1");
+        Assert.Contains("Watch a video to get 5 lives", Play.Screen());
+    }
+
+    // The catch-up credits whole lives for the time since the last save and takes the rest off the countdown,
+    // after a restart (saved data) or on resume (the stamp taken at suspend).
+    [Theory]
+    [InlineData(true)]
+    [InlineData(false)]
+    public void TimeAwayGivesLivesBack(bool restart)
+    {
+        Play.Boot(Database());
+        Saved(u => { u.currentLife = 10; u.currentLifeCountDown = 10; u.updateTime = DateTime.Now.AddSeconds(restart ? -21 : 0).ToString(); });
+        if (!restart)
+        {
+            Play.Do("suspend");
+            GameUIManager.UserData.updateTime = DateTime.Now.AddSeconds(-21).ToString(); // as if suspended that long
+            Play.Do("resume", "wait 1"); // the display follows on the countdown's next second
+        }
+        Assert.StartsWith("12/15\\n<size=16>00:0", Lives()); // 2 lives, 1 s of the next one gone
+        Play.Do("wait 6");
+        Assert.StartsWith("13/15", Lives());
+    }
+
+    [Theory]
+    [InlineData("buttonShop", "buttonWatchAdLife")]
+    [InlineData("Lives", "buttonVideoLives")]
+    public void AVideoGivesLifeEachWatchAdsLives(string open, string video)
+    {
+        Play.Boot(Database(600));
+        Saved(u => u.currentLife = 3);
+        Play.Do("click " + open, "wait 1", "click " + video, "wait 1");
+        Assert.StartsWith("8/15", Lives());
+    }
+
+    [Fact]
+    public void InfiniteLivesShowTheirCountdown_AStartSpendsNothing()
+    {
+        Play.Boot(Database());
+        Play.Do("push infinityLife 1", "wait 1"); // an hour, from a push message
+        Assert.StartsWith("999+\\n<size=16>00:59:5", Lives());
+        Start();
+        Play.Do("click buttonPause", "wait 1");
+        Assert.StartsWith("999+", Lives());
+        Assert.Equal(15, GameUIManager.UserData.currentLife);
+    }
+}
