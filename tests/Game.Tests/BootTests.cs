@@ -18,6 +18,7 @@ public class BootTests
         Assert.DoesNotContain("[Exception]", Play.Log);
         Assert.Equal(new[] { "" }.Concat(Bundled), Titles(screen));
         Assert.Contains("List Stages 1/7", screen); // the first real track is centred
+        Assert.Contains("Text  Lives: \"15/15\"", screen);
 
         Play.Restart();
         Assert.Equal(new[] { "" }.Concat(Bundled), Titles(Play.Screen()));

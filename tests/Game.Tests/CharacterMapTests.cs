@@ -22,8 +22,7 @@ public class CharacterMapTests
     // Loads the centred stage, as a tap on it does; the game spawns its character and builds the road.
     static void LoadStage()
     {
-        Play.Do("click StageTile(Clone)#1");
-        for (int i = 0; i < 60 && MapRegenaration.instance.player.character == null; i++) Play.Do("wait 0.5");
+        Play.Load();
         Assert.True(MapRegenaration.instance.player.character != null, "the stage did not load (play, issue 4)\n" + Play.Log);
     }
 

@@ -89,9 +89,8 @@ public class EditorTests
                 new object[] { track.id, track.index, track.urlMidi, track.note, track.source });
             Assert.False(File.Exists(Path.Combine(Play.DataPath, "newsong.mid"))); // the stale cache is dropped
 
-            Play.Do("click closeEditor", "wait 1", "click StageTile(Clone)#4");
-            // Simulated frames outrun the download and MIDI threads: pace them so that the 5 s stall timeout means real waiting.
-            for (int i = 0; i < 300 && !Play.Screen().Contains("buttonPause") && !Play.Log.Contains("Content] Error"); i++) { Play.Do("wait 0.1"); Thread.Sleep(20); }
+            Play.Do("click closeEditor", "wait 1");
+            Play.Load("StageTile(Clone)#4");
             Assert.Equal(2, server.Requests);
             Assert.Equal(midi, File.ReadAllBytes(Path.Combine(Play.DataPath, "newsong.mid")));
             Assert.Equal(wav, File.ReadAllBytes(Path.Combine(Play.DataPath, "newsong.mp3")));

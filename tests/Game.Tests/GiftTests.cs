@@ -25,8 +25,7 @@ public class GiftTests
     // Plays the first track: its tap spends a life. The road is built on a worker thread: the frames wait for it in real time.
     static void StartPlay()
     {
-        Play.Do("click StageTile(Clone)#1");
-        for (int i = 0; i < 300 && GameUIManager.instance.gamePlayCanvas.state != UIAnimation.State.IsShow; i++) { Thread.Sleep(20); Play.Do("wait 0.1"); }
+        Play.Load();
         Play.Do("tap", "wait 0.5");
         Assert.Equal(UIAnimation.State.IsHide, GameUIManager.instance.menuTop.state);
     }

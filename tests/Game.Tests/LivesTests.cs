@@ -33,8 +33,7 @@ public class LivesTests
     /// <summary>Loads the centred stage and taps to start (play: issue 4); the MIDI is parsed in real time on its thread.</summary>
     static void Start()
     {
-        Play.Do("click StageTile(Clone)#1");
-        for (int i = 0; i < 60 && !Play.Screen().Contains("buttonPause"); i++) Play.Do("wait 0.5");
+        Play.Load();
         Assert.True(Play.Screen().Contains("buttonPause"), "the stage did not load (play, issue 4)\n" + Play.Log);
         Play.Do("tap", "wait 1");
     }

@@ -59,6 +59,22 @@ public static class Play
         foreach (var command in commands) Device.Execute(command);
     }
 
+    /// <summary>
+    /// Clicks the tile and lets the load run until play shows or the load fails. Downloads and the road run on threads
+    /// in real time, so the simulated frames are paced here to keep the download's 5 s stall timeout meaningful.
+    /// </summary>
+    public static void Load(string tile = "StageTile(Clone)#1")
+    {
+        Do("click " + tile);
+        for (int i = 0; i < 240 && !Screen().Contains("buttonPause"); i++)
+        {
+            System.Threading.Thread.Sleep(100);
+            Do("wait 0.25");
+            var status = GameUIManager.instance.loadStage;
+            if (status != AssetBundleStatus.Checking && status != AssetBundleStatus.Done) { Do("wait 3"); return; }
+        }
+    }
+
     /// <summary>What `screen` prints now.</summary>
     public static string Screen()
     {

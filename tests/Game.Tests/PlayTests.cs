@@ -8,22 +8,6 @@ using Xunit;
 
 public class PlayTests
 {
-    /// <summary>
-    /// Clicks the tile and lets the load run until play shows or it fails. Downloads and MIDI parsing run on threads in
-    /// real time, so the simulated frames are paced here to keep the download's 5 s stall timeout meaningful.
-    /// </summary>
-    static void Load(string tile)
-    {
-        Play.Do("click " + tile);
-        for (int i = 0; i < 240 && !Play.Screen().Contains("buttonPause"); i++)
-        {
-            Thread.Sleep(100);
-            Play.Do("wait 0.25");
-            var status = GameUIManager.instance.loadStage;
-            if (status != AssetBundleStatus.Checking && status != AssetBundleStatus.Done) { Play.Do("wait 3"); return; }
-        }
-    }
-
     static void Autoplay() => Play.Do("click buttonSettings", "wait 1", "toggle autoPlay on", "click closeSettings", "wait 1");
 
     static void AssertFinished()
@@ -40,7 +24,7 @@ public class PlayTests
     public void AutoplayRunsABundledStageToTheEnd()
     {
         Play.Boot();
-        Load("StageTile(Clone)#1");
+        Play.Load();
         Assert.Contains("buttonPause", Play.Screen());
         Autoplay();
         Play.Do("tap", "wait 20");
@@ -55,7 +39,7 @@ public class PlayTests
     public void NoTapsFallOffAtTheFirstTurnAndEachStartSpendsALife()
     {
         Play.Boot();
-        Load("StageTile(Clone)#1");
+        Play.Load();
         Play.Do("tap", "wait 1");
         Assert.True(MapRegenaration.instance.player.isStart);
         Play.Do("wait 8");
@@ -124,7 +108,7 @@ public class PlayTests
         {
             Play.Boot(Database("\"urlAudio\":\"" + server.Url + "TheDubstepsfull_Yogame.wav\",\"urlMidi\":\"" + server.Url + "TheDubstepsfull_Yogame.mid.bytes\""));
             Assert.Contains("\"Served\"", Play.Screen());
-            Load("StageTile(Clone)#1");
+            Play.Load();
             Assert.Contains("buttonPause", Play.Screen());
             Assert.True(File.Exists(Path.Combine(Play.DataPath, "served_song.mp3")));
             Assert.True(File.Exists(Path.Combine(Play.DataPath, "served_song.mid")));
@@ -143,7 +127,7 @@ public class PlayTests
         var closed = "http://127.0.0.1:" + FreePort() + "/";
         Play.Boot(Database(fault == "unreachable" ? "\"urlAudio\":\"" + closed + "a.wav\",\"urlMidi\":\"" + closed + "a.mid\""
             : "\"source\":\"nothing\",\"note\":\"nothing.mid\"")); // a track that names MIDI nobody has
-        Load("StageTile(Clone)#1");
+        Play.Load();
         var screen = Play.Screen();
         Assert.Contains(error, Play.Log + screen);
         Assert.DoesNotContain("buttonPause", screen);

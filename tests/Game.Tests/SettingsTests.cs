@@ -18,12 +18,7 @@ public class SettingsTests
         Play.Do("click closeSettings", "wait 1");
     }
 
-    // The road is parsed on a worker thread (wall-clock time): wait for the touch panel that shows when it is built.
-    static void LoadStage()
-    {
-        Play.Do("click StageTile(Clone)#1", "wait 5");
-        for (int i = 0; i < 100 && !GameUIManager.instance.touchPanel.activeInHierarchy; i++) { System.Threading.Thread.Sleep(50); Play.Do("wait 0.1"); }
-    }
+    static void LoadStage() => Play.Load();
 
     [Fact]
     public void SettingsTakeEffectAndAreKeptAfterARestart()
