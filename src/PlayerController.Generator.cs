@@ -19,8 +19,8 @@ public partial class PlayerController
 
     IEnumerator DoGenerator(string midiName, Action<bool> onMidiLoaded, Action onGenerate, Action<bool> onDone)
     {
-        bool isLoaded = false;
-        yield return UIManager.instance.DoLoadMidi(midiName, (loaded) => isLoaded = loaded && !string.IsNullOrEmpty(midiName) && UIManager.allMidis.ContainsKey(midiName));
+        yield return UIManager.instance.DoLoadMidi(midiName);
+        bool isLoaded = !string.IsNullOrEmpty(midiName) && UIManager.allMidis.ContainsKey(midiName);
         if (onMidiLoaded != null)
             onMidiLoaded(isLoaded);
         if (!isLoaded)

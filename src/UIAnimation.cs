@@ -2,8 +2,8 @@ using DG.Tweening;
 using UnityEngine;
 
 /// <summary>
-/// Shows and hides a UI element: Show activates it and fades its CanvasGroup in and/or scales it
-/// up; Hide plays the reverse and deactivates it at the end. The element registers itself, by
+/// Shows and hides a UI element: Show activates it and fades its CanvasGroup in; Hide plays the
+/// reverse and deactivates it at the end. The element registers itself, by
 /// name, in the UIManager list of its kind, which GoBack and DoResetAllUIAnimation read.
 /// </summary>
 [DisallowMultipleComponent]
@@ -13,8 +13,6 @@ public class UIAnimation : MonoBehaviour
     public enum Kind { Navigation, Popup, Menu, Toast }
 
     public Kind kind = Kind.Navigation;
-    public bool fade = true;
-    public bool scale = false;
     public float duration = 0.25f;
 
     public State state = State.IsHide;
@@ -96,16 +94,14 @@ public class UIAnimation : MonoBehaviour
             onDone();
             return;
         }
-        float from = fade && Group != null ? Group.alpha : scale ? transform.localScale.x : 1f - to;
+        float from = Group != null ? Group.alpha : 1f - to;
         tween = DOVirtual.Float(from, to, duration, Apply).SetEase(to > 0f ? Ease.OutCubic : Ease.InCubic).OnComplete(onDone);
     }
 
     void Apply(float value)
     {
-        if (fade && Group != null)
+        if (Group != null)
             Group.alpha = value;
-        if (scale)
-            transform.localScale = Vector3.one * value;
     }
 
     void Register()

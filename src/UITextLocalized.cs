@@ -12,12 +12,6 @@ public class UITextLocalized : MonoBehaviour
     public string key;
     public Text text;
 
-    void Awake()
-    {
-        if (text == null)
-            text = GetComponent<Text>();
-    }
-
     void OnEnable()
     {
         StartCoroutine(DoRegister());

@@ -16,7 +16,6 @@ public static class Scene
 {
     static readonly Assembly game = typeof(GameUIManager).Assembly;
     static readonly List<Component> made = new List<Component>();
-    public static readonly string[] Languages = { "en-UK", "fr-FR", "es-ES", "de-DE", "ru-RU", "id-ID", "ja-JP", "ko-KR", "pt-BR", "zh-Hans", "zh-Hant", "vi-VN" };
 
     /// <summary>Builds the scene and activates it (Awake, OnEnable; Start comes with the first frame).</summary>
     public static GameObject Build()
@@ -77,7 +76,7 @@ public static class Scene
         scroller.scrollingPanel = (RectTransform)Go("Panel", gm.stagesCanvas.transform).transform;
         list.rankStage = Sprites("rank", 4);
         list.statusStage = Sprites("status", 2);
-        var tile = Go("StageTile", P, typeof(RectTransform));
+        var tile = Go("StageTile", P, rect: true);
         var snap = On<StageViewSnap>(tile);
         Go("imageBackground", tile.transform);
         Go("imageInSide", tile.transform); // child 1: where the loading canvas grows from
@@ -110,7 +109,7 @@ public static class Scene
         var perfect = Add<Text>(hud, "PerfectToast");
         On<PerfectToast>(perfect.gameObject);
         Add<RankAnimation>(hud, "Rank");
-        var toastPerfect = On<ToastPerfect>(Go("ToastPerfect", P, typeof(RectTransform)));
+        var toastPerfect = On<ToastPerfect>(Go("ToastPerfect", P, rect: true));
         toastPerfect.message = On<Text>(toastPerfect.gameObject);
 
         var touch = Go("TouchPanel", C);
@@ -171,7 +170,7 @@ public static class Scene
         rhythm.toggleActionOnRhythm = Tgl(S, "beatEffects", true, t => rhythm.ToggleOnActionOnRhythm());
         var group = Go("Languages", S).AddComponent<ToggleGroup>();
         var flags = new List<Toggle>();
-        foreach (var code in Languages)
+        foreach (var code in new[] { "en-UK", "fr-FR", "es-ES", "de-DE", "ru-RU", "id-ID", "ja-JP", "ko-KR", "pt-BR", "zh-Hans", "zh-Hant", "vi-VN" })
         {
             var t = Tgl(group.transform, code, code == "en-UK", null);
             t.targetGraphic = Add<Image>(t.transform, "flag");
@@ -184,7 +183,7 @@ public static class Scene
         // A language loaded re-labels the screen: labels, toggles, flag, and the quality label (set from base_Quality_N).
         LocalizationHelper.onSetLocalized += ok => { if (ok) { gm.LocalizationUpdateView(); ui.graphicText.text = LocalizationHelper.Key("base_Quality_" + (int)UIManager.graphicQuality); } };
         var debug = Go("Debug", S).transform;
-        Tgl(debug, "debugMode", UILogView.isDebugMode = false, t => UILogView.isDebugMode = t.isOn);
+        Tgl(debug, "debugMode", false, t => UILogView.isDebugMode = t.isOn);
         gm.ABToggle = Tgl(debug, "ABtesting", false, t => gm.SwitchABToggle());
         Tgl(debug, "unlockAll", false, gm.UnlockAllTracks);
         Tgl(debug, "contentTest", false, gm.ChangeToContentTest);
@@ -339,11 +338,10 @@ public static class Scene
 
     // ---- Objects -------------------------------------------------------------------------------------------------
 
-    static GameObject Go(string name, Transform parent, params Type[] types)
+    static GameObject Go(string name, Transform parent, bool rect = false)
     {
-        var go = parent is RectTransform || types.Contains(typeof(RectTransform)) ? new GameObject(name, typeof(RectTransform)) : new GameObject(name);
+        var go = rect || parent is RectTransform ? new GameObject(name, typeof(RectTransform)) : new GameObject(name);
         go.transform.SetParent(parent, false);
-        foreach (var t in types) if (t != typeof(RectTransform)) On(go, t);
         return go;
     }
 
@@ -500,7 +498,7 @@ public static class Scene
         var piece = Add<MapChild>(prefabs, name + "Road");
         var T = piece.transform;
         var normal = Go("normal", T).transform;
-        Ground(Add<SpriteRenderer>(normal, "road"), "map", new Vector2(1, 1), new Vector2(0, 0.5f));
+        Ground(Add<SpriteRenderer>(normal, "road").gameObject, "map", new Vector2(1, 1), new Vector2(0, 0.5f));
         Add<SpriteRenderer>(normal, "bottom"); // child 1: the bottom image, child 2 the top one
         Add<SpriteRenderer>(normal, "top");
         var small = Go("small", T).transform;
@@ -531,8 +529,6 @@ public static class Scene
             perfectEfxPrefab = Effect(prefabs, name + "PerfectEfx"),
         };
     }
-
-    static void Ground(Component c, string tag, Vector2 size, Vector2 offset) => Ground(c.gameObject, tag, size, offset);
 
     static void Ground(GameObject go, string tag, Vector2 size, Vector2 offset)
     {

@@ -142,29 +142,26 @@ namespace MidiCS
                         var data = Bytes(VarLen());
                         if (type == MetaEventType.SequenceNumber && data.Length == 2) msg = new SequenceNumber(delta, (ushort)(data[0] << 8 | data[1]));
                         else if (type == MetaEventType.TextEvent) msg = new TextEvent(delta, Encoding.UTF8.GetString(data));
-                        else if (type == MetaEventType.Tempo && data.Length == 3)
+                        else
                         {
-                            int us = data[0] << 16 | data[1] << 8 | data[2];
-                            tempos.Add(new KeyValuePair<long, int>(tick, us));
-                            msg = new TempoEvent(delta, us);
+                            if (type == MetaEventType.Tempo && data.Length == 3) tempos.Add(new KeyValuePair<long, int>(tick, data[0] << 16 | data[1] << 8 | data[2]));
+                            msg = new RawMetaEvent(delta, type);
                         }
-                        else msg = new RawMetaEvent(delta, type, data);
                     }
-                    else if (status == 0xF0 || status == 0xF7) msg = new DataEvent(delta, EventType.SysEx, 0, Bytes(VarLen()));
+                    else if (status == 0xF0 || status == 0xF7) { Bytes(VarLen()); msg = new DataEvent(delta, EventType.SysEx); }
                     else if (status >= 0x80 && status < 0xF0)
                     {
                         running = status;
                         var type = (EventType)((status >> 4) - 8);
-                        byte channel = (byte)(status & 0x0F), d1 = Byte();
-                        bool one = type == EventType.ProgramChange || type == EventType.ChannelAftertouch;
-                        byte d2 = one ? (byte)0 : Byte();
+                        byte d1 = Byte();
+                        byte d2 = type == EventType.ProgramChange || type == EventType.ChannelAftertouch ? (byte)0 : Byte();
                         if (type == EventType.NoteOn && d2 > 0)
                         {
-                            var note = new NoteOnEvent(delta, channel, d1, d2);
+                            var note = new NoteOnEvent(delta, d1);
                             notes.Add(new KeyValuePair<long, NoteOnEvent>(tick, note));
                             msg = note;
                         }
-                        else msg = new DataEvent(delta, type == EventType.NoteOn ? EventType.NoteOff : type, channel, one ? new[] { d1 } : new[] { d1, d2 });
+                        else msg = new DataEvent(delta, type == EventType.NoteOn ? EventType.NoteOff : type);
                     }
                     else throw new InvalidDataException("Bad status byte " + status.ToString("X2") + " at " + pos);
                     track.Messages.Add(msg);

@@ -41,9 +41,7 @@ namespace UnityEngine
         public void CallStatic(string method, params object[] args) => Invoke(method, args);
         public T CallStatic<T>(string method, params object[] args) => Cast<T>(Invoke(method, args));
         public T Get<T>(string field) => Cast<T>(fields.TryGetValue(field, out var v) ? v : null);
-        public void Set<T>(string field, T value) => fields[field] = value;
         public T GetStatic<T>(string field) => Cast<T>(Static(field));
-        public void SetStatic<T>(string field, T value) { }
         public void Dispose() { }
 
         static T Cast<T>(object v) => v == null ? default : (T)v;
@@ -132,7 +130,6 @@ namespace UnityEngine
                     return chooser;
                 }
                 case Uri + ".parse": { var u = new AndroidJavaObject(Uri); u.fields["uri"] = S(0); return u; }
-                case Uri + ".toString": return fields.TryGetValue("uri", out var s) ? s : "";
 
                 case Activity + ".startActivity":
                 {

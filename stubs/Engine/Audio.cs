@@ -1,58 +1,47 @@
 // Engine stand-in: AudioClip (length read from WAV or MP3 data), AudioSource (a play clock over the clip, no sound output),
-// AudioListener, FFTWindow.
+// FFTWindow.
 using System;
 using System.IO;
 
 namespace UnityEngine
 {
     public enum FFTWindow { Rectangular, Triangle, Hamming, Hanning, Blackman, BlackmanHarris }
-    public enum AudioDataLoadState { Unloaded, Loading, Loaded, Failed }
 
     public sealed class AudioClip : Object
     {
         public float length { get; private set; }
-        public int samples { get; private set; }
-        public int frequency { get; private set; }
-        public int channels { get; private set; }
-        public AudioDataLoadState loadState { get; private set; } = AudioDataLoadState.Loaded;
 
-        public static AudioClip Create(string name, int lengthSamples, int channels, int frequency, bool stream) =>
-            Make(name, lengthSamples, channels, frequency);
-
-        static AudioClip Make(string name, int samples, int channels, int frequency) => new AudioClip
-        { name = name, samples = samples, channels = channels, frequency = frequency, length = frequency > 0 ? (float)samples / frequency : 0 };
+        static AudioClip Make(string name, long samples, int frequency) => new AudioClip { name = name, length = frequency > 0 ? (float)samples / frequency : 0 };
 
         /// <summary>Clip named after the file (no extension), its length read from the file's header; a missing file gives length 0.</summary>
         public static AudioClip FromWavFile(string path)
         {
             var name = Path.GetFileNameWithoutExtension(path);
-            return File.Exists(path) ? FromBytes(name, File.ReadAllBytes(path)) : Failed(name);
+            return File.Exists(path) ? FromBytes(name, File.ReadAllBytes(path)) : Make(name, 0, 0);
         }
-
-        static AudioClip Failed(string name) { var c = Make(name, 0, 1, 44100); c.loadState = AudioDataLoadState.Failed; return c; }
 
         /// <summary>Reads a RIFF/WAVE header (fmt + data chunks) or walks MP3 (layer III) frames; anything else gives length 0.</summary>
         public static AudioClip FromBytes(string name, byte[] d)
         {
-            if (d == null || d.Length < 12) return Failed(name);
+            if (d == null || d.Length < 12) return Make(name, 0, 0);
             if (d[0] == 'R' && d[1] == 'I' && d[2] == 'F' && d[3] == 'F' && d[8] == 'W' && d[9] == 'A' && d[10] == 'V' && d[11] == 'E')
             {
-                int ch = 0, rate = 0, align = 0, pos = 12;
+                int rate = 0, align = 0, pos = 12;
                 while (pos + 8 <= d.Length)
                 {
                     int size = BitConverter.ToInt32(d, pos + 4);
                     string id = System.Text.Encoding.ASCII.GetString(d, pos, 4);
-                    if (id == "fmt " && pos + 20 <= d.Length) { ch = BitConverter.ToInt16(d, pos + 10); rate = BitConverter.ToInt32(d, pos + 12); align = BitConverter.ToInt16(d, pos + 20); }
+                    if (id == "fmt " && pos + 20 <= d.Length) { rate = BitConverter.ToInt32(d, pos + 12); align = BitConverter.ToInt16(d, pos + 20); }
                     else if (id == "data" && align > 0 && rate > 0)
                     {
                         // A streamed header may hold a 0/-1 size: take what the file has.
                         long bytes = size <= 0 || pos + 8L + size > d.Length ? d.Length - pos - 8 : size;
-                        return Make(name, (int)(bytes / align), ch, rate);
+                        return Make(name, bytes / align, rate);
                     }
                     if (size < 0) break;
                     pos += 8 + size + (size & 1);
                 }
-                return Failed(name);
+                return Make(name, 0, 0);
             }
             return FromMp3(name, d);
         }
@@ -65,7 +54,7 @@ namespace UnityEngine
             int pos = 0;
             if (d[0] == 'I' && d[1] == 'D' && d[2] == '3' && d.Length > 10)   // skip an ID3v2 tag
                 pos = 10 + (d[6] << 21 | d[7] << 14 | d[8] << 7 | d[9]);
-            long total = 0; int rate = 0, ch = 2, frames = 0;
+            long total = 0; int rate = 0;
             while (pos + 4 <= d.Length)
             {
                 int b1 = d[pos + 1], b2 = d[pos + 2];
@@ -75,17 +64,11 @@ namespace UnityEngine
                 int spf = ver == 3 ? 1152 : 576;
                 int len = spf / 8 * (ver == 3 ? Mp3Rates1 : Mp3Rates2)[bri] * 1000 / sr + ((b2 >> 1) & 1);
                 if (len < 4) { pos++; continue; }
-                rate = sr; ch = (d[pos + 3] >> 6) == 3 ? 1 : 2; total += spf; frames++;
+                rate = sr; total += spf;
                 pos += len;
             }
-            return frames == 0 ? Failed(name) : Make(name, (int)total, ch, rate);
+            return Make(name, total, rate);
         }
-    }
-
-    public sealed class AudioListener : Behaviour
-    {
-        public static float volume = 1f;
-        public static bool pause;
     }
 
     public sealed class AudioSource : Behaviour
@@ -94,8 +77,7 @@ namespace UnityEngine
         /// <summary>A new clip stops the source and rewinds it.</summary>
         public AudioClip clip { get => _clip; set { if (value != _clip) { _clip = value; Stop(); } } }
         public float volume = 1f;
-        public bool loop, mute, playOnAwake = true;
-        public float spatialBlend;
+        public bool loop;
         float _pitch = 1f;
         bool playing, paused;
         float startPos, anchor;   // clip position at the anchor moment (audio runs on the unscaled clock)
@@ -120,7 +102,6 @@ namespace UnityEngine
 
         public float pitch { get => _pitch; set { Anchor(Position); _pitch = value; } }
         public float time { get => Position; set { if (clip != null) Anchor(Mathf.Clamp(value, 0, Length)); } }
-        public int timeSamples { get => clip != null ? (int)(Position * clip.frequency) : 0; set { if (clip != null) time = (float)value / clip.frequency; } }
         public bool isPlaying { get { _ = Position; return playing && !paused && clip != null; } }   // reading Position notices the end
 
         public void Play()
@@ -132,7 +113,6 @@ namespace UnityEngine
         public void Stop() { playing = false; paused = false; startPos = 0; }
         public void Pause() { if (playing && !paused) { startPos = Position; paused = playing; } }
         public void UnPause() { if (paused) { paused = false; Anchor(startPos); } }
-        public void PlayOneShot(AudioClip c, float volumeScale = 1f) { }
 
         /// <summary>Our clips carry no sample data (placeholders are silent): the spectrum is all zeros.</summary>
         public void GetSpectrumData(float[] samples, int channel, FFTWindow window)
@@ -141,6 +121,5 @@ namespace UnityEngine
             if (n < 64 || n > 8192 || (n & (n - 1)) != 0) throw new ArgumentException("Length of samples buffer must be a power of two between 64 and 8192.");
             Array.Clear(samples, 0, n);
         }
-        public void GetOutputData(float[] samples, int channel) => Array.Clear(samples, 0, samples.Length);
     }
 }

@@ -23,7 +23,7 @@ namespace UnityEngine
             public int GetHashCode(object o) => RuntimeHelpers.GetHashCode(o);
         }
 
-        internal static Object Clone(Object original, Transform parent, bool worldSpace, Vector3? pos, Quaternion? rot)
+        internal static Object Clone(Object original, Transform parent)
         {
             if (original == null) throw new ArgumentException("The Object you want to instantiate is null.");
             var go = original as GameObject ?? (original as Component)?.gameObject;
@@ -37,8 +37,7 @@ namespace UnityEngine
 
             var src = go.transform;
             if (parent != null) { rt.parentT = parent; parent.children.Add(rt); }
-            if (pos.HasValue) { rt.position = pos.Value; rt.rotation = rot.Value; }
-            else if (parent == null || worldSpace) { rt.position = src.position; rt.rotation = src.rotation; }
+            else { rt.position = src.position; rt.rotation = src.rotation; }
             if (rt.gameObject.activeInHierarchy) Lifecycle.Activation(rt.gameObject, true);
             return original is GameObject ? rt.gameObject : (Object)map[original];
         }
@@ -98,7 +97,7 @@ namespace UnityEngine
             if (v == null) return null;
             if (v is Object o) return map.TryGetValue(o, out var m) ? m : o;
             var t = v.GetType();
-            if (t.IsPrimitive || t.IsEnum || v is string || t.IsValueType) return v;
+            if (t.IsValueType || v is string) return v;
             if (v is Delegate d) return stub ? Remap(d, map) : Skip;
             if (map.TryGetValue(v, out var done)) return done;
             if (v is Array a)

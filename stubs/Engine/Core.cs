@@ -17,12 +17,10 @@ namespace UnityEngine
         internal int id = ++nextId;
         internal bool destroyed;
         string objName = "";
-        internal bool dontDestroy;
 
         public string name { get => GetName(); set => SetName(value); }
         internal virtual string GetName() => objName;
         internal virtual void SetName(string n) => objName = n ?? "";
-        public int GetInstanceID() => id;
         public override string ToString() => destroyed ? "null" : $"{name} ({GetType().FullName})";
 
         static bool IsNull(Object o) => ReferenceEquals(o, null) || o.destroyed;
@@ -32,12 +30,7 @@ namespace UnityEngine
         public override bool Equals(object o) => o is Object x ? this == x : o == null && destroyed;
         public override int GetHashCode() => id;
 
-        public static T Instantiate<T>(T original) where T : Object => (T)Cloner.Clone(original, null, false, null, null);
-        public static T Instantiate<T>(T original, Transform parent) where T : Object => (T)Cloner.Clone(original, parent, false, null, null);
-        public static T Instantiate<T>(T original, Transform parent, bool instantiateInWorldSpace) where T : Object => (T)Cloner.Clone(original, parent, instantiateInWorldSpace, null, null);
-        public static T Instantiate<T>(T original, Vector3 position, Quaternion rotation) where T : Object => (T)Cloner.Clone(original, null, true, position, rotation);
-        public static T Instantiate<T>(T original, Vector3 position, Quaternion rotation, Transform parent) where T : Object => (T)Cloner.Clone(original, parent, true, position, rotation);
-        public static Object Instantiate(Object original) => Cloner.Clone(original, null, false, null, null);
+        public static T Instantiate<T>(T original, Transform parent = null) where T : Object => (T)Cloner.Clone(original, parent);
         internal Object ShallowCopy() { var c = (Object)MemberwiseClone(); c.id = ++nextId; return c; }
 
         public static void Destroy(Object obj) => Destroy(obj, 0f);
@@ -50,22 +43,16 @@ namespace UnityEngine
             else if (obj is Component c) c.DestroyComponent();
             else obj.destroyed = true;
         }
-        public static void DontDestroyOnLoad(Object obj)
-        {
-            var go = obj is Component c ? c.gameObject : obj as GameObject;
-            if (go) go.transform.root.gameObject.dontDestroy = true;
-        }
+        public static void DontDestroyOnLoad(Object obj) { }   // one scene, never unloaded
         public static T FindObjectOfType<T>() where T : Object => FindObjectsOfType<T>().FirstOrDefault();
-        public static Object FindObjectOfType(Type type) => FindObjectsOfType(type).FirstOrDefault();
-        public static T[] FindObjectsOfType<T>() where T : Object => FindObjectsOfType(typeof(T)).Cast<T>().ToArray();
-        public static Object[] FindObjectsOfType(Type type)
+        public static T[] FindObjectsOfType<T>() where T : Object
         {
-            var result = new List<Object>();
+            var result = new List<T>();
             foreach (var go in EngineLoop.AllGameObjects)
             {
                 if (!go.activeInHierarchy) continue;
-                if (type.IsInstanceOfType(go)) result.Add(go);
-                foreach (var c in go.components) if (type.IsInstanceOfType(c) && !c.destroyed) result.Add(c);
+                if (go is T g) result.Add(g);
+                foreach (var c in go.components) if (c is T t && !c.destroyed) result.Add(t);
             }
             return result.ToArray();
         }
@@ -73,10 +60,9 @@ namespace UnityEngine
 
     public class ScriptableObject : Object
     {
-        public static T CreateInstance<T>() where T : ScriptableObject => (T)CreateInstance(typeof(T));
-        public static ScriptableObject CreateInstance(Type t)
+        public static T CreateInstance<T>() where T : ScriptableObject
         {
-            var so = (ScriptableObject)Activator.CreateInstance(t, true);
+            var so = (T)Activator.CreateInstance(typeof(T), true);
             Lifecycle.Call(so, "Awake"); Lifecycle.Call(so, "OnEnable");
             return so;
         }
@@ -90,15 +76,13 @@ namespace UnityEngine
         public string tag { get; set; } = "Untagged";
         public int layer { get; set; }
 
-        public GameObject() : this("New Game Object") { }
-        public GameObject(string name) : this(name, null) { }
         public GameObject(string name, params Type[] types)
         {
             this.name = name;
-            var tt = types?.FirstOrDefault(t => typeof(Transform).IsAssignableFrom(t)) ?? typeof(Transform);
+            var tt = types.FirstOrDefault(t => typeof(Transform).IsAssignableFrom(t)) ?? typeof(Transform);
             AddRaw((Component)Activator.CreateInstance(tt, true));
             EngineLoop.objects.Add(this);
-            if (types != null) foreach (var t in types) if (!typeof(Transform).IsAssignableFrom(t)) AddComponent(t);
+            foreach (var t in types) if (t != tt) AddComponent(t);
         }
         internal GameObject(bool raw) { EngineLoop.objects.Add(this); }
 
@@ -121,10 +105,8 @@ namespace UnityEngine
         public T GetComponent<T>() { foreach (var c in components) if (c is T t && !c.destroyed) return t; return default; }
         public Component GetComponent(Type type) { foreach (var c in components) if (type.IsInstanceOfType(c) && !c.destroyed) return c; return null; }
         public T[] GetComponents<T>() => components.Where(c => !c.destroyed).OfType<T>().ToArray();
-        public Component[] GetComponents(Type type) => components.Where(c => type.IsInstanceOfType(c) && !c.destroyed).ToArray();
         public T GetComponentInChildren<T>(bool includeInactive = false) => transform.GetComponentInChildren<T>(includeInactive);
         public T[] GetComponentsInChildren<T>(bool includeInactive = false) => transform.GetComponentsInChildren<T>(includeInactive);
-        public T GetComponentInParent<T>() => transform.GetComponentInParent<T>();
 
         public T AddComponent<T>() where T : Component => (T)AddComponent(typeof(T));
         public Component AddComponent(Type type)
@@ -141,8 +123,6 @@ namespace UnityEngine
 
         public bool CompareTag(string tag) => this.tag == tag;
 
-        public void SendMessage(string methodName) => SendMessage(methodName, null, SendMessageOptions.RequireReceiver);
-        public void SendMessage(string methodName, SendMessageOptions options) => SendMessage(methodName, null, options);
         public void SendMessage(string methodName, object value, SendMessageOptions options = SendMessageOptions.RequireReceiver)
         {
             bool received = false;
@@ -159,21 +139,7 @@ namespace UnityEngine
                 Debug.LogError($"SendMessage {methodName} has no receiver!");
         }
 
-        public static GameObject Find(string name)
-        {
-            if (name.Contains("/"))
-            {
-                var parts = name.TrimStart('/').Split(new[] { '/' }, 2);
-                foreach (var go in EngineLoop.AllGameObjects)
-                    if (go.transform.parentT == null && go.name == parts[0] && go.activeInHierarchy)
-                    {
-                        var t = parts.Length > 1 ? go.transform.Find(parts[1]) : go.transform;
-                        if (t != null && t.gameObject.activeInHierarchy) return t.gameObject;
-                    }
-                return null;
-            }
-            return EngineLoop.AllGameObjects.FirstOrDefault(g => g.name == name && g.activeInHierarchy);
-        }
+        public static GameObject Find(string name) => EngineLoop.AllGameObjects.FirstOrDefault(g => g.name == name && g.activeInHierarchy);
 
         internal void DestroyNow()
         {
@@ -217,14 +183,7 @@ namespace UnityEngine
             list.AddRange(t.GetComponents<T>());
             foreach (var ch in t.children) Collect(ch, inactive, list);
         }
-        public T GetComponentInParent<T>()
-        {
-            for (var t = transform; t != null; t = t.parentT) if (t.gameObject.activeInHierarchy && t.GetComponent<T>() is T c && c != null) return c;
-            return default;
-        }
         public bool CompareTag(string tag) => go.CompareTag(tag);
-        public void SendMessage(string methodName) => go.SendMessage(methodName);
-        public void SendMessage(string methodName, object value, SendMessageOptions options = SendMessageOptions.RequireReceiver) => go.SendMessage(methodName, value, options);
 
         internal void DestroyComponent()
         {
@@ -259,13 +218,11 @@ namespace UnityEngine
     public class MonoBehaviour : Behaviour
     {
         public Coroutine StartCoroutine(IEnumerator routine) => Begin(routine, null);
-        public Coroutine StartCoroutine(string methodName) => StartCoroutine(methodName, null);
-        public Coroutine StartCoroutine(string methodName, object value)
+        public Coroutine StartCoroutine(string methodName)
         {
-            var m = Lifecycle.Find(GetType(), methodName, true);
+            var m = Lifecycle.Find(GetType(), methodName);
             if (m == null) { Debug.LogError($"Coroutine '{methodName}' couldn't be started!"); return null; }
-            var args = m.GetParameters().Length == 0 ? null : new[] { value };
-            return Begin((IEnumerator)Lifecycle.Invoke(this, m, args), methodName);
+            return Begin((IEnumerator)Lifecycle.Invoke(this, m, null), methodName);
         }
         Coroutine Begin(IEnumerator routine, string methodName)
         {
@@ -285,10 +242,9 @@ namespace UnityEngine
         public void StopCoroutine(string methodName) { foreach (var c in EngineLoop.coroutines) if (c.owner == this && c.methodName == methodName) c.done = true; }
         public void StopCoroutine(Coroutine routine) { if (routine != null && routine.owner == this) routine.done = true; }
         public void StopAllCoroutines() { foreach (var c in EngineLoop.coroutines) if (ReferenceEquals(c.owner, this)) c.done = true; }
-        public static void print(object message) => Debug.Log(message);
     }
 
-    public class Transform : Component, IEnumerable
+    public class Transform : Component
     {
         internal Transform parentT;
         internal readonly List<Transform> children = new List<Transform>();
@@ -298,7 +254,6 @@ namespace UnityEngine
         public Vector3 localPosition { get => lpos; set => lpos = value; }
         public Quaternion localRotation { get => lrot; set => lrot = value; }
         public Vector3 localScale { get => lscale; set => lscale = value; }
-        public Vector3 localEulerAngles { get => lrot.eulerAngles; set => lrot = Quaternion.Euler(value); }
         public Vector3 position
         {
             get => parentT == null ? lpos : parentT.TransformPoint(lpos);
@@ -309,11 +264,7 @@ namespace UnityEngine
             get => parentT == null ? lrot : parentT.rotation * lrot;
             set => lrot = parentT == null ? value : Quaternion.Inverse(parentT.rotation) * value;
         }
-        public Vector3 eulerAngles { get => rotation.eulerAngles; set => rotation = Quaternion.Euler(value); }
         public Vector3 lossyScale => parentT == null ? lscale : Vector3.Scale(parentT.lossyScale, lscale);
-        public Vector3 forward => rotation * new Vector3(0, 0, 1);
-        public Vector3 right => rotation * new Vector3(1, 0, 0);
-        public Vector3 up => rotation * new Vector3(0, 1, 0);
 
         public Vector3 TransformPoint(Vector3 p)
         {
@@ -327,25 +278,12 @@ namespace UnityEngine
             return new Vector3(Div(p.x, lscale.x), Div(p.y, lscale.y), Div(p.z, lscale.z));
         }
         static float Div(float a, float b) => b == 0 ? 0 : a / b;
-        public Vector3 TransformDirection(Vector3 d) => rotation * d;
-        public Vector3 InverseTransformDirection(Vector3 d) => Quaternion.Inverse(rotation) * d;
 
         public void Translate(Vector3 translation, Space relativeTo = Space.Self) => position += relativeTo == Space.Self ? rotation * translation : translation;
-        public void Translate(float x, float y, float z, Space relativeTo = Space.Self) => Translate(new Vector3(x, y, z), relativeTo);
-        public void Rotate(Vector3 eulers, Space relativeTo = Space.Self)
-        {
-            var q = Quaternion.Euler(eulers);
-            if (relativeTo == Space.Self) lrot = lrot * q; else rotation = q * rotation;
-        }
 
         public Transform parent { get => parentT; set => SetParent(value, true); }
-        public Transform root { get { var t = this; while (t.parentT != null) t = t.parentT; return t; } }
         public int childCount => children.Count;
         public Transform GetChild(int index) => children[index];
-        public int GetSiblingIndex() => parentT?.children.IndexOf(this) ?? 0;
-        public void SetSiblingIndex(int i) { if (parentT == null) return; var l = parentT.children; l.Remove(this); l.Insert(Math.Max(0, Math.Min(i, l.Count)), this); }
-        public void SetAsLastSibling() => SetSiblingIndex(int.MaxValue);
-        public void SetAsFirstSibling() => SetSiblingIndex(0);
         public bool IsChildOf(Transform p) { for (var t = this; t != null; t = t.parentT) if (t == p) return true; return false; }
         public Transform Find(string path)
         {
@@ -354,7 +292,6 @@ namespace UnityEngine
                 if ((t = t.children.FirstOrDefault(c => c.name == part)) == null) return null;
             return t;
         }
-        public IEnumerator GetEnumerator() => children.ToList().GetEnumerator();
 
         public void SetParent(Transform p) => SetParent(p, true);
         public void SetParent(Transform p, bool worldPositionStays)
@@ -396,11 +333,6 @@ namespace UnityEngine
             get { var p = localPosition; return new Vector2(p.x, p.y) - AnchorOffset(); }
             set { var o = AnchorOffset() + value; localPosition = new Vector3(o.x, o.y, localPosition.z); }
         }
-        public Vector3 anchoredPosition3D
-        {
-            get { var a = anchoredPosition; return new Vector3(a.x, a.y, localPosition.z); }
-            set { anchoredPosition = new Vector2(value.x, value.y); localPosition = new Vector3(localPosition.x, localPosition.y, value.z); }
-        }
         Vector2 ParentSize() => parentT is RectTransform pr ? pr.rect.size : new Vector2(Screen.width, Screen.height);
         Vector2 AnchorOffset()
         {
@@ -427,13 +359,6 @@ namespace UnityEngine
             get => anchoredPosition + Vector2.Scale(sizeDelta, new Vector2(1, 1) - pivot);
             set { var d = value - offsetMax; sizeDelta += d; anchoredPosition += Vector2.Scale(d, pivot); }
         }
-        public void SetSizeWithCurrentAnchors(RectTransform.Axis axis, float size)
-        {
-            var ps = ParentSize();
-            if (axis == Axis.Horizontal) sizeDelta = new Vector2(size - ps.x * (anchorMax.x - anchorMin.x), sizeDelta.y);
-            else sizeDelta = new Vector2(sizeDelta.x, size - ps.y * (anchorMax.y - anchorMin.y));
-        }
-        public enum Axis { Horizontal, Vertical }
         internal override void CopyFrom(Transform o)
         {
             base.CopyFrom(o);

@@ -23,12 +23,13 @@ namespace UnityEngine
         static readonly object gate = new object();
         static Store store;
         static string file;
+        static string CurrentFile => Path.Combine(Application.persistentDataPath, "playerprefs.json");
 
         static Store Data
         {
             get
             {
-                var f = Path.Combine(Application.persistentDataPath, "playerprefs.json");
+                var f = CurrentFile;
                 if (store == null || f != file)
                 {
                     file = f;
@@ -57,9 +58,7 @@ namespace UnityEngine
         public static int GetInt(string key, int defaultValue = 0) => Get(s => s.ints, key, defaultValue);
         public static float GetFloat(string key, float defaultValue = 0f) => Get(s => s.floats, key, defaultValue);
         public static string GetString(string key, string defaultValue = "") => Get(s => s.strings, key, defaultValue);
-        public static bool HasKey(string key) { lock (gate) { var s = Data; return s.ints.ContainsKey(key) || s.floats.ContainsKey(key) || s.strings.ContainsKey(key); } }
-        public static void DeleteKey(string key) { lock (gate) { var s = Data; if (s.ints.Remove(key) | s.floats.Remove(key) | s.strings.Remove(key)) Write(); } }
-        public static void DeleteAll() { lock (gate) { store = new Store(); file = Path.Combine(Application.persistentDataPath, "playerprefs.json"); Write(); } }
+        public static void DeleteAll() { lock (gate) { store = new Store(); file = CurrentFile; Write(); } }
         public static void Save() { lock (gate) if (store != null) Write(); }
 
         static void Write()
@@ -127,19 +126,12 @@ namespace UnityEngine
             FloatParseHandling = FloatParseHandling.Double,
         };
 
-        public static string ToJson(object obj) => ToJson(obj, false);
-        public static string ToJson(object obj, bool prettyPrint) =>
-            obj == null ? "" : JsonConvert.SerializeObject(obj, prettyPrint ? Formatting.Indented : Formatting.None, settings);
-        public static T FromJson<T>(string json) => (T)FromJson(json, typeof(T));
-        public static object FromJson(string json, Type type)
+        public static string ToJson(object obj) => obj == null ? "" : JsonConvert.SerializeObject(obj, Formatting.None, settings);
+        public static T FromJson<T>(string json)
         {
-            if (string.IsNullOrEmpty(json)) return type.IsValueType ? Activator.CreateInstance(type) : null;
-            if (typeof(Object).IsAssignableFrom(type)) throw new ArgumentException("Cannot deserialize JSON to new instances of type '" + type.Name + ".'");
-            return JsonConvert.DeserializeObject(json, type, settings);
-        }
-        public static void FromJsonOverwrite(string json, object objectToOverwrite)
-        {
-            if (!string.IsNullOrEmpty(json)) JsonConvert.PopulateObject(json, objectToOverwrite, settings);
+            if (string.IsNullOrEmpty(json)) return default;
+            if (typeof(Object).IsAssignableFrom(typeof(T))) throw new ArgumentException("Cannot deserialize JSON to new instances of type '" + typeof(T).Name + ".'");
+            return JsonConvert.DeserializeObject<T>(json, settings);
         }
     }
 
@@ -147,8 +139,6 @@ namespace UnityEngine
     {
         byte[] data;
         string str;
-        public TextAsset() : this("") { }
-        public TextAsset(string text) { str = text; data = Encoding.UTF8.GetBytes(text); }
         internal TextAsset(byte[] bytes, string name) { data = bytes; this.name = name; }
         public byte[] bytes => data;
         public string text
@@ -194,23 +184,19 @@ namespace UnityEngine
             return null;
         }
 
-        public static ResourceRequest LoadAsync<T>(string path) where T : Object => LoadAsync(path, typeof(T));
-        public static ResourceRequest LoadAsync(string path) => LoadAsync(path, typeof(Object));
-        public static ResourceRequest LoadAsync(string path, Type type) => new ResourceRequest { loaded = Load(path, type) };
+        public static ResourceRequest LoadAsync<T>(string path) where T : Object => new ResourceRequest { loaded = Load(path, typeof(T)) };
 
-        public static Object[] LoadAll(string path) => LoadAll(path, typeof(Object));
-        public static T[] LoadAll<T>(string path) where T : Object => LoadAll(path, typeof(T)).Cast<T>().ToArray();
-        public static Object[] LoadAll(string path, Type type)
+        public static Object[] LoadAll(string path)
         {
             var dir = Path.Combine(Root, path);
             if (!Directory.Exists(dir)) return new Object[0];
             return Directory.GetFiles(dir, "*", SearchOption.AllDirectories).Where(f => !f.EndsWith(".meta")).OrderBy(f => f)
-                .Select(f => FromFile(f, type)).Where(o => o != null).ToArray();
+                .Select(f => FromFile(f, typeof(Object))).Where(o => o != null).ToArray();
         }
 
-        public static AsyncOperation UnloadUnusedAssets() { lock (cache) cache.Clear(); return new AsyncOperation(); }
+        internal static void Reset() { lock (cache) cache.Clear(); }
 
-        // Same file and type give the same object until UnloadUnusedAssets.
+        // Same file and type give the same object until Reset.
         static Object FromFile(string file, Type type)
         {
             lock (cache)

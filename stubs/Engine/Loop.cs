@@ -77,11 +77,7 @@ namespace UnityEngine
 
         static void Broadcast(string message, object arg)
         {
-            foreach (var go in AllGameObjects)
-                if (go.activeInHierarchy)
-                    foreach (var c in go.components.ToArray())
-                        if (c is MonoBehaviour mb && mb.awoken && !mb.destroyed && Lifecycle.Find(mb.GetType(), message, true) is MethodInfo m)
-                            Lifecycle.Invoke(mb, m, m.GetParameters().Length == 0 ? null : new[] { arg });
+            foreach (var go in AllGameObjects) go.SendMessage(message, arg, SendMessageOptions.DontRequireReceiver);
         }
 
         public static void Reset()
@@ -92,7 +88,7 @@ namespace UnityEngine
             objects.Clear(); behaviours.Clear(); coroutines.Clear(); pendingDestroy.Clear();
             Time.Reset(); Input.Reset(); Screen.Reset();
             PlayerPrefs.Reload();
-            Resources.UnloadUnusedAssets();
+            Resources.Reset();
             OnReset?.Invoke();
         }
     }
@@ -221,42 +217,14 @@ namespace UnityEngine
 
     public sealed class WaitForSeconds : YieldInstruction { internal float seconds; public WaitForSeconds(float seconds) { this.seconds = seconds; } }
     public sealed class WaitForEndOfFrame : YieldInstruction { }
-    public sealed class WaitForFixedUpdate : YieldInstruction { }
 
-    // Checked once a frame while keepWaiting is true (it is an enumerator, like the engine's).
-    public abstract class CustomYieldInstruction : IEnumerator
-    {
-        public abstract bool keepWaiting { get; }
-        public object Current => null;
-        public bool MoveNext() => keepWaiting;
-        public virtual void Reset() { }
-    }
-    public sealed class WaitForSecondsRealtime : CustomYieldInstruction
-    {
-        readonly float end;
-        public WaitForSecondsRealtime(float time) { end = Time.realtimeSinceStartup + time; }
-        public override bool keepWaiting => Time.realtimeSinceStartup < end;
-    }
-    public sealed class WaitUntil : CustomYieldInstruction
-    {
-        readonly Func<bool> predicate;
-        public WaitUntil(Func<bool> predicate) { this.predicate = predicate; }
-        public override bool keepWaiting => !predicate();
-    }
-    public sealed class WaitWhile : CustomYieldInstruction
-    {
-        readonly Func<bool> predicate;
-        public WaitWhile(Func<bool> predicate) { this.predicate = predicate; }
-        public override bool keepWaiting => predicate();
-    }
 
-    // Done from the frame after it was made (or when `Finish` is called for longer work).
+    // Done from the frame after it was made.
     public class AsyncOperation : YieldInstruction
     {
-        internal int readyFrame = Time.frameCount + 1;
+        readonly int readyFrame = Time.frameCount + 1;
         public bool isDone => Time.frameCount >= readyFrame;
         public float progress => isDone ? 1f : 0f;
-        public bool allowSceneActivation { get; set; } = true;
     }
 
     public static class Time
@@ -264,13 +232,10 @@ namespace UnityEngine
         public const float FrameLength = 1f / 60f;
         static double t, unscaled;
         public static float time => (float)t;
-        public static float unscaledTime => (float)unscaled;
         public static float realtimeSinceStartup => (float)unscaled;
-        public static float timeSinceLevelLoad => (float)t;
         public static float deltaTime { get; private set; } = FrameLength;
         public static float unscaledDeltaTime => FrameLength;
         public static float smoothDeltaTime { get; private set; } = FrameLength;
-        public static float fixedDeltaTime => FrameLength;
         public static float timeScale { get; set; } = 1f;
         public static int frameCount { get; private set; }
 
@@ -295,41 +260,23 @@ namespace UnityEngine
 
     public static class Input
     {
-        static readonly HashSet<int> pendingMouse = new HashSet<int>(), mouseDown = new HashSet<int>(), mouseHeld = new HashSet<int>(), mouseUp = new HashSet<int>();
-        static readonly HashSet<KeyCode> pendingKeys = new HashSet<KeyCode>(), keyDown = new HashSet<KeyCode>(), keyHeld = new HashSet<KeyCode>(), keyUp = new HashSet<KeyCode>();
+        static readonly HashSet<int> pendingMouse = new HashSet<int>(), mouseDown = new HashSet<int>();
+        static readonly HashSet<KeyCode> pendingKeys = new HashSet<KeyCode>(), keyDown = new HashSet<KeyCode>();
 
-        public static Vector3 mousePosition { get; set; } = new Vector3(Screen.width / 2f, Screen.height / 2f, 0);
-        public static int touchCount => 0;
+        public static Vector3 mousePosition => new Vector3(Screen.width / 2f, Screen.height / 2f, 0);
 
-        // The press shows in the next frame (down + held), the release in the frame after.
+        // The press shows in the next frame only.
         public static void SimulateMouseButton(int button) => pendingMouse.Add(button);
         public static void SimulateKey(KeyCode key) => pendingKeys.Add(key);
 
         public static bool GetMouseButtonDown(int button) => mouseDown.Contains(button);
-        public static bool GetMouseButton(int button) => mouseHeld.Contains(button);
-        public static bool GetMouseButtonUp(int button) => mouseUp.Contains(button);
         public static bool GetKeyDown(KeyCode key) => keyDown.Contains(key);
-        public static bool GetKey(KeyCode key) => keyHeld.Contains(key);
-        public static bool GetKeyUp(KeyCode key) => keyUp.Contains(key);
-        public static bool anyKeyDown => keyDown.Count > 0 || mouseDown.Count > 0;
 
-        static void Shift<T>(HashSet<T> pending, HashSet<T> down, HashSet<T> held, HashSet<T> up)
-        {
-            up.Clear(); up.UnionWith(held);
-            down.Clear(); down.UnionWith(pending);
-            held.Clear(); held.UnionWith(pending);
-            up.ExceptWith(held);
-            pending.Clear();
-        }
+        static void Shift<T>(HashSet<T> pending, HashSet<T> down) { down.Clear(); down.UnionWith(pending); pending.Clear(); }
 
-        internal static void BeginFrame() { Shift(pendingMouse, mouseDown, mouseHeld, mouseUp); Shift(pendingKeys, keyDown, keyHeld, keyUp); }
+        internal static void BeginFrame() { Shift(pendingMouse, mouseDown); Shift(pendingKeys, keyDown); }
 
-        internal static void Reset()
-        {
-            foreach (var s in new[] { pendingMouse, mouseDown, mouseHeld, mouseUp }) s.Clear();
-            foreach (var s in new[] { pendingKeys, keyDown, keyHeld, keyUp }) s.Clear();
-            mousePosition = new Vector3(Screen.width / 2f, Screen.height / 2f, 0);
-        }
+        internal static void Reset() { pendingMouse.Clear(); mouseDown.Clear(); pendingKeys.Clear(); keyDown.Clear(); }
     }
 
     public enum ScreenOrientation { Unknown = 0, Portrait = 1, PortraitUpsideDown = 2, LandscapeLeft = 3, LandscapeRight = 4, AutoRotation = 5, Landscape = 3 }
@@ -339,7 +286,6 @@ namespace UnityEngine
     {
         public static int width => 1080;
         public static int height => 1920;
-        public static float dpi => 420f;
         public static int sleepTimeout { get; set; } = SleepTimeout.SystemSetting;
         public static ScreenOrientation orientation { get; set; } = ScreenOrientation.Portrait;
         internal static void Reset() { sleepTimeout = SleepTimeout.SystemSetting; orientation = ScreenOrientation.Portrait; }

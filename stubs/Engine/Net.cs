@@ -3,12 +3,11 @@
 using System;
 using System.IO;
 using System.Net;
-using System.Text;
 using System.Threading;
 
 namespace UnityEngine
 {
-    public class WWW : CustomYieldInstruction, IDisposable
+    public class WWW : IDisposable
     {
         public string url { get; }
         volatile bool done;
@@ -69,37 +68,22 @@ namespace UnityEngine
             done = true;
         }
 
-        public override bool keepWaiting => !done;
         public bool isDone => done;
         public float progress => prog;
         public string error => done ? err : null;
         public byte[] bytes => done ? data : new byte[0];
-        public int bytesDownloaded => done ? data.Length : 0;
-        public string text
-        {
-            get
-            {
-                var b = bytes;
-                int skip = b.Length >= 3 && b[0] == 0xEF && b[1] == 0xBB && b[2] == 0xBF ? 3 : 0;
-                return Encoding.UTF8.GetString(b, skip, b.Length - skip);
-            }
-        }
 
         /// <summary>The downloaded bytes as a clip named after the URL's file (WAV or MP3 data; other data gives length 0).</summary>
         public AudioClip GetAudioClip(bool threeD = false, bool stream = false) =>
             AudioClip.FromBytes(Path.GetFileNameWithoutExtension(new Uri(url).LocalPath), bytes);
-        public AudioClip GetAudioClip(bool threeD, bool stream, AudioType type) => GetAudioClip(threeD, stream);
 
         /// <summary>No asset bundle format is read here.</summary>
         public AssetBundle assetBundle => null;
 
         public static string EscapeURL(string s) => Uri.EscapeDataString(s ?? "").Replace("%20", "+");
-        public static string UnEscapeURL(string s) => Uri.UnescapeDataString((s ?? "").Replace("+", " "));
 
         public void Dispose() { disposed = true; try { if (!done) request?.Abort(); } catch { } }
     }
-
-    public enum AudioType { UNKNOWN, ACC, AIFF, IT, MOD, MPEG, OGGVORBIS, S3M, WAV, XM, XMA, VAG, AUDIOQUEUE }
 
     public class AssetBundle : Object
     {
@@ -111,7 +95,6 @@ namespace UnityEngine
     public class AssetBundleRequest
     {
         public bool isDone => true;
-        public float progress => 1f;
         public Object asset => null;
     }
 
@@ -119,7 +102,6 @@ namespace UnityEngine
     {
         public static bool ready => true;
         public static bool IsVersionCached(string url, int version) => false;
-        public static bool ClearCache() => true;
     }
 
     public static class ScreenCapture

@@ -9,7 +9,6 @@ namespace UnityEngine
     public static class Debug
     {
         static readonly object gate = new object();
-        public static bool isDebugBuild => false;
 
         static void Write(LogType type, string prefix, string msg)
         {
@@ -17,18 +16,9 @@ namespace UnityEngine
             Application.RaiseLog(msg, type);
         }
         public static void Log(object message) => Write(LogType.Log, "[Log] ", message?.ToString() ?? "Null");
-        public static void Log(object message, Object context) => Log(message);
         public static void LogWarning(object message) => Write(LogType.Warning, "[Warning] ", message?.ToString() ?? "Null");
-        public static void LogWarning(object message, Object context) => LogWarning(message);
         public static void LogError(object message) => Write(LogType.Error, "[Error] ", message?.ToString() ?? "Null");
-        public static void LogError(object message, Object context) => LogError(message);
         public static void LogException(Exception e) => Write(LogType.Exception, "[Exception] ", e.ToString());
-        public static void LogException(Exception e, Object context) => LogException(e);
-        public static void LogFormat(string format, params object[] args) => Log(string.Format(format, args));
-        public static void LogWarningFormat(string format, params object[] args) => LogWarning(string.Format(format, args));
-        public static void LogErrorFormat(string format, params object[] args) => LogError(string.Format(format, args));
-        public static void DrawLine(Vector3 start, Vector3 end, Color color = default(Color), float duration = 0) { }
-        public static void DrawRay(Vector3 start, Vector3 dir, Color color = default(Color), float duration = 0) { }
     }
 
     public enum RuntimePlatform { OSXEditor = 0, OSXPlayer = 1, WindowsPlayer = 2, WindowsEditor = 7, IPhonePlayer = 8, Android = 11, LinuxPlayer = 13, LinuxEditor = 16 }
@@ -62,19 +52,13 @@ namespace UnityEngine
             }
         }
         public static string dataPath => System.IO.Path.GetDirectoryName(typeof(Application).Assembly.Location); // the program's folder
-        public static string temporaryCachePath => Path.GetTempPath();
         public static RuntimePlatform platform => RuntimePlatform.Android;
-        public static bool isEditor => false;
-        public static bool isPlaying => true;
-        public static bool isMobilePlatform => true;
         public static NetworkReachability internetReachability => NetworkReachability.ReachableViaLocalAreaNetwork;
         public static SystemLanguage systemLanguage => SystemLanguage.English;
         public static string version => "1.0";
         public static string identifier => "com.example.rhythmgame";
         public static string productName => "RhythmGame";
-        public static string companyName => "Example";
         public static int targetFrameRate { get; set; } = -1;
-        public static bool runInBackground { get; set; }
 
         public static void OpenURL(string url) => Console.Out.WriteLine("[OpenURL] " + url);
         public static void Quit() { Console.Out.WriteLine("[Quit]"); QuitRequested?.Invoke(); }
@@ -84,26 +68,20 @@ namespace UnityEngine
     {
         public static string deviceUniqueIdentifier => "0f1e2d3c4b5a69788796a5b4c3d2e1f0";
         public static string deviceModel => "StandIn Phone";
-        public static string deviceName => "StandIn";
-        public static string operatingSystem => "Android OS 9 / API-28";
         public static int systemMemorySize => 4096;
         public static int graphicsMemorySize => 2048;
         public static string graphicsDeviceName => "Adreno (TM) 540";
         public static string graphicsDeviceVendor => "Qualcomm";
         public static string graphicsDeviceVersion => "OpenGL ES 3.2";
         public static bool graphicsMultiThreaded => true;
-        public static int processorCount => Environment.ProcessorCount;
     }
 
     [AttributeUsage(AttributeTargets.Field)] public sealed class SerializeField : Attribute { }
     [AttributeUsage(AttributeTargets.Field)] public sealed class HideInInspector : Attribute { }
-    public class PropertyAttribute : Attribute { }
-    public sealed class HeaderAttribute : PropertyAttribute { public readonly string header; public HeaderAttribute(string header) { this.header = header; } }
-    public sealed class SpaceAttribute : PropertyAttribute { public readonly float height; public SpaceAttribute() { height = 8; } public SpaceAttribute(float height) { this.height = height; } }
-    public sealed class TooltipAttribute : PropertyAttribute { public readonly string tooltip; public TooltipAttribute(string tooltip) { this.tooltip = tooltip; } }
-    public sealed class RangeAttribute : PropertyAttribute { public readonly float min, max; public RangeAttribute(float min, float max) { this.min = min; this.max = max; } }
-    public sealed class TextAreaAttribute : PropertyAttribute { public TextAreaAttribute() { } public TextAreaAttribute(int minLines, int maxLines) { } }
-    public sealed class MultilineAttribute : PropertyAttribute { public MultilineAttribute() { } public MultilineAttribute(int lines) { } }
+    public sealed class HeaderAttribute : Attribute { public HeaderAttribute(string header) { } }
+    public sealed class SpaceAttribute : Attribute { public SpaceAttribute() { } public SpaceAttribute(float height) { } }
+    public sealed class TooltipAttribute : Attribute { public TooltipAttribute(string tooltip) { } }
+    public sealed class RangeAttribute : Attribute { public RangeAttribute(float min, float max) { } }
     [AttributeUsage(AttributeTargets.Class, AllowMultiple = true)]
     public sealed class RequireComponent : Attribute
     {
@@ -113,20 +91,10 @@ namespace UnityEngine
         public RequireComponent(Type requiredComponent, Type requiredComponent2, Type requiredComponent3) : this(requiredComponent, requiredComponent2) { m_Type2 = requiredComponent3; }
     }
     public sealed class DisallowMultipleComponent : Attribute { }
-    public sealed class ExecuteInEditMode : Attribute { }
-    public sealed class ExecuteAlways : Attribute { }
-    public sealed class AddComponentMenu : Attribute { public AddComponentMenu(string menuName) { } public AddComponentMenu(string menuName, int order) { } }
-    [AttributeUsage(AttributeTargets.Method, AllowMultiple = true)]
-    public sealed class ContextMenu : Attribute { public ContextMenu(string itemName) { } }
 }
 
 namespace UnityEngine.SceneManagement
 {
-    // One scene, built by the start program: loading a scene only logs and tells the listeners.
-    public static class SceneManager
-    {
-        public static event Action<string> LoadSceneRequested;
-        public static void LoadScene(string sceneName) { Debug.Log("[LoadScene] " + sceneName); LoadSceneRequested?.Invoke(sceneName); }
-        public static void LoadScene(int sceneBuildIndex) => LoadScene(sceneBuildIndex.ToString());
-    }
+    // One scene, built by the start program; the game only imports this namespace.
+    public static class SceneManager { }
 }

@@ -15,8 +15,6 @@ namespace UnityEngine.SocialPlatforms
 
     public interface IScore { string leaderboardID { get; } long value { get; } string formattedValue { get; } string userID { get; } int rank { get; } }
 
-    public interface IAchievement { string id { get; } double percentCompleted { get; } bool completed { get; } }
-
     public interface ILeaderboard { string id { get; } string title { get; } IScore[] scores { get; } }
 
     public interface ISocialPlatform

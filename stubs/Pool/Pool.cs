@@ -23,14 +23,16 @@ namespace PathologicalGames
         public static Pool Get(GameObject prefab, int initialSize = 0)
         {
             if (!byPrefab.TryGetValue(prefab, out var pool)) byPrefab[prefab] = pool = new Pool { prefab = prefab };
-            while (pool.pooled.Count < initialSize)
-            {
-                var clone = Object.Instantiate(prefab);
-                clone.SetActive(false);
-                owner[clone] = pool;
-                pool.pooled.Add(clone);
-            }
+            while (pool.pooled.Count < initialSize) pool.pooled.Add(NewClone(pool));
             return pool;
+        }
+
+        static GameObject NewClone(Pool pool)
+        {
+            var clone = Object.Instantiate(pool.prefab);
+            clone.SetActive(false);
+            owner[clone] = pool;
+            return clone;
         }
 
         /// <summary>Takes a pooled clone (or a new one), places it under parent like the prefab, and activates it.</summary>
@@ -40,7 +42,7 @@ namespace PathologicalGames
             pool.pooled.RemoveAll(g => g == null);   // the game may destroy pooled clones itself
             GameObject go;
             if (pool.pooled.Count > 0) { go = pool.pooled[pool.pooled.Count - 1]; pool.pooled.RemoveAt(pool.pooled.Count - 1); }
-            else { go = Object.Instantiate(prefab); go.SetActive(false); owner[go] = pool; }
+            else go = NewClone(pool);
             pool.spawned.Add(go);
             var t = go.transform;
             t.SetParent(parent, false);

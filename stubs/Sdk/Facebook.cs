@@ -12,18 +12,17 @@ namespace Facebook.Unity
     public delegate void HideUnityDelegate(bool isUnityShown);
     public delegate void FacebookDelegate<T>(T result) where T : IResult;
 
-    public enum HttpMethod { GET, POST, DELETE }
+    public enum HttpMethod { GET }
 
     public interface IResult
     {
         string Error { get; }
         bool Cancelled { get; }
         string RawResult { get; }
-        IDictionary<string, object> ResultDictionary { get; }
     }
     public interface ILoginResult : IResult { AccessToken AccessToken { get; } }
     public interface IGraphResult : IResult { }
-    public interface IShareResult : IResult { string PostId { get; } }
+    public interface IShareResult : IResult { }
     public interface IAppInviteResult : IResult { }
 
     sealed class Result : ILoginResult, IGraphResult, IShareResult, IAppInviteResult
@@ -33,28 +32,23 @@ namespace Facebook.Unity
         public IDictionary<string, object> ResultDictionary { get; set; } = new Dictionary<string, object>();
         public string RawResult => JsonConvert.SerializeObject(ResultDictionary);
         public AccessToken AccessToken { get; set; }
-        public string PostId { get; set; }
     }
 
     public sealed class AccessToken
     {
         public static AccessToken CurrentAccessToken { get; internal set; }
-        public string TokenString { get; internal set; }
         public string UserId { get; internal set; }
         public IEnumerable<string> Permissions { get; internal set; }
-        public DateTime ExpirationTime { get; internal set; }
     }
 
     public static class FB
     {
         static string email;
-        /// <summary>Every call the game made, e.g. "LogIn a@b.c", "ShareLink https://..." (test hook).</summary>
-        public static readonly List<string> Calls = new List<string>();
         public static bool IsInitialized { get; private set; }
         public static bool IsLoggedIn => AccessToken.CurrentAccessToken != null;
-        static FB() { EngineLoop.OnReset += () => { IsInitialized = false; AccessToken.CurrentAccessToken = null; email = null; Calls.Clear(); }; }
+        static FB() { EngineLoop.OnReset += () => { IsInitialized = false; AccessToken.CurrentAccessToken = null; email = null; }; }
 
-        static void Record(string call) { Calls.Add(call); Console.WriteLine("[Facebook] " + call); }
+        static void Record(string call) => Console.WriteLine("[Facebook] " + call);
         static string UserEmail => StandInSettings.Get("GAME_FACEBOOK_EMAIL");
         // A stable numeric id for an email, as the Graph API would give.
         static string UserIdOf(string mail) => ((uint)mail.ToLowerInvariant().Aggregate(17, (h, c) => h * 31 + c)).ToString();
@@ -81,13 +75,10 @@ namespace Facebook.Unity
             else
             {
                 email = mail;
-                AccessToken.CurrentAccessToken = result.AccessToken = new AccessToken
-                {
-                    TokenString = "token-" + UserIdOf(mail), UserId = UserIdOf(mail),
-                    Permissions = (permissions ?? new string[0]).ToList(), ExpirationTime = DateTime.Now.AddDays(60)
-                };
+                AccessToken.CurrentAccessToken = result.AccessToken =
+                    new AccessToken { UserId = UserIdOf(mail), Permissions = (permissions ?? new string[0]).ToList() };
                 result.ResultDictionary["user_id"] = UserIdOf(mail);
-                result.ResultDictionary["access_token"] = result.AccessToken.TokenString;
+                result.ResultDictionary["access_token"] = "token-" + UserIdOf(mail);
                 Record("LogIn " + mail);
             }
             callback?.Invoke(result);
@@ -122,7 +113,7 @@ namespace Facebook.Unity
         {
             Record("ShareLink " + contentURL + " " + contentTitle);
             Result result = DialogResult("posted");
-            if (!result.Cancelled) result.ResultDictionary["id"] = result.PostId = Guid.NewGuid().ToString("N");
+            if (!result.Cancelled) result.ResultDictionary["id"] = Guid.NewGuid().ToString("N");
             callback?.Invoke(result);
         }
 

@@ -13,21 +13,20 @@ using UnityEngine;
 
 namespace Firebase
 {
-    public enum DependencyStatus { Available, UnavailableDisabled, UnavailableInvalid, UnavilableMissing, UnavailablePermission, UnavailableUpdaterequired, UnavailableUpdating, UnavailableOther }
+    public enum DependencyStatus { Available, UnavailableOther }
 
-    public class FirebaseException : Exception { public FirebaseException(string message) : base(message) { } }
+    public class FirebaseException : Exception { }
 
     /// <summary>A task that is already done; ContinueWith runs the continuation at once, on the caller's thread.</summary>
     public sealed class CompletedTask<T> : Task<T>
     {
         public CompletedTask(T result) : base(() => result) { RunSynchronously(); }
-        public new Task ContinueWith(Action<Task<T>> continuation) => ContinueWith(t => { continuation(t); return true; });
 
         // As with a real task, an exception in the continuation faults the returned task instead of reaching the caller.
-        public new Task<R> ContinueWith<R>(Func<Task<T>, R> continuation)
+        public new Task ContinueWith(Action<Task<T>> continuation)
         {
-            try { return Task.FromResult(continuation(this)); }
-            catch (Exception e) { Debug.LogError("[Firebase] task continuation: " + e); return Task.FromException<R>(e); }
+            try { continuation(this); return Task.FromResult(true); }
+            catch (Exception e) { Debug.LogError("[Firebase] task continuation: " + e); return Task.FromException(e); }
         }
     }
 
@@ -53,18 +52,14 @@ namespace Firebase.Unity.Editor
 
 namespace Firebase.Database
 {
-    public sealed class DatabaseError
-    {
-        public DatabaseError(string message) { Message = message; }
-        public string Message { get; }
-        public override string ToString() => Message;
-    }
+    public sealed class DatabaseError { }
 
+    /// <summary>The local document never fails to load: DatabaseError is always null.</summary>
     public sealed class ValueChangedEventArgs : EventArgs
     {
-        public ValueChangedEventArgs(DataSnapshot snapshot, DatabaseError error) { Snapshot = snapshot; DatabaseError = error; }
+        public ValueChangedEventArgs(DataSnapshot snapshot) { Snapshot = snapshot; }
         public DataSnapshot Snapshot { get; }
-        public DatabaseError DatabaseError { get; }
+        public DatabaseError DatabaseError => null;
     }
 
     public sealed class FirebaseDatabase
@@ -102,12 +97,10 @@ namespace Firebase.Database
             return new DataSnapshot(Key, node);
         }
 
-        public CompletedTask<DataSnapshot> GetValueAsync() => new CompletedTask<DataSnapshot>(Snapshot());
-
         // As with the real database, a new listener is told the current value straight away.
         public event EventHandler<ValueChangedEventArgs> ValueChanged
         {
-            add { value?.Invoke(this, new ValueChangedEventArgs(Snapshot(), null)); }
+            add { value?.Invoke(this, new ValueChangedEventArgs(Snapshot())); }
             remove { }
         }
     }
@@ -118,17 +111,8 @@ namespace Firebase.Database
         internal DataSnapshot(string key, JToken node) { Key = key; this.node = node?.Type == JTokenType.Null ? null : node; }
         public string Key { get; }
         public bool Exists => node != null;
-        public object Value => ToValue(node);
         public long ChildrenCount => Children.Count();
-        public bool HasChildren => ChildrenCount > 0;
         public string GetRawJsonValue() => node?.ToString(Formatting.None);
-        public DataSnapshot Child(string path)
-        {
-            JToken n = node;
-            string key = null;
-            foreach (string k in path.Split(new[] { '/' }, StringSplitOptions.RemoveEmptyEntries)) n = ChildOf(n, key = k);
-            return new DataSnapshot(key, n);
-        }
 
         // Children in the database's key order: integer keys first by value, then the others by ordinal string order.
         public IEnumerable<DataSnapshot> Children
@@ -148,20 +132,6 @@ namespace Firebase.Database
             if (node is JObject obj) return obj[key];
             if (node is JArray array && int.TryParse(key, out int i) && i >= 0 && i < array.Count) return array[i];
             return null;
-        }
-
-        static object ToValue(JToken n)
-        {
-            switch (n)
-            {
-                case null: return null;
-                case JObject o: return o.Properties().ToDictionary(p => p.Name, p => ToValue(p.Value));
-                case JArray a: return a.Select(ToValue).ToList();
-                case JValue v when v.Type == JTokenType.Integer: return Convert.ToInt64(v.Value);
-                case JValue v when v.Type == JTokenType.Float: return Convert.ToDouble(v.Value);
-                case JValue v: return v.Value;
-                default: return n.ToString();
-            }
         }
     }
 }
@@ -190,16 +160,11 @@ namespace Firebase.Analytics
         public static readonly List<LoggedEvent> Logged = new List<LoggedEvent>();
         /// <summary>The user properties last set (test hook).</summary>
         public static readonly Dictionary<string, string> UserProperties = new Dictionary<string, string>();
-        public static string UserId { get; private set; }
         public static bool CollectionEnabled { get; private set; } = true;
         // State lasts until EngineLoop.Reset(), as until the app's next start.
-        static FirebaseAnalytics() { EngineLoop.OnReset += () => { Logged.Clear(); UserProperties.Clear(); UserId = null; CollectionEnabled = true; }; }
+        static FirebaseAnalytics() { EngineLoop.OnReset += () => { Logged.Clear(); UserProperties.Clear(); CollectionEnabled = true; }; }
 
         public static void LogEvent(string name) => LogEvent(name, new Parameter[0]);
-        public static void LogEvent(string name, string parameterName, string parameterValue) => LogEvent(name, new Parameter(parameterName, parameterValue));
-        public static void LogEvent(string name, string parameterName, long parameterValue) => LogEvent(name, new Parameter(parameterName, parameterValue));
-        public static void LogEvent(string name, string parameterName, int parameterValue) => LogEvent(name, new Parameter(parameterName, parameterValue));
-        public static void LogEvent(string name, string parameterName, double parameterValue) => LogEvent(name, new Parameter(parameterName, parameterValue));
         public static void LogEvent(string name, params Parameter[] parameters)
         {
             var e = new LoggedEvent { Name = name };
@@ -214,7 +179,6 @@ namespace Firebase.Analytics
             Console.WriteLine("[Analytics] user " + name + "=" + property);
         }
 
-        public static void SetUserId(string userId) { UserId = userId; }
         public static void SetAnalyticsCollectionEnabled(bool enabled) { CollectionEnabled = enabled; }
     }
 }

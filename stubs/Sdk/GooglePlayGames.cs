@@ -13,16 +13,12 @@ using UnityEngine.SocialPlatforms;
 
 namespace GooglePlayGames.BasicApi
 {
-    public enum Gravity { TOP, BOTTOM, LEFT, RIGHT, CENTER_HORIZONTAL }
-    public enum DataSource { ReadCacheOrNetwork, ReadNetworkOnly }
-    public enum UIStatus { Valid = 1, InternalError = -2, NotAuthorized = -3, VersionUpdateRequired = -4, Timeout = -5, UserClosedUI = -6, UiBusy = -12, LeftRoom = -18 }
-    public enum CommonStatusCodes { Success = 0, SignInRequired = 4, NetworkError = 7, InternalError = 8, Timeout = 15, Canceled = 16 }
+    public enum Gravity { TOP }
+    public enum DataSource { ReadCacheOrNetwork }
+    public enum UIStatus { Valid = 1, NotAuthorized = -3 }
+    public enum CommonStatusCodes { Success = 0, SignInRequired = 4 }
 
-    public sealed class PlayerStats
-    {
-        public int NumberOfPurchases, NumberOfSessions;
-        public float AvgSessonLength, SpendPercentile;
-    }
+    public sealed class PlayerStats { }
 
     public sealed class Achievement
     {
@@ -33,7 +29,6 @@ namespace GooglePlayGames.BasicApi
 
     public sealed class PlayGamesClientConfiguration
     {
-        public static readonly PlayGamesClientConfiguration DefaultConfiguration = new Builder().Build();
         public bool EnableSavedGames { get; private set; }
 
         public sealed class Builder
@@ -47,8 +42,8 @@ namespace GooglePlayGames.BasicApi
 
 namespace GooglePlayGames.BasicApi.SavedGame
 {
-    public enum SavedGameRequestStatus { Success = 1, TimeoutError = -1, InternalError = -2, AuthenticationError = -3, BadInputError = -4 }
-    public enum ConflictResolutionStrategy { UseLongestPlaytime, UseOriginal, UseUnmerged, UseManual, UseLastKnownGood, UseMostRecentlySaved }
+    public enum SavedGameRequestStatus { Success = 1, InternalError = -2, AuthenticationError = -3, BadInputError = -4 }
+    public enum ConflictResolutionStrategy { UseLastKnownGood }
 
     public interface ISavedGameMetadata
     {
@@ -169,17 +164,16 @@ namespace GooglePlayGames
         public static readonly List<KeyValuePair<string, long>> Scores = new List<KeyValuePair<string, long>>();
         /// <summary>Achievements touched, by id (test hook).</summary>
         public static readonly Dictionary<string, Achievement> Achievements = new Dictionary<string, Achievement>();
-        public static bool DebugLogEnabled { get; set; }
         public static PlayGamesPlatform Instance => instance ?? (instance = new PlayGamesPlatform());
         static PlayGamesPlatform()
         {
             EngineLoop.OnReset += () =>
             {
                 if (Social.Active == instance) Social.Active = null;
-                instance = null; Scores.Clear(); Achievements.Clear(); DebugLogEnabled = false;
+                instance = null; Scores.Clear(); Achievements.Clear();
             };
         }
-        public PlayGamesClientConfiguration Configuration { get; private set; } = PlayGamesClientConfiguration.DefaultConfiguration;
+        public PlayGamesClientConfiguration Configuration { get; private set; }
         readonly PlayGamesLocalUser user = new PlayGamesLocalUser();
         readonly SavedGameClient savedGames = new SavedGameClient();
 

@@ -24,8 +24,6 @@ public sealed class IronSourcePlacement
     readonly string name;
     public IronSourcePlacement(string name) { this.name = name; }
     public string getPlacementName() => name;
-    public string getRewardName() => "Virtual Item";
-    public int getRewardAmount() => 1;
 }
 
 public sealed class IronSourceConfig
@@ -100,29 +98,21 @@ public sealed class IronSource
     {
         bool ready = isInterstitialReady();
         interstitialLoaded = false;
-        if (ready) Record(IronSourceAdUnits.INTERSTITIAL, placementName);
-        Later(() =>
-        {
-            if (ready) IronSourceEvents.InterstitialShown();
-            else IronSourceEvents.InterstitialShowFailed(new IronSourceError(509, "No ads to show"));
-        });
+        Show(IronSourceAdUnits.INTERSTITIAL, placementName, ready, IronSourceEvents.InterstitialShown, IronSourceEvents.InterstitialShowFailed);
     }
 
-    public void showRewardedVideo(string placementName)
-    {
-        bool ready = isRewardedVideoAvailable();
-        if (ready) Record(IronSourceAdUnits.REWARDED_VIDEO, placementName);
-        Later(() =>
-        {
-            if (ready) IronSourceEvents.VideoShown(new IronSourcePlacement(placementName));
-            else IronSourceEvents.VideoShowFailed(new IronSourceError(509, "No ads to show"));
-        });
-    }
+    public void showRewardedVideo(string placementName) => Show(IronSourceAdUnits.REWARDED_VIDEO, placementName, isRewardedVideoAvailable(),
+        () => IronSourceEvents.VideoShown(new IronSourcePlacement(placementName)), IronSourceEvents.VideoShowFailed);
 
-    static void Record(string unit, string placement)
+    // A ready ad is recorded now; its events (shown, or failed) come on the next frame.
+    static void Show(string unit, string placement, bool ready, Action shown, Action<IronSourceError> failed)
     {
-        Shown.Add(unit + " " + placement);
-        Console.WriteLine("[IronSource] show " + unit + " " + placement);
+        if (ready)
+        {
+            Shown.Add(unit + " " + placement);
+            Console.WriteLine("[IronSource] show " + unit + " " + placement);
+        }
+        Later(() => { if (ready) shown(); else failed(new IronSourceError(509, "No ads to show")); });
     }
 
     static void Later(Action callback)

@@ -15,43 +15,40 @@ namespace DG.Tweening
 
         public static int DOKill(this Component target, bool complete = false) => DOTween.Kill(target, complete);
 
-        public static Tweener DOScale(this Transform t, float endValue, float duration) => t.DOScale(new Vector3(endValue, endValue, endValue), duration);
-        public static Tweener DOScale(this Transform t, Vector3 endValue, float duration)
+        public static Tween DOScale(this Transform t, float endValue, float duration) => t.DOScale(new Vector3(endValue, endValue, endValue), duration);
+        public static Tween DOScale(this Transform t, Vector3 endValue, float duration)
             => DOTween.To(t, () => t.localScale, v => t.localScale = v, endValue, duration, V3);
 
-        public static Tweener DOMove(this Transform t, Vector3 endValue, float duration, bool snapping = false)
-            => DOTween.To(t, () => t.position, v => t.position = snapping ? new Vector3((float)Math.Round(v.x), (float)Math.Round(v.y), (float)Math.Round(v.z)) : v,
-                endValue, duration, V3);
+        /// <summary>The game never asks for snapping.</summary>
+        public static Tween DOMove(this Transform t, Vector3 endValue, float duration, bool snapping = false)
+            => DOTween.To(t, () => t.position, v => t.position = v, endValue, duration, V3);
 
-        public static Tweener DOAnchorPos(this RectTransform t, Vector2 endValue, float duration)
+        public static Tween DOAnchorPos(this RectTransform t, Vector2 endValue, float duration)
             => DOTween.To(t, () => t.anchoredPosition, v => t.anchoredPosition = v, endValue, duration, V2);
 
-        public static Tweener DOAnchorPosY(this RectTransform t, float endValue, float duration)
+        public static Tween DOAnchorPosY(this RectTransform t, float endValue, float duration)
             => DOTween.To(t, () => t.anchoredPosition.y, y => t.anchoredPosition = new Vector2(t.anchoredPosition.x, y), endValue, duration, DOTween.Lerp);
 
-        public static Tweener DOFade(this Image g, float endValue, float duration)
+        public static Tween DOFade(this Graphic g, float endValue, float duration)
             => DOTween.To(g, () => g.color.a, a => g.color = Alpha(g.color, a), endValue, duration, DOTween.Lerp);
 
-        public static Tweener DOFade(this Text g, float endValue, float duration)
-            => DOTween.To(g, () => g.color.a, a => g.color = Alpha(g.color, a), endValue, duration, DOTween.Lerp);
-
-        public static Tweener DOFade(this SpriteRenderer r, float endValue, float duration)
+        public static Tween DOFade(this SpriteRenderer r, float endValue, float duration)
             => DOTween.To(r, () => r.color.a, a => r.color = Alpha(r.color, a), endValue, duration, DOTween.Lerp);
 
-        public static Tweener DOColor(this Material m, Color endValue, float duration)
+        public static Tween DOColor(this Material m, Color endValue, float duration)
             => DOTween.To(m, () => m.color, c => m.color = c, endValue, duration, C);
 
-        public static Tweener DOShakePosition(this Transform t, float duration, float strength = 1f, int vibrato = 10, float randomness = 90f, bool fadeOut = true)
-            => Shake(t, () => t.localPosition, v => t.localPosition = v, duration, strength, vibrato, randomness, fadeOut);
+        public static Tween DOShakePosition(this Transform t, float duration, float strength = 1f, int vibrato = 10, float randomness = 90f)
+            => Shake(t, () => t.localPosition, v => t.localPosition = v, duration, strength, vibrato, randomness);
 
-        public static Tweener DOShakeScale(this Transform t, float duration, float strength = 1f, int vibrato = 10, float randomness = 90f, bool fadeOut = true)
-            => Shake(t, () => t.localScale, v => t.localScale = v, duration, strength, vibrato, randomness, fadeOut);
+        public static Tween DOShakeScale(this Transform t, float duration, float strength = 1f, int vibrato = 10, float randomness = 90f)
+            => Shake(t, () => t.localScale, v => t.localScale = v, duration, strength, vibrato, randomness);
 
         /// <summary>Offsets the value in the XY plane by strength, turning about half way round (give or take randomness
-        /// degrees) vibrato times a second, shrinking to nothing if fadeOut; it ends back on the start value.</summary>
-        static Tweener Shake(Transform t, Func<Vector3> get, Action<Vector3> set, float duration, float strength, int vibrato, float randomness, bool fadeOut)
+        /// degrees) vibrato times a second, shrinking to nothing; it ends back on the start value.</summary>
+        static Tween Shake(Transform t, Func<Vector3> get, Action<Vector3> set, float duration, float strength, int vibrato, float randomness)
         {
-            var tw = new Tweener { target = t, duration = duration, ease = Ease.Linear };
+            var tw = new Tween { target = t, duration = duration, ease = Ease.Linear };
             Vector3 start = default;
             int segment = -1;
             double angle = shakeRandom.NextDouble() * 2 * Math.PI;
@@ -62,7 +59,7 @@ namespace DG.Tweening
                 if (p >= 1f) { set(start); return; }
                 int s = (int)(p * segments);
                 if (s != segment) { segment = s; angle += Math.PI + (shakeRandom.NextDouble() * 2 - 1) * randomness * Math.PI / 180; }
-                float amp = strength * (fadeOut ? 1f - p : 1f);
+                float amp = strength * (1f - p);
                 set(start + new Vector3((float)Math.Cos(angle) * amp, (float)Math.Sin(angle) * amp, 0f));
             };
             return DOTween.Add(tw);

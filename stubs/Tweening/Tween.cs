@@ -8,7 +8,7 @@ namespace DG.Tweening
     public delegate void TweenCallback();
     public delegate void TweenCallback<in T>(T value);
 
-    public enum Ease { Unset, Linear, InSine, OutSine, InOutSine, InQuad, OutQuad, InOutQuad, InCubic, OutCubic, InOutCubic, InBack, OutBack, OutBounce }
+    public enum Ease { Linear, OutQuad, InCubic, OutCubic }
 
     /// <summary>A running tween: waits its delay, captures start values, then applies eased progress each frame until done.
     /// A duration of 0 finishes on the first frame, so tweens with no value (DelayedCall) are timers.</summary>
@@ -63,8 +63,6 @@ namespace DG.Tweening
         }
     }
 
-    public class Tweener : Tween { }
-
     public static class DOTween
     {
         static readonly List<Tween> live = new List<Tween>();
@@ -80,7 +78,7 @@ namespace DG.Tweening
             return n;
         }
 
-        public static void KillAll()
+        static void KillAll()
         {
             foreach (var t in live) t.dead = true;
             live.Clear();
@@ -110,9 +108,9 @@ namespace DG.Tweening
             catch (Exception e) { Debug.LogError("Tween callback failed: " + e); }
         }
 
-        internal static Tweener To<T>(object target, Func<T> get, Action<T> set, T end, float duration, Func<T, T, float, T> lerp)
+        internal static Tween To<T>(object target, Func<T> get, Action<T> set, T end, float duration, Func<T, T, float, T> lerp)
         {
-            var t = new Tweener { target = target, duration = duration };
+            var t = new Tween { target = target, duration = duration };
             T start = default;
             t.startup = () => start = get();
             t.apply = p => set(lerp(start, end, p));
@@ -121,28 +119,14 @@ namespace DG.Tweening
 
         internal static float Lerp(float a, float b, float t) => a + (b - a) * t;
 
-        /// <summary>Easing curves on progress 0..1 (the usual polynomial, sine, back and bounce forms).</summary>
+        /// <summary>Easing curves on progress 0..1.</summary>
         internal static float Evaluate(Ease e, float t)
         {
-            const float c1 = 1.70158f, c3 = c1 + 1f;
             switch (e)
             {
                 case Ease.Linear: return t;
-                case Ease.InSine: return 1f - (float)Math.Cos(t * Math.PI / 2);
-                case Ease.OutSine: return (float)Math.Sin(t * Math.PI / 2);
-                case Ease.InOutSine: return -((float)Math.Cos(Math.PI * t) - 1f) / 2f;
-                case Ease.InQuad: return t * t;
-                case Ease.InOutQuad: return t < 0.5f ? 2f * t * t : 1f - (-2f * t + 2f) * (-2f * t + 2f) / 2f;
                 case Ease.InCubic: return t * t * t;
                 case Ease.OutCubic: { float u = 1f - t; return 1f - u * u * u; }
-                case Ease.InOutCubic: { float u = -2f * t + 2f; return t < 0.5f ? 4f * t * t * t : 1f - u * u * u / 2f; }
-                case Ease.InBack: return c3 * t * t * t - c1 * t * t;
-                case Ease.OutBack: { float u = t - 1f; return 1f + c3 * u * u * u + c1 * u * u; }
-                case Ease.OutBounce:
-                    if (t < 1f / 2.75f) return 7.5625f * t * t;
-                    if (t < 2f / 2.75f) { t -= 1.5f / 2.75f; return 7.5625f * t * t + 0.75f; }
-                    if (t < 2.5f / 2.75f) { t -= 2.25f / 2.75f; return 7.5625f * t * t + 0.9375f; }
-                    t -= 2.625f / 2.75f; return 7.5625f * t * t + 0.984375f;
                 default: return t * (2f - t);   // OutQuad, the default
             }
         }
@@ -150,13 +134,13 @@ namespace DG.Tweening
 
     public static class DOVirtual
     {
-        /// <summary>Calls back after delay seconds, by default in unscaled time (runs while the game is paused).</summary>
-        public static Tween DelayedCall(float delay, TweenCallback callback, bool ignoreTimeScale = true)
-            => DOTween.Add(new Tween { delay = delay, onComplete = callback, unscaled = ignoreTimeScale, ease = Ease.Linear });
+        /// <summary>Calls back after delay seconds in unscaled time (runs while the game is paused).</summary>
+        public static Tween DelayedCall(float delay, TweenCallback callback)
+            => DOTween.Add(new Tween { delay = delay, onComplete = callback, unscaled = true, ease = Ease.Linear });
 
-        public static Tweener Float(float from, float to, float duration, TweenCallback<float> onVirtualUpdate)
+        public static Tween Float(float from, float to, float duration, TweenCallback<float> onVirtualUpdate)
         {
-            var t = new Tweener { duration = duration };
+            var t = new Tween { duration = duration };
             t.apply = p => onVirtualUpdate(DOTween.Lerp(from, to, p));
             return DOTween.Add(t);
         }

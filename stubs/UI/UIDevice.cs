@@ -18,40 +18,20 @@ namespace UnityEngine.UI
         public static bool Click(string name)
         {
             var b = Find<Button>(name);
-            if (b != null) return b.Click();
-            var t = Find<Toggle>(name);
-            return t != null && t.Click();
+            return b != null ? Act(b, x => x.onClick.Invoke()) : SetToggle(name, null);
         }
 
         /// <summary>on null flips the toggle, as a tap does.</summary>
-        public static bool SetToggle(string name, bool? on)
-        {
-            var t = Find<Toggle>(name);
-            if (t == null || !t.IsReachable()) return false;
-            t.isOn = on ?? !t.isOn;
-            return true;
-        }
+        public static bool SetToggle(string name, bool? on) => Act(Find<Toggle>(name), t => t.isOn = on ?? !t.isOn);
 
-        public static bool Slide(string name, float value)
-        {
-            var s = Find<Slider>(name);
-            if (s == null || !s.IsReachable()) return false;
-            s.value = value;
-            return true;
-        }
+        public static bool Slide(string name, float value) => Act(Find<Slider>(name), s => s.value = value);
 
-        public static bool Type(string name, string text)
-        {
-            var f = Find<InputField>(name);
-            return f != null && f.Type(text);
-        }
+        public static bool Type(string name, string text) => Act(Find<InputField>(name), f => f.text = text);
 
-        /// <summary>Scrolls the named UIVerticalScroller to an element; true when it exists and is active.</summary>
-        public static bool Scroll(string name, int index)
+        static bool Act<T>(T control, Action<T> act) where T : Selectable
         {
-            var s = Find<UIVerticalScroller>(name);
-            if (s == null || !s.isActiveAndEnabled) return false;
-            s.ScrollTo(index);
+            if (control == null || !control.IsReachable()) return false;
+            act(control);
             return true;
         }
 
@@ -63,41 +43,30 @@ namespace UnityEngine.UI
         {
             var sb = new StringBuilder();
             var seen = new Dictionary<string, int>();
-            var all = Walk().ToList();
-            var total = all.SelectMany(e => Kinds(e.go)).GroupBy(k => k).ToDictionary(g => g.Key, g => g.Count());
-            foreach (var (go, visible) in all)
-                foreach (var kind in Kinds(go))
-                {
-                    seen.TryGetValue(kind, out int n);
-                    seen[kind] = n + 1;
-                    if (!visible) continue;
-                    string label = total[kind] > 1 ? go.name + "#" + n : go.name;
-                    string line = Line(go, kind[0], label);
-                    if (line != null) sb.Append(line).Append('\n');
-                }
+            var all = Walk().SelectMany(e => Controls(e.go).Select(c => (c, e.visible))).ToList();
+            var total = all.GroupBy(e => Key(e.c)).ToDictionary(g => g.Key, g => g.Count());
+            foreach (var (c, visible) in all)
+            {
+                string key = Key(c);
+                seen.TryGetValue(key, out int n);
+                seen[key] = n + 1;
+                string line = visible ? Line(c, total[key] > 1 ? c.gameObject.name + "#" + n : c.gameObject.name) : null;
+                if (line != null) sb.Append(line).Append('\n');
+            }
             return sb.ToString();
         }
 
-        static string Line(GameObject go, char kind, string label)
+        static string Line(Behaviour c, string label)
         {
-            switch (kind)
+            switch (c)
             {
-                case 'T':
-                    var text = go.GetComponent<Text>();
-                    return text.text.Length == 0 || text.color.a <= 0f ? null : "Text  " + label + ": " + Quote(text.text);
-                case 'B': return "Button " + label + Off(go.GetComponent<Button>());
-                case 'G':
-                    var t = go.GetComponent<Toggle>();
-                    return "Toggle " + label + (t.isOn ? " on" : " off") + Off(t);
-                case 'S':
-                    var s = go.GetComponent<Slider>();
-                    return "Slider " + label + " " + s.value.ToString("0.###", CultureInfo.InvariantCulture) + Off(s);
-                case 'I':
-                    var f = go.GetComponent<InputField>();
-                    return "Input " + label + " " + Quote(f.text) + Off(f);
-                default:
-                    var l = go.GetComponent<UIVerticalScroller>();
-                    return "List " + label + " " + l.currentIndex + "/" + l.Count + (l.isChanging ? " moving" : "");
+                case Text text: return text.text.Length == 0 || text.color.a <= 0f ? null : "Text  " + label + ": " + Quote(text.text);
+                case Button b: return "Button " + label + Off(b);
+                case Toggle t: return "Toggle " + label + (t.isOn ? " on" : " off") + Off(t);
+                case Slider s: return "Slider " + label + " " + s.value.ToString("0.###", CultureInfo.InvariantCulture) + Off(s);
+                case InputField f: return "Input " + label + " " + Quote(f.text) + Off(f);
+                case UIVerticalScroller l: return "List " + label + " " + l.currentIndex + "/" + l.Count + (l.isChanging ? " moving" : "");
+                default: return null;
             }
         }
 
@@ -105,16 +74,11 @@ namespace UnityEngine.UI
 
         static string Quote(string s) => "\"" + s.Replace("\\", "\\\\").Replace("\"", "\\\"").Replace("\n", "\\n") + "\"";
 
-        // Kind keys "<letter>:<name>" of the enabled controls on an object, for numbering same-named ones.
-        static IEnumerable<string> Kinds(GameObject go)
-        {
-            if (On(go.GetComponent<Text>())) yield return "T:" + go.name;
-            if (On(go.GetComponent<Button>())) yield return "B:" + go.name;
-            if (On(go.GetComponent<Toggle>())) yield return "G:" + go.name;
-            if (On(go.GetComponent<Slider>())) yield return "S:" + go.name;
-            if (On(go.GetComponent<InputField>())) yield return "I:" + go.name;
-            if (On(go.GetComponent<UIVerticalScroller>())) yield return "L:" + go.name;
-        }
+        // The enabled controls on an object, in the order Screen lists them; same-named ones of a type are numbered.
+        static IEnumerable<Behaviour> Controls(GameObject go) => new Behaviour[] { go.GetComponent<Text>(), go.GetComponent<Button>(),
+            go.GetComponent<Toggle>(), go.GetComponent<Slider>(), go.GetComponent<InputField>(), go.GetComponent<UIVerticalScroller>() }.Where(On);
+
+        static string Key(Behaviour c) => c.GetType().Name + ":" + c.gameObject.name;
 
         static bool On(Behaviour b) => b != null && b.enabled;
 
@@ -122,12 +86,11 @@ namespace UnityEngine.UI
         {
             int nth = 0, hash = name.LastIndexOf('#');
             if (hash > 0 && int.TryParse(name.Substring(hash + 1), out nth)) name = name.Substring(0, hash);
-            else nth = 0;
             int last = name.LastIndexOf('/');
             string leaf = last >= 0 ? name.Substring(last + 1) : name;
             foreach (var (go, _) in Walk())
             {
-                if (go.name != leaf || (last >= 0 && !Path(go).EndsWith("/" + name) && Path(go) != name)) continue;
+                if (go.name != leaf || (last >= 0 && !("/" + Path(go)).EndsWith("/" + name))) continue;
                 var c = go.GetComponent<T>();
                 if (On(c) && nth-- == 0) return c;
             }

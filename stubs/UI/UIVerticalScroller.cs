@@ -37,7 +37,7 @@ namespace UnityEngine.UI.Extensions
             return go;
         }
 
-        public T GetUIView<T>(GameObject view) => view == null ? default : view.transform is T t ? t : view.GetComponent<T>();
+        public T GetUIView<T>(GameObject view) => view == null ? default : view.GetComponent<T>();
 
         public T GetCurrentView<T>() =>
             m_Current >= 0 && m_Current < elements.Count && elements[m_Current] != null ? GetUIView<T>(elements[m_Current]) : default;
@@ -50,15 +50,12 @@ namespace UnityEngine.UI.Extensions
             child.transform.localPosition = new Vector3(0f, -(elements.Count - 1) * elementSize, 0f);
         }
 
+        /// <summary>Destroys every element (the game always asks for destroy).</summary>
         public void RemoveAllChildren(bool destroy)
         {
             StopMove();
             foreach (var go in elements)
-                if (go != null)
-                {
-                    if (destroy) Destroy(go);
-                    else go.transform.SetParent(null, false);
-                }
+                if (go != null) Destroy(go);
             elements.Clear();
             m_Current = 0;
             Place(0f);

@@ -25,16 +25,16 @@ public class BootTests
         Assert.DoesNotContain("[Exception]", Play.Log);
     }
 
-    static string Database(bool withSixth) =>
+    static string Database() =>
         "{\"config\": {\"lifeMax\": 15, \"pointStar\": [40, 70]}, \"contents\": {" +
         string.Join(",", Bundled.Select((name, i) => "\"" + i + "\": {\"index\": " + i + ", \"id\": \"" + new[] { "TheDubstepsfull_Yogame", "Renegade_Yogame", "EDM_Atracto_Yogame", "Club_Yogame", "DubstepTrap_Yogame" }[i] + "\", \"name\": \"" + name + "\", \"isPublished\": true}")) +
-        (withSixth ? ", \"5\": {\"index\": 5, \"id\": \"Sixth\", \"name\": \"Sixth Track\", \"urlAudio\": \"http://127.0.0.1:9/a.mp3\", \"urlMidi\": \"http://127.0.0.1:9/a.mid\", \"isPublished\": true, \"updateTime\": \"2020-01-01\"}" : "") +
+        ", \"5\": {\"index\": 5, \"id\": \"Sixth\", \"name\": \"Sixth Track\", \"urlAudio\": \"http://127.0.0.1:9/a.mp3\", \"urlMidi\": \"http://127.0.0.1:9/a.mid\", \"isPublished\": true, \"updateTime\": \"2020-01-01\"}" +
         "}}";
 
     [Fact]
     public void DatabaseTracksAreMergedBetweenOneStartPadAndOneEndPad()
     {
-        Play.Boot(Database(withSixth: true));
+        Play.Boot(Database());
         var screen = Play.Screen();
         Assert.Equal(new[] { "" }.Concat(Bundled).Concat(new[] { "Sixth Track" }), Titles(screen));
         Assert.Contains("List Stages 1/8", screen);

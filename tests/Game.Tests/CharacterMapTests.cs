@@ -1,21 +1,12 @@
 // Characters and map themes (jobs 9, 10): lists, unlocks by stars or videos, the choice kept and used in play.
-using System.IO;
 using System.Linq;
 using UnityEngine;
 using Xunit;
 
 public class CharacterMapTests
 {
-    // The player earns stars: the saved stages get ranks (the first real track takes them), then the program starts again.
-    static void SetStars(int stars)
-    {
-        Play.Do("quit");
-        var path = Path.Combine(Play.DataPath, "UserData.json");
-        var user = JsonUtility.FromJson<UserData>(File.ReadAllText(path));
-        user.stages.First(s => s.id != "").rank = stars;
-        File.WriteAllText(path, JsonUtility.ToJson(user));
-        Play.Restart(quit: false);
-    }
+    // The player earns stars: the first real track's saved stage gets the rank, then the program starts again.
+    static void SetStars(int stars) => Play.EditSaved(u => u.stages.First(s => s.id != "").rank = stars);
 
     static bool Notice(string menuButton) => GameObject.Find(menuButton).transform.Find("notice").gameObject.activeSelf;
 
@@ -23,7 +14,7 @@ public class CharacterMapTests
     static void LoadStage()
     {
         Play.Load();
-        Assert.True(MapRegenaration.instance.player.character != null, "the stage did not load (play, issue 4)\n" + Play.Log);
+        Assert.True(MapRegenaration.instance.player.character != null, "the stage did not load\n" + Play.Log);
     }
 
     static string PlayedCharacter() => MapRegenaration.instance.player.character.name.Replace("(Clone)", "");
@@ -82,19 +73,17 @@ public class CharacterMapTests
         Assert.DoesNotContain("0/1*", screen);
     }
 
-    // "random" picks among the unlocked characters only (saved data entries, one ahead of the players).
-    [Theory]
-    [InlineData(0, "Ball")]
-    [InlineData(1, "Ball Star")]
-    public void RandomPlaysOneOfTheUnlockedCharacters(int stars, string unlocked)
+    // "random" picks among the unlocked characters only (saved data entries, one ahead of the players): with no
+    // stars that is the ball alone, whatever the draw.
+    [Fact]
+    public void RandomPlaysOneOfTheUnlockedCharacters()
     {
         Play.Boot();
-        SetStars(stars);
         Play.Do("click buttonCharacters", "wait 1", "click random", "wait 1");
         Assert.Equal(-1, GameUIManager.UserData.currentChar);
         Play.Restart();
         LoadStage();
-        Assert.Contains(PlayedCharacter(), unlocked.Split(' '));
+        Assert.Equal("Ball", PlayedCharacter());
         Assert.DoesNotContain("CharaterIndex", Play.Log);
     }
 

@@ -4,9 +4,6 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
-using System.Net;
-using System.Net.Sockets;
-using System.Threading;
 using UnityEngine;
 using Xunit;
 
@@ -73,7 +70,7 @@ public class EditorTests
     [Fact]
     public void PreviewMakesTheEditedTrackCurrentAndPlayingLoadsItsFiles()
     {
-        var midi = Midi(40);
+        var midi = Play.Midi(40);
         var wav = Wav(seconds: 25);
         using (var server = new Server(new Dictionary<string, byte[]> { { "/song.mid", midi }, { "/song.wav", wav } }))
         {
@@ -100,16 +97,6 @@ public class EditorTests
         }
     }
 
-    /// <summary>A format 0 MIDI file: a tempo of 120 bpm, then `notes` quarter notes of middle C.</summary>
-    static byte[] Midi(int notes)
-    {
-        var t = new List<byte> { 0, 0xFF, 0x51, 3, 0x07, 0xA1, 0x20 };
-        for (int i = 0; i < notes; i++) t.AddRange(new byte[] { 0x83, 0x60, 0x90, 60, 100, 0x83, 0x60, 0x80, 60, 0 }); // delta 480 ticks
-        t.AddRange(new byte[] { 0, 0xFF, 0x2F, 0 });
-        var head = new byte[] { (byte)'M', (byte)'T', (byte)'h', (byte)'d', 0, 0, 0, 6, 0, 0, 0, 1, 0x01, 0xE0, (byte)'M', (byte)'T', (byte)'r', (byte)'k' };
-        return head.Concat(BitConverter.GetBytes(t.Count).Reverse()).Concat(t).ToArray();
-    }
-
     /// <summary>Silent 8-bit mono WAV at 1000 Hz, as the bundled placeholders.</summary>
     static byte[] Wav(int seconds)
     {
@@ -120,39 +107,5 @@ public class EditorTests
         w.Write(16); w.Write((short)1); w.Write((short)1); w.Write(1000); w.Write(1000); w.Write((short)1); w.Write((short)8);
         w.Write("data".ToCharArray()); w.Write(n); w.Write(Enumerable.Repeat((byte)0x80, n).ToArray());
         return m.ToArray();
-    }
-
-    /// <summary>A loopback HTTP server for the given paths; counts the requests it answers.</summary>
-    sealed class Server : IDisposable
-    {
-        readonly HttpListener listener = new HttpListener();
-        public readonly string Url;
-        public int Requests;
-
-        public Server(Dictionary<string, byte[]> files)
-        {
-            var probe = new TcpListener(IPAddress.Loopback, 0);
-            probe.Start();
-            Url = "http://127.0.0.1:" + ((IPEndPoint)probe.LocalEndpoint).Port + "/";
-            probe.Stop();
-            listener.Prefixes.Add(Url);
-            listener.Start();
-            new Thread(() =>
-            {
-                while (listener.IsListening)
-                    try
-                    {
-                        var c = listener.GetContext();
-                        Interlocked.Increment(ref Requests);
-                        files.TryGetValue(c.Request.Url.AbsolutePath, out var bytes);
-                        c.Response.StatusCode = bytes != null ? 200 : 404;
-                        if (bytes != null) c.Response.OutputStream.Write(bytes, 0, bytes.Length);
-                        c.Response.Close();
-                    }
-                    catch (Exception) { }
-            }) { IsBackground = true }.Start();
-        }
-
-        public void Dispose() => listener.Close();
     }
 }

@@ -1,4 +1,4 @@
-// Issue 13: rate, feedback, share; reset; debug switches; beat pulses; cross-promotion relay; picker; rank and toast; eggs.
+// Jobs 16-18: rate, feedback, share; reset; debug switches; beat pulses; cross-promotion relay; picker; eggs.
 using System;
 using System.IO;
 using System.Linq;
@@ -8,17 +8,8 @@ using Xunit;
 
 public class ExtrasTests
 {
-    // What was printed on the console (where Application.OpenURL prints).
-    static string Console(params string[] commands) => Capture(() => Play.Do(commands));
-
-    static string Capture(Action action)
-    {
-        var old = System.Console.Out;
-        var w = new StringWriter();
-        System.Console.SetOut(w);
-        try { action(); } finally { System.Console.SetOut(old); }
-        return w.ToString();
-    }
+    // What the commands printed on the console (where Application.OpenURL prints).
+    static string Printed(params string[] commands) => Play.Printed(() => Play.Do(commands));
 
     // Unlocked tiles on the list now (they show their perfect percentage).
     static int Unlocked() => System.Text.RegularExpressions.Regex.Matches(Play.Screen(), "% Perfect").Count;
@@ -33,7 +24,7 @@ public class ExtrasTests
     public void RateBoxOpensTheStoreOnAHighAnswerAndSavesIt(string answer, bool rated)
     {
         Play.Boot();
-        var printed = Console("click buttonRate", "wait 1", "click " + answer, "wait 1");
+        var printed = Printed("click buttonRate", "wait 1", "click " + answer, "wait 1");
         Assert.Equal(rated, printed.Contains(Store));
         Assert.Equal(rated ? "High" : "Low", FirebaseAnalytics.Logged.Last(e => e.Name == "rate").Parameters["choice"]);
         if (!rated) Assert.Contains("Text  message: \"Thank you!\"", Play.Screen());
@@ -48,7 +39,7 @@ public class ExtrasTests
     {
         Play.Boot();
         foreach (var s in GameUIManager.UserData.stages.Where(s => !string.IsNullOrEmpty(s.id)).Take(ranked)) s.rank = 2;
-        var printed = Console("click StageTile(Clone)#0", "wait 1", "click StageTile(Clone)#0", "wait 1"); // centre it, then tap it
+        var printed = Printed("click StageTile(Clone)#0", "wait 1", "click StageTile(Clone)#0", "wait 1"); // centre it, then tap it
         Assert.Equal(opens, printed.Contains(Store));
         Assert.Equal(!opens, Play.Screen().Contains("Text  message: \"Thank you!\""));
     }
@@ -57,7 +48,7 @@ public class ExtrasTests
     public void FeedbackOpensTheMailWithAnEscapedBody()
     {
         Play.Boot();
-        var printed = Console("click buttonAbout", "wait 1", "click buttonFeedback", "wait 1");
+        var printed = Printed("click buttonAbout", "wait 1", "click buttonFeedback", "wait 1");
         Assert.Contains("[OpenURL] mailto:feedback@studio.example?subject=Feedback%20from%20RhythmGame&body=Please%20enter%20your%20message%20here%0A", printed);
         Assert.Contains("Device%20Model%3A%20StandIn%20Phone", printed);
     }
@@ -73,7 +64,6 @@ public class ExtrasTests
         var share = Assert.Single(AndroidJavaObject.Log, l => l.StartsWith("[Share] chooser"));
         Assert.Contains("action=\"android.intent.action.SEND\" STREAM=file://" + shot + " type=\"image/png\" SUBJECT=\"RhythmGame\"", share);
         Assert.Contains("details?id=com.example.rhythmgame", share);
-
         UtilsHelper.ShareText("RhythmGame", "Share", "Come and play"); // nothing in the game calls it
         Assert.Equal("[Share] RhythmGame | Share | Come and play", AndroidJavaObject.Log.Last());
     }
@@ -185,7 +175,7 @@ public class ExtrasTests
         promo.ShowAds();
         Assert.Equal(logged, FirebaseAnalytics.Logged.Last().ToString());
         promo.promotedApp = "promo_app";
-        Assert.Contains("[OpenURL] market://details?id=promo_app", Capture(promo.Click));
+        Assert.Contains("[OpenURL] market://details?id=promo_app", Play.Printed(promo.Click));
         Assert.Equal("cross_promotion_click app=promo_app result=clicked", FirebaseAnalytics.Logged.Last().ToString());
     }
 

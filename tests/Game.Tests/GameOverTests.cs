@@ -10,14 +10,12 @@ public class GameOverTests
     static UnityEngine.AudioSource Music => UIManager.instance.musicAudioSource;
     static bool Interstitial => IronSource.Shown.Any(s => s.StartsWith("interstitial"));
 
-    static void Autoplay(string state) => Play.Do("click buttonSettings", "wait 1", "toggle autoPlay " + state, "click closeSettings", "wait 1");
-
     /// <summary>A new user loads the first stage and starts it on autoplay.</summary>
     static void StartWithAutoplay()
     {
         Play.Boot();
         Play.Load("StageTile(Clone)#1");
-        Autoplay("on");
+        Play.Settings("toggle autoPlay on");
         Play.Do("tap");
     }
 
@@ -28,7 +26,7 @@ public class GameOverTests
     {
         StartWithAutoplay();
         Play.Do("wait 25", "click buttonPause", "wait 1"); // past the first star; then the next turn is missed
-        Autoplay("off");
+        Play.Settings("toggle autoPlay off");
         Play.Do("click buttonResume", "wait 8");
         var screen = Play.Screen();
         Assert.Contains("to get 2 stars", screen);
@@ -50,7 +48,7 @@ public class GameOverTests
         if (fromStar) Assert.InRange(Progress, star - 1, star + 1);
         else Assert.True(Progress < 1);
         Assert.False(Player.isStart);
-        Autoplay("on");
+        Play.Settings("toggle autoPlay on");
         Play.Do("tap", "wait 4");
         Assert.True(Player.isStart);
         if (fromStar) Assert.True(Progress > star + 2);

@@ -1,10 +1,8 @@
 // Job 13: the gift box and its clamp (infinite lives), notification payloads turned into a gift at launch, reminders
 // scheduled on suspend and quit, push messages.
 using System;
-using System.IO;
 using System.Linq;
 using System.Text.RegularExpressions;
-using System.Threading;
 using UnityEngine;
 using Xunit;
 
@@ -30,6 +28,15 @@ public class GiftTests
         Assert.Equal(UIAnimation.State.IsHide, GameUIManager.instance.menuTop.state);
     }
 
+    // One life short of slow lives, the player plays a while, then the app goes to the background or quits.
+    static void PlayThenLeave(string command)
+    {
+        Play.Boot(SlowLives);
+        Play.Restart(); // the lives' pace is read from the saved config
+        StartPlay();
+        Play.Do("wait 3", command);
+    }
+
     static void AssertAt(DateTime expected, string name) =>
         Assert.InRange(AndroidJavaObject.ScheduledNotifications.Single(n => n.name == name).fireAt, expected.AddSeconds(-2), expected.AddSeconds(2));
 
@@ -38,10 +45,7 @@ public class GiftTests
     [InlineData("quit")]
     public void SuspendAndQuitScheduleRemindersLivesFullAndTheDailyGift(string command)
     {
-        Play.Boot(SlowLives);
-        Play.Restart(); // the lives' pace is read from the saved config
-        StartPlay();
-        Play.Do("wait 3", command);
+        PlayThenLeave(command);
 
         var names = AndroidJavaObject.ScheduledNotifications.Select(n => n.name).OrderBy(n => n);
         Assert.Equal(new[] { "DailyBonus", "LiveIsFull", "RemiderOne", "RemiderThree", "RemiderTwo" }, names);
@@ -56,10 +60,7 @@ public class GiftTests
     [Fact]
     public void ShownNotificationsGiveTheirMinutesAsAGiftAtTheNextLaunchOnce()
     {
-        Play.Boot(SlowLives);
-        Play.Restart(); // the lives' pace is read from the saved config
-        StartPlay();
-        Play.Do("wait 3", "suspend");
+        PlayThenLeave("suspend");
         // The device shows them all; each reaches the running game's notifier handler.
         Assert.Equal(5, AndroidJavaObject.DeliverNotifications(DateTime.Now.AddDays(4)));
         Play.Do("resume", "wait 1");
@@ -107,13 +108,9 @@ public class GiftTests
     public void PushesOnTheListGiveHoursAtOnceAndOpenAddresses()
     {
         Play.Boot();
-        var console = Console.Out;
-        var opened = new StringWriter();
-        Console.SetOut(opened);
-        try { Play.Do("push infinityLife 2", "push openUrl http://localhost/"); }
-        finally { Console.SetOut(console); }
+        var printed = Play.Printed(() => Play.Do("push infinityLife 2", "push openUrl http://localhost/"));
         AssertInfinite(120);
-        Assert.Contains("[OpenURL] http://localhost/", opened.ToString());
+        Assert.Contains("[OpenURL] http://localhost/", printed);
     }
 
     [Fact]

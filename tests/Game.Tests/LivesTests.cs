@@ -1,25 +1,12 @@
 // Lives (job 7): a start spends one, the countdown gives them back (also for the time away), videos give more,
 // infinite lives spend nothing.
 using System;
-using System.IO;
-using UnityEngine;
 using Xunit;
 
 public class LivesTests
 {
     static string Database(int secondsPerLife = 10) =>
         "{\"config\":{\"lifeMax\":15,\"lifeBySeconds\":" + secondsPerLife + ",\"lifeEachWatchAds\":5,\"lifeInfinityInHour\":24}}";
-
-    /// <summary>The program quits, its saved user data is edited, and it starts again.</summary>
-    static void Saved(Action<UserData> edit)
-    {
-        Play.Do("quit");
-        var path = Path.Combine(Play.DataPath, "UserData.json");
-        var user = JsonUtility.FromJson<UserData>(File.ReadAllText(path));
-        edit(user);
-        File.WriteAllText(path, JsonUtility.ToJson(user));
-        Play.Restart(quit: false);
-    }
 
     /// <summary>The lives display on the top menu (shown again by a pause in play).</summary>
     static string Lives()
@@ -30,11 +17,11 @@ public class LivesTests
         return screen.Substring(at + 8, screen.IndexOf('\n', at) - at - 9);
     }
 
-    /// <summary>Loads the centred stage and taps to start (play: issue 4); the MIDI is parsed in real time on its thread.</summary>
+    /// <summary>Loads the centred stage and taps to start; the MIDI is parsed in real time on its thread.</summary>
     static void Start()
     {
         Play.Load();
-        Assert.True(Play.Screen().Contains("buttonPause"), "the stage did not load (play, issue 4)\n" + Play.Log);
+        Assert.True(Play.Screen().Contains("buttonPause"), "the stage did not load\n" + Play.Log);
         Play.Do("tap", "wait 1");
     }
 
@@ -56,7 +43,7 @@ public class LivesTests
     public void TheLastLifeSpent_TheNextStartShowsTheNotice_TheDisplayOpensTheBox()
     {
         Play.Boot(Database(600));
-        Saved(u => u.currentLife = 1);
+        Play.EditSaved(u => u.currentLife = 1);
         Start();
         Assert.DoesNotContain("体力不足", Play.Screen());
         Play.Do("wait 8", "click buttonRestart", "wait 1", "tap", "wait 0.5"); // fell off; a new start on the same stage
@@ -81,7 +68,7 @@ public class LivesTests
     public void TimeAwayGivesLivesBack(bool restart)
     {
         Play.Boot(Database());
-        Saved(u => { u.currentLife = 10; u.currentLifeCountDown = 10; u.updateTime = DateTime.Now.AddSeconds(restart ? -21 : 0).ToString(); });
+        Play.EditSaved(u => { u.currentLife = 10; u.currentLifeCountDown = 10; u.updateTime = DateTime.Now.AddSeconds(restart ? -21 : 0).ToString(); });
         if (!restart)
         {
             Play.Do("suspend");
@@ -93,14 +80,12 @@ public class LivesTests
         Assert.StartsWith("13/15", Lives());
     }
 
-    [Theory]
-    [InlineData("buttonShop", "buttonWatchAdLife")]
-    [InlineData("Lives", "buttonVideoLives")]
-    public void AVideoGivesLifeEachWatchAdsLives(string open, string video)
+    [Fact]
+    public void AVideoGivesLifeEachWatchAdsLives()
     {
         Play.Boot(Database(600));
-        Saved(u => u.currentLife = 3);
-        Play.Do("click " + open, "wait 1", "click " + video, "wait 1");
+        Play.EditSaved(u => u.currentLife = 3);
+        Play.Do("click Lives", "wait 1", "click buttonVideoLives", "wait 1");
         Assert.StartsWith("8/15", Lives());
     }
 

@@ -1,11 +1,9 @@
 // Test helper: boots the start program's scene in simulated time on a fresh data folder and drives it with the
 // console device's commands, as a player would.
 using System;
+using System.Collections.Generic;
 using System.IO;
 using UnityEngine;
-using Xunit;
-
-[assembly: CollectionBehavior(DisableTestParallelization = true)]
 
 public static class Play
 {
@@ -57,6 +55,53 @@ public static class Play
     public static void Do(params string[] commands)
     {
         foreach (var command in commands) Device.Execute(command);
+    }
+
+    /// <summary>Opens the settings popup, runs the commands there and closes it.</summary>
+    public static void Settings(params string[] commands)
+    {
+        Do("click buttonSettings", "wait 1");
+        Do(commands);
+        Do("click closeSettings", "wait 1");
+    }
+
+    /// <summary>The program quits, its saved user data is edited, and it starts again.</summary>
+    public static void EditSaved(Action<UserData> edit)
+    {
+        Do("quit");
+        var path = Path.Combine(DataPath, "UserData.json");
+        var user = JsonUtility.FromJson<UserData>(File.ReadAllText(path));
+        edit(user);
+        File.WriteAllText(path, JsonUtility.ToJson(user));
+        Restart(quit: false);
+    }
+
+    /// <summary>What the action printed on the console (where Application.OpenURL prints).</summary>
+    public static string Printed(Action action)
+    {
+        var console = Console.Out;
+        var printed = new StringWriter();
+        Console.SetOut(printed);
+        try { action(); } finally { Console.SetOut(console); }
+        return printed.ToString();
+    }
+
+    /// <summary>A format 0 MIDI file at 120 bpm (480 ticks a beat): `notes` notes of middle C, one every half second from 0 s.</summary>
+    public static byte[] Midi(int notes)
+    {
+        var t = new List<byte> { 0, 0xFF, 0x51, 3, 0x07, 0xA1, 0x20 };
+        for (int i = 0; i < notes; i++)
+        {
+            if (i > 0) t.AddRange(new byte[] { 0x81, 0x70 }); // 240 ticks after the last note's end
+            else t.Add(0);
+            t.AddRange(new byte[] { 0x90, 60, 100, 0x81, 0x70, 0x80, 60, 0 }); // on, 240 ticks, off
+        }
+        t.AddRange(new byte[] { 0, 0xFF, 0x2F, 0 });
+        var file = new List<byte> { (byte)'M', (byte)'T', (byte)'h', (byte)'d', 0, 0, 0, 6, 0, 0, 0, 1, 0x01, 0xE0, (byte)'M', (byte)'T', (byte)'r', (byte)'k' };
+        file.AddRange(BitConverter.GetBytes(t.Count));
+        file.Reverse(file.Count - 4, 4);
+        file.AddRange(t);
+        return file.ToArray();
     }
 
     /// <summary>

@@ -11,15 +11,6 @@ public class SettingsTests
     static PlayerController Player => MapRegenaration.instance.player;
     static string Num(float v) => v.ToString(CultureInfo.InvariantCulture);
 
-    static void Settings(params string[] commands)
-    {
-        Play.Do("click buttonSettings", "wait 1");
-        Play.Do(commands);
-        Play.Do("click closeSettings", "wait 1");
-    }
-
-    static void LoadStage() => Play.Load();
-
     [Fact]
     public void SettingsTakeEffectAndAreKeptAfterARestart()
     {
@@ -50,23 +41,22 @@ public class SettingsTests
     public void SoundToggleGatesTheSoundEffects(string sound)
     {
         Play.Boot();
-        Settings("toggle sound " + sound);
+        Play.Settings("toggle sound " + sound);
         Play.Restart();
         // Selecting a character plays "sfx_eyepop" (no such clip ships: a sound played looks it up and says so).
         Play.Do("click buttonCharacters", "wait 1", "toggle ball on", "wait 1");
         Assert.Equal(sound == "on", Play.Log.Contains("[sfx_eyepop]"));
     }
 
-    // Needs play (issue 4): a tap on a loaded stage starts the run.
     [Theory]
     [InlineData(-0.2f)]
     [InlineData(0.2f)]
     public void LatencyOffsetsTheMusicFromTheRun(float latency)
     {
         Play.Boot();
-        Settings("slide latency " + Num(latency));
+        Play.Settings("slide latency " + Num(latency));
         Play.Restart();
-        LoadStage();
+        Play.Load();
         Play.Do("tap");
         float? runStart = null;
         for (int i = 0; i < 60; i++)
@@ -82,15 +72,13 @@ public class SettingsTests
         Assert.InRange(Math.Abs(lead), 0.18f, 0.36f); // |latency|, to the start's 0.1 s poll
     }
 
-    // Needs play (issue 4). The road pieces ahead are shown by the streaming coroutine, or with it off by LateUpdate.
-    [Theory]
-    [InlineData("on")]
-    [InlineData("off")]
-    public void AutoplayPlaysByItself(string roadStreaming)
+    // The road pieces ahead are shown by the streaming coroutine (PlayTests' autoplay), or with it off by LateUpdate.
+    [Fact]
+    public void WithoutRoadStreamingAutoplayStillFindsTheRoadAhead()
     {
         Play.Boot();
-        Settings("toggle autoPlay on", "toggle roadStreaming " + roadStreaming);
-        LoadStage();
+        Play.Settings("toggle autoPlay on", "toggle roadStreaming off");
+        Play.Load();
         Play.Do("tap", "wait 8");
         // Alone, the player would fall at the first turn; autoplay takes the turns.
         Assert.True(Player.isStart);
@@ -104,8 +92,8 @@ public class SettingsTests
     public void DecorationsAndLightFollowTheirToggles(string state)
     {
         Play.Boot();
-        Settings("toggle decorations " + state, "toggle light " + state);
-        LoadStage();
+        Play.Settings("toggle decorations " + state, "toggle light " + state);
+        Play.Load();
         bool on = state == "on";
         // Decorations are spawned along the road (shown as the road streams by) only when on.
         Assert.Equal(on, MapRegenaration.instance.GetComponentsInChildren<TrashChild>(true).Any());

@@ -30,30 +30,26 @@ namespace MidiCS.Events
     /// <summary>Note-on with a non-zero velocity (velocity 0 is read as a note-off). AtTime is in seconds from the file's tempo map.</summary>
     public class NoteOnEvent : IMidiMessage
     {
-        internal NoteOnEvent(int deltaTime, byte channel, byte key, byte velocity)
+        internal NoteOnEvent(int deltaTime, byte key)
         {
-            DeltaTime = deltaTime; Channel = channel; Key = key; Velocity = velocity;
+            DeltaTime = deltaTime; Key = key;
         }
 
         public int DeltaTime { get; set; }
         public EventType Type { get { return EventType.NoteOn; } }
-        public byte Channel { get; set; }
         public byte Key { get; set; }
-        public byte Velocity { get; set; }
         public double AtTime { get; internal set; }
     }
 
-    /// <summary>Any other channel message (Data: its 1 or 2 data bytes) or a SysEx event (Data: its payload).</summary>
+    /// <summary>Any other channel message or a SysEx event (the game reads none of their data).</summary>
     public class DataEvent : IMidiMessage
     {
-        internal DataEvent(int deltaTime, EventType type, byte channel, byte[] data)
+        internal DataEvent(int deltaTime, EventType type)
         {
-            DeltaTime = deltaTime; Type = type; Channel = channel; Data = data;
+            DeltaTime = deltaTime; Type = type;
         }
 
         public int DeltaTime { get; set; }
         public EventType Type { get; private set; }
-        public byte Channel { get; set; }
-        public byte[] Data { get; set; }
     }
 }

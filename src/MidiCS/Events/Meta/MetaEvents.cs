@@ -1,30 +1,15 @@
 namespace MidiCS.Events.Meta
 {
-    /// <summary>Set Tempo: microseconds per quarter note.</summary>
-    public class TempoEvent : MetaEvent
-    {
-        internal TempoEvent(int deltaTime, int microsecondsPerQuarter)
-        {
-            DeltaTime = deltaTime; MicrosecondsPerQuarter = microsecondsPerQuarter;
-        }
-
-        public int DeltaTime { get; set; }
-        public EventType Type { get { return EventType.MetaEvent; } }
-        public MetaEventType MetaType { get { return MetaEventType.Tempo; } }
-        public int MicrosecondsPerQuarter { get; set; }
-    }
-
-    /// <summary>Any other meta event, kept with its raw data.</summary>
+    /// <summary>A meta event other than the sequence number and text ones, tempo included (the game reads none of their data).</summary>
     public class RawMetaEvent : MetaEvent
     {
-        internal RawMetaEvent(int deltaTime, MetaEventType metaType, byte[] data)
+        internal RawMetaEvent(int deltaTime, MetaEventType metaType)
         {
-            DeltaTime = deltaTime; MetaType = metaType; Data = data;
+            DeltaTime = deltaTime; MetaType = metaType;
         }
 
         public int DeltaTime { get; set; }
         public EventType Type { get { return EventType.MetaEvent; } }
         public MetaEventType MetaType { get; private set; }
-        public byte[] Data { get; set; }
     }
 }
