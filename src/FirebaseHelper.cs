@@ -544,7 +544,7 @@ public class FirebaseHelper : MonoBehaviour
 		if (e.Message.Data.ContainsKey("infinityLife"))
 		{
 			infinityLifeGift = 1;
-			int.TryParse(e.Message.Data["infinityLife"], out infinityLifeGift);
+			if (int.TryParse(e.Message.Data["infinityLife"], out int hours)) infinityLifeGift = hours;
 			if (GameUIManager.UserData != null && LifeCountdownHelper.instance != null && GameUIManager.instance.menuTop.state == UIAnimation.State.IsShow)
 			{
 				LifeCountdownHelper.InfiniteLife(infinityLifeGift * 60, emitParticle: true);

@@ -462,14 +462,14 @@ public partial class GameUIManager : MonoBehaviour
         {
             foreach (var item in UserData.stages)
             {
-                item.unlock = 0;
+                item.unlock = 1;
             }
         }
         else
         {
             foreach (var item in UserData.stages)
             {
-                item.unlock = 1;
+                item.unlock = 0;
             }
         }
 

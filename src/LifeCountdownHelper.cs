@@ -85,6 +85,13 @@ public class LifeCountdownHelper : MonoBehaviour
             // Whole lives earned, e.g. 4000 seconds at 1800 per life gives 2 lives and 400 seconds
             // left over.
             getLifeByTime = seconds / timePerLife;
+            // Leftover seconds that reach the running countdown finish it: one more life, and the
+            // countdown wraps into the next period.
+            if (GameUIManager.UserData.currentLifeCountDown > 0 && seconds % timePerLife >= GameUIManager.UserData.currentLifeCountDown)
+            {
+                getLifeByTime++;
+                GameUIManager.UserData.currentLifeCountDown += timePerLife;
+            }
 
             // Lives already above the maximum, for example from InfiniteLife, are left untouched
             // rather than clamped down.

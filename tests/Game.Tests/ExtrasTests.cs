@@ -76,7 +76,7 @@ public class ExtrasTests
     public void ResetAsksThenWipesTheSavedData(string answer, bool wiped)
     {
         Play.Boot();
-        Play.Do("click buttonSettings", "wait 1", "toggle unlockAll on", "toggle unlockAll off", "suspend", "resume"); // all unlocked, saved
+        Play.Do("click buttonSettings", "wait 1", "toggle unlockAll on", "suspend", "resume"); // all unlocked, saved
         Play.Do("click buttonReset", "wait 1", "click " + answer, "wait 6");
         Assert.Equal(wiped ? 1 : 5, Unlocked());
         Assert.Contains("Button buttonSettings", Play.Screen()); // the menu is back
@@ -87,12 +87,12 @@ public class ExtrasTests
     // Job 16: debug switches
 
     [Theory]
-    [InlineData("on", 1)]  // on locks every stage past the default ones
-    [InlineData("off", 5)] // off unlocks them all
+    [InlineData("on", 5)]  // on unlocks them all
+    [InlineData("off", 1)] // off locks every stage past the default ones
     public void UnlockAllSwitchRedrawsTheTiles(string state, int unlocked)
     {
         Play.Boot();
-        Play.Do("click buttonSettings", "wait 1", "toggle unlockAll on", "wait 1", "toggle unlockAll " + state, "wait 1");
+        Play.Do("click buttonSettings", "wait 1", "toggle unlockAll off", "wait 1", "toggle unlockAll " + state, "wait 1");
         Assert.Equal(unlocked, Unlocked());
     }
 

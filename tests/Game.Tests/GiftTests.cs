@@ -111,6 +111,8 @@ public class GiftTests
         var printed = Play.Printed(() => Play.Do("push infinityLife 2", "push openUrl http://localhost/"));
         AssertInfinite(120);
         Assert.Contains("[OpenURL] http://localhost/", printed);
+        Play.Do("push infinityLife abc"); // not a number: one hour
+        AssertInfinite(180);
     }
 
     [Fact]

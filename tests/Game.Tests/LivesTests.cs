@@ -61,21 +61,23 @@ public class LivesTests
     }
 
     // The catch-up credits whole lives for the time since the last save and takes the rest off the countdown,
-    // after a restart (saved data) or on resume (the stamp taken at suspend).
+    // after a restart (saved data) or on resume (the stamp taken at suspend); a rest that reaches the countdown
+    // finishes it, one more life.
     [Theory]
-    [InlineData(true)]
-    [InlineData(false)]
-    public void TimeAwayGivesLivesBack(bool restart)
+    [InlineData(true, 10, 21)]
+    [InlineData(false, 10, 21)]
+    [InlineData(true, 1, 13)] // the 1 s left, a whole period, 2 s of the next
+    public void TimeAwayGivesLivesBack(bool restart, int countDown, int away)
     {
         Play.Boot(Database());
-        Play.EditSaved(u => { u.currentLife = 10; u.currentLifeCountDown = 10; u.updateTime = DateTime.Now.AddSeconds(restart ? -21 : 0).ToString(); });
+        Play.EditSaved(u => { u.currentLife = 10; u.currentLifeCountDown = countDown; u.updateTime = DateTime.Now.AddSeconds(restart ? -away : 0).ToString(); });
         if (!restart)
         {
             Play.Do("suspend");
-            GameUIManager.UserData.updateTime = DateTime.Now.AddSeconds(-21).ToString(); // as if suspended that long
+            GameUIManager.UserData.updateTime = DateTime.Now.AddSeconds(-away).ToString(); // as if suspended that long
             Play.Do("resume", "wait 1"); // the display follows on the countdown's next second
         }
-        Assert.StartsWith("12/15\\n<size=16>00:0", Lives()); // 2 lives, 1 s of the next one gone
+        Assert.StartsWith("12/15\\n<size=16>00:0", Lives()); // 2 lives, part of the next one gone
         Play.Do("wait 6");
         Assert.StartsWith("13/15", Lives());
     }
