@@ -31,7 +31,8 @@ namespace UnityEngine.UI
         static bool Act<T>(T control, Action<T> act) where T : Selectable
         {
             if (control == null || !control.IsReachable()) return false;
-            act(control);
+            // As the engine's event system: a handler that throws is logged and the game goes on.
+            try { act(control); } catch (Exception e) { Debug.LogException(e); }
             return true;
         }
 
