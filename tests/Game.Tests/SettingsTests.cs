@@ -43,9 +43,10 @@ public class SettingsTests
         Play.Boot();
         Play.Settings("toggle sound " + sound);
         Play.Restart();
-        // Selecting a character plays "sfx_eyepop" (no such clip ships: a sound played looks it up and says so).
+        // Selecting a character plays "sfx_eyepop": a sound played is loaded from Resources/Sounds and kept.
         Play.Do("click buttonCharacters", "wait 1", "toggle ball on", "wait 1");
-        Assert.Equal(sound == "on", Play.Log.Contains("[sfx_eyepop]"));
+        Assert.Equal(sound == "on", UIManager.allSounds.ContainsKey("sfx_eyepop"));
+        Assert.DoesNotContain("There is no sound file", Play.Log);
     }
 
     [Theory]
@@ -119,19 +120,20 @@ public class SettingsTests
     }
 
     [Fact]
-    public void ALanguageWithoutItsFileFallsBackToEnglish()
+    public void ASavedLanguageWithoutItsFileFallsBackToEnglish()
     {
         Play.Boot();
-        Play.Do("click buttonSettings", "wait 1", "toggle fr-FR on", "wait 0.1", "slide graphic 1", "toggle es-ES on", "wait 0.1");
-        Assert.Contains("Cannot find file! es-ES", Play.Log);
+        Play.Settings("toggle fr-FR on", "wait 0.1");
+        PlayerPrefs.SetString("localize", "it-IT"); // a saved choice that no file answers
+        Play.Restart();
+        Assert.Contains("Cannot find file! it-IT", Play.Log);
+        Play.Do("click buttonAbout", "wait 1", "click buttonSettings", "wait 1");
         var screen = Play.Screen();
         Assert.Contains("Toggle en-UK on", screen);
-        Assert.Contains("Toggle es-ES off", screen);
-        Assert.Contains("graphicText: \"Normal\"", screen);
+        Assert.Contains("ThankYouForPlayingOurGame: \"Thank you for playing our game!\"", screen);
         Assert.Equal("en-UK", LocalizationHelper.imageCode.sprite.name);
 
-        Play.Restart();
-        Play.Do("click buttonAbout", "wait 1");
-        Assert.Contains("ThankYouForPlayingOurGame: \"Thank you for playing our game!\"", Play.Screen());
+        Play.Restart(); // English is kept
+        Assert.DoesNotContain("Cannot find file!", Play.Log);
     }
 }
