@@ -123,13 +123,15 @@ public class SettingsTests
     public void ASavedLanguageWithoutItsFileFallsBackToEnglish()
     {
         Play.Boot();
-        Play.Settings("toggle fr-FR on", "wait 0.1");
+        Play.Settings("slide graphic 1", "toggle fr-FR on", "wait 0.1");
         PlayerPrefs.SetString("localize", "it-IT"); // a saved choice that no file answers
         Play.Restart();
         Assert.Contains("Cannot find file! it-IT", Play.Log);
         Play.Do("click buttonAbout", "wait 1", "click buttonSettings", "wait 1");
         var screen = Play.Screen();
         Assert.Contains("Toggle en-UK on", screen);
+        Assert.Contains("Toggle fr-FR off", screen);
+        Assert.Contains("graphicText: \"Normal\"", screen);
         Assert.Contains("ThankYouForPlayingOurGame: \"Thank you for playing our game!\"", screen);
         Assert.Equal("en-UK", LocalizationHelper.imageCode.sprite.name);
 
