@@ -184,8 +184,8 @@ public class AdIronSourceVideoRewardHelper : AdsHelper
 
         if (GameUIManager.UserData != null)
         {
-            GameUIManager.UserData.adsIntersititialImpression++;
-            FirebaseHelper.UserRewardedVideoImpression(GameUIManager.UserData.adsIntersititialImpression);
+            GameUIManager.UserData.adsRewardedImpression++;
+            FirebaseHelper.UserRewardedVideoImpression(GameUIManager.UserData.adsRewardedImpression);
         }
     }
 

@@ -1,6 +1,7 @@
 // Lives (job 7): a start spends one, the countdown gives them back (also for the time away), videos give more,
 // infinite lives spend nothing.
 using System;
+using Firebase.Analytics;
 using Xunit;
 
 public class LivesTests
@@ -86,9 +87,12 @@ public class LivesTests
     public void AVideoGivesLifeEachWatchAdsLives()
     {
         Play.Boot(Database(600));
-        Play.EditSaved(u => u.currentLife = 3);
+        Play.EditSaved(u => { u.currentLife = 3; u.adsIntersititialImpression = 4; });
         Play.Do("click Lives", "wait 1", "click buttonVideoLives", "wait 1");
         Assert.StartsWith("8/15", Lives());
+        // The video counts as a rewarded impression, not an interstitial one.
+        Assert.Equal("1", FirebaseAnalytics.UserProperties["pro_rad_imp"]);
+        Assert.Equal(4, GameUIManager.UserData.adsIntersititialImpression);
     }
 
     [Fact]
