@@ -189,14 +189,12 @@ public class GameHelper : MonoBehaviour
 			AndroidJavaObject currentActivity = unity.GetStatic<AndroidJavaObject> ("currentActivity");
 			AndroidJavaObject chooser = null;
 
-			if (!string.IsNullOrEmpty (subject)) {
-				// The chooser title joins both strings, e.g. "MyGame - Are you better than me?
-				// ...".
-				chooser = intentClass.CallStatic<AndroidJavaObject> ("createChooser", new object[] {
-					intentObject, subject + " - " + shareText
-				});
-				currentActivity.Call ("startActivity", chooser);
-			}
+			// The chooser title joins both strings, e.g. "MyGame - Are you better than me?
+			// ...", or is the text alone when there is no subject.
+			chooser = intentClass.CallStatic<AndroidJavaObject> ("createChooser", new object[] {
+				intentObject, string.IsNullOrEmpty (subject) ? shareText : subject + " - " + shareText
+			});
+			currentActivity.Call ("startActivity", chooser);
 		} catch (Exception ex) {
 			UILogView.LogError ("[Share] Exception: " + subject + "\n" + shareText + "\n" + ex.Message);
 		}
@@ -230,7 +228,7 @@ public class GameHelper : MonoBehaviour
 			UILogView.Log ("[IronSource] Init  AppKey: " + ironSourceAppKey + " - Version: " + IronSource.unityVersion () + " - AdvertiserId: " + advertiserId + " - UserId: " + SystemInfo.deviceUniqueIdentifier);
 
             if (!SoomlaAdsTrackingHelper.isInit) {
-                SoomlaAdsTrackingHelper.Initialize(IronSource.Agent.getAdvertiserId());
+                SoomlaAdsTrackingHelper.Initialize(advertiserId);
             }
 		}
 	}

@@ -66,6 +66,9 @@ public class ExtrasTests
         Assert.Contains("details?id=com.example.rhythmgame", share);
         UtilsHelper.ShareText("RhythmGame", "Share", "Come and play"); // nothing in the game calls it
         Assert.Equal("[Share] RhythmGame | Share | Come and play", AndroidJavaObject.Log.Last());
+        GameHelper.instance.ShareScreenshot(""); // no subject: shared all the same, the chooser titled by the text
+        Play.Do("wait 2");
+        Assert.StartsWith("[Share] chooser \"Are you better than me?", AndroidJavaObject.Log.Last());
     }
 
     // Job 16: reset
