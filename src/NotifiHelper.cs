@@ -44,7 +44,7 @@ public class NotifiHelper : MonoBehaviour
         None = 0,
         Live = 1,
         LiveInfinity = 2,
-        Coin = 2,
+        Coin = 4,
         Diamond = 3,
     }
 

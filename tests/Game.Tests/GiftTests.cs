@@ -65,6 +65,9 @@ public class GiftTests
         Assert.Equal(5, AndroidJavaObject.DeliverNotifications(DateTime.Now.AddDays(4)));
         Play.Do("resume", "wait 1");
         Assert.Equal(5, Regex.Matches(Play.Log, @"\[NotifiHelper\] OnReceive: \{").Count);
+        int coins = -1; // the payloads carry infinite lives, no coins
+        NotifiHelper.CheckNotifiData((v, n) => coins = v, NotifiHelper.NotifiType.Coin, false, false, false);
+        Assert.Equal(0, coins);
 
         Play.Restart();
         var screen = Play.Screen();
