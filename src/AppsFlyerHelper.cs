@@ -33,7 +33,7 @@ public class AppsFlyerHelper : MonoBehaviour
             UILogView.Log("[AppsFlyer] Initialize: " + instance.devKey + " " + instance.androidAppId);
 
             // Counters load only after init succeeds; if init throws, eventDic stays null and
-            // SetEvent returns 0 for every event.
+            // Log sends nothing.
             LoadEvent();
         }
         catch (Exception e)
@@ -66,8 +66,8 @@ public class AppsFlyerHelper : MonoBehaviour
 
     public static void Log(eventId id)
     {
-        // The guard returns only when both are null, so Log still runs if just one is set.
-        if (instance == null && eventDic == null) return;
+        // Nothing is sent until Start has initialised the tracker and loaded the counters.
+        if (instance == null || eventDic == null) return;
 
         try
         {
