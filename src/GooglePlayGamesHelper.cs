@@ -454,7 +454,7 @@ public partial class GooglePlayGamesHelper : MonoBehaviour
         UILogView.Log("[GPGHelper] OnSaveGameDone");
         if (data != null && game != null)
         {
-            byte[] savedData = System.Text.Encoding.ASCII.GetBytes(ToString<T>(data));
+            byte[] savedData = System.Text.Encoding.UTF8.GetBytes(ToString<T>(data));
             SavedGameMetadataUpdate updatedMetadata;
             SavedGameMetadataUpdate.Builder builder = new SavedGameMetadataUpdate.Builder();
             updatedMetadata = builder.Build();
@@ -477,7 +477,7 @@ public partial class GooglePlayGamesHelper : MonoBehaviour
                 UILogView.Log("[GPGHelper] OnLoadGameDone Read: " + status + " Length: " + savedData.Length + " LastModified: " + game.LastModifiedTimestamp);
                 if (status == SavedGameRequestStatus.Success && savedData.Length > 0)
                 {
-                    string data = System.Text.Encoding.ASCII.GetString(savedData);
+                    string data = System.Text.Encoding.UTF8.GetString(savedData);
                     actionOnDone((int)status, (T)ToObject<T>(data));
                 }
                 else

@@ -71,6 +71,19 @@ public class CloudTests
         Assert.Equal(3, Cloud.stages[1].rank);
     }
 
+    // A track id that is not ASCII is saved as it is, and the cloud copy's progress finds its stage again.
+    [Fact]
+    public void ATrackIdThatIsNotAsciiKeepsItsProgressThroughTheCloud()
+    {
+        Play.Boot("{\"contents\":{\"0\":{\"index\":0,\"id\":\"Café Ñandú\",\"name\":\"Café\",\"isPublished\":true}}}");
+        Progress(30, 3);
+        Play.Do("click buttonAccount", "wait 1", "click buttonAccount", "wait 1");
+        Assert.Equal("Café Ñandú", Cloud.stages[1].id);
+        Progress(10, 1);
+        Play.Do("click buttonAccount", "wait 1");
+        Assert.Equal(3, User.stages[1].rank);
+    }
+
     // Signed in, progress saved for the cloud (a rewarded video's lives) reaches the cloud save; signed out it does not.
     [Theory]
     [InlineData(true)]
