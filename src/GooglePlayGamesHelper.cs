@@ -176,6 +176,8 @@ public partial class GooglePlayGamesHelper : MonoBehaviour
                                         UILogView.Log("[GPGHelper] LeaderboardAddScore: " + success);
                                     });
                             }
+                            else if (actionOnDone != null)
+                                actionOnDone(false);
                         });
                 }
             }
@@ -282,6 +284,8 @@ public partial class GooglePlayGamesHelper : MonoBehaviour
                                 });
                         }
                     }
+                    else if (actionOnDone != null)
+                        actionOnDone(achie != null);
                 }
                 else if (requireSignIn)
                 {
@@ -289,13 +293,10 @@ public partial class GooglePlayGamesHelper : MonoBehaviour
                         {
                             if (onDone)
                             {
-                                PlayGamesPlatform.Instance.IncrementAchievement(id, step, (bool success) =>
-                                    {
-                                        UILogView.Log("[GPGHelper] AchievementIncrementing: " + success);
-                                        if (actionOnDone != null)
-                                            actionOnDone(success);
-                                    });
+                                AchievementIncrementing(actionOnDone, id, step);
                             }
+                            else if (actionOnDone != null)
+                                actionOnDone(false);
                         });
                 }
             }

@@ -3,6 +3,7 @@
 using System.IO;
 using System.Linq;
 using GooglePlayGames;
+using GooglePlayGames.BasicApi;
 using UnityEngine;
 using Xunit;
 
@@ -119,5 +120,17 @@ public class CloudTests
         Assert.Equal(1, steps["ACHIEVEMENT_THREE_STARS_ID"]);
         Assert.Equal(User.stages.Sum(s => s.rank), steps["ACHIEVEMENT_COLLECT_STARS_ID"]);
         Assert.Equal(4, steps["ACHIEVEMENT_TOTAL_PLAY_ID"]);
+    }
+
+    // Signed out, an achievement that is not incremental is signed in for and then unlocked, not stepped.
+    [Fact]
+    public void AnAchievementThatNeedsASignInIsUnlockedWhenItIsNotIncremental()
+    {
+        Play.Boot();
+        var first = PlayGamesPlatform.Achievements["ACHIEVEMENT_FIRST_ID"] = new Achievement { Id = "ACHIEVEMENT_FIRST_ID", IsIncremental = false };
+        bool done = false;
+        GooglePlayGamesHelper.instance.AchievementIncrementing(ok => done = ok, first.Id, 1, requireSignIn: true);
+        Assert.True(done);
+        Assert.True(first.IsUnlocked);
     }
 }
