@@ -109,7 +109,7 @@ public class FirebaseHelper : MonoBehaviour
 		while ((Status == FirebaseStatus.Checking || Status == FirebaseStatus.UnAvailable) && elapsedTime < timeOut && isProcess)
 		{
 			Debug.LogWarning(Status + " " + elapsedTime.ToString("0.0"));
-			elapsedTime += Time.deltaTime;
+			elapsedTime += 0.1f;
 			yield return new WaitForSeconds(0.1f);
 		}
 		if (actionOnDone != null)
@@ -126,7 +126,7 @@ public class FirebaseHelper : MonoBehaviour
 			{
 				FirebaseApp.CheckAndFixDependenciesAsync().ContinueWith(delegate(Task<DependencyStatus> task)
 				{
-					if (task != null)
+					if (task != null && task.Status == TaskStatus.RanToCompletion)
 					{
 						DependencyStatus = task.Result;
 						if (DependencyStatus == DependencyStatus.Available)
@@ -254,12 +254,18 @@ public class FirebaseHelper : MonoBehaviour
 		if (Status == FirebaseStatus.Initialized && ConnectionHelper.IsConnected)
 		{
 			bool isProcess = true;
-			FirebaseDatabase.DefaultInstance.GetReference(path).ValueChanged += delegate(object s, ValueChangedEventArgs e)
+			DatabaseReference reference = FirebaseDatabase.DefaultInstance.GetReference(path);
+			EventHandler<ValueChangedEventArgs> onValueChanged = null;
+			onValueChanged = delegate(object s, ValueChangedEventArgs e)
 			{
+				// One answer is taken: later changes on the server call result no more.
+				reference.ValueChanged -= onValueChanged;
 				if (e.DatabaseError != null)
 				{
 					result(null, FirebaseStatus.Faulted);
-					Debug.Log("[Firebase] GetData IsFaulted - " + e.Snapshot.Key);
+					Debug.Log("[Firebase] GetData IsFaulted - " + path);
+					isProcess = false;
+					return;
 				}
 				if (e.Snapshot != null && e.Snapshot.ChildrenCount > 0)
 				{
@@ -283,6 +289,7 @@ public class FirebaseHelper : MonoBehaviour
 				}
 				isProcess = false;
 			};
+			reference.ValueChanged += onValueChanged;
 			float elapsedTime = 0f;
 			while (elapsedTime < timeOut && isProcess)
 			{
@@ -291,6 +298,7 @@ public class FirebaseHelper : MonoBehaviour
 			}
 			if (isProcess)
 			{
+				reference.ValueChanged -= onValueChanged;
 				result(null, FirebaseStatus.TimeOut);
 				Debug.LogError("[Firebase] GetData TimeOut " + elapsedTime.ToString("0.0"));
 			}
@@ -307,12 +315,18 @@ public class FirebaseHelper : MonoBehaviour
 		if (Status == FirebaseStatus.Initialized && ConnectionHelper.IsConnected)
 		{
 			bool isProcess = true;
-			FirebaseDatabase.DefaultInstance.GetReference(path).ValueChanged += delegate(object s, ValueChangedEventArgs e)
+			DatabaseReference reference = FirebaseDatabase.DefaultInstance.GetReference(path);
+			EventHandler<ValueChangedEventArgs> onValueChanged = null;
+			onValueChanged = delegate(object s, ValueChangedEventArgs e)
 			{
+				// One answer is taken: later changes on the server call result no more.
+				reference.ValueChanged -= onValueChanged;
 				if (e.DatabaseError != null)
 				{
 					result(null, FirebaseStatus.Faulted);
-					Debug.Log("[Firebase] GetListData IsFaulted - " + e.Snapshot.Key);
+					Debug.Log("[Firebase] GetListData IsFaulted - " + path);
+					isProcess = false;
+					return;
 				}
 				if (e.Snapshot != null && e.Snapshot.ChildrenCount > 0)
 				{
@@ -351,6 +365,7 @@ public class FirebaseHelper : MonoBehaviour
 				}
 				isProcess = false;
 			};
+			reference.ValueChanged += onValueChanged;
 			float elapsedTime = 0f;
 			while (elapsedTime < timeOut && isProcess)
 			{
@@ -359,6 +374,7 @@ public class FirebaseHelper : MonoBehaviour
 			}
 			if (isProcess)
 			{
+				reference.ValueChanged -= onValueChanged;
 				result(null, FirebaseStatus.TimeOut);
 				Debug.LogError("[Firebase] GetListData TimeOut " + elapsedTime.ToString("0.0"));
 			}
