@@ -143,7 +143,9 @@ public class AssetBundlesHelper : MonoBehaviour
                         catch (IOException e)
                         {
                             AnalyticsHelper.LoadContentError(e.Message);
-                            // A disk error shows a message box as well as failing the callback.
+                            // A disk error shows a message box as well as failing the callback, and
+                            // the partly written file is removed so the next call downloads again.
+                            if (File.Exists(path)) File.Delete(path);
                             status = AssetBundleStatus.CanNotSaveDiskIsFullOrError;
                             GameUIManager.MesBox.Show("Oops...!",
                                 string.Format("Sorry, we couldn't save content because the operating system had this error when using the disk: {0}", e.Message));
@@ -179,7 +181,7 @@ public class AssetBundlesHelper : MonoBehaviour
 
             string realPath = "file://" + path;
 
-            WWW localWWW = new WWW(realPath);
+            using WWW localWWW = new WWW(realPath);
             while (!localWWW.isDone) yield return null;
 
             if (string.IsNullOrEmpty(localWWW.error) == false)
@@ -293,12 +295,11 @@ public class AssetBundlesHelper : MonoBehaviour
         while (!Caching.ready)
             yield return null;
 
-        // Execution continues after this callback, so the caller can be called a second time with
-        // a later result.
         if (string.IsNullOrEmpty(assetName))
         {
             UILogView.LogError("[DoGetAsset] Error assetName NULL");
             result.Invoke(null, 6);
+            yield break;
         }
 
         // version is the cache key: the same URL with a new version downloads again, and the same
@@ -347,8 +348,8 @@ public class AssetBundlesHelper : MonoBehaviour
 
                 string[] names = assetBundle.GetAllAssetNames();
                 // The match uses a substring against lowercased full asset paths, so assetName may
-                // be a partial name.
-                if (names.Any(x => x.Contains(assetName)))
+                // be a partial name in any case.
+                if (names.Any(x => x.Contains(assetName.ToLowerInvariant())))
                 {
                     AssetBundleRequest request = assetBundle.LoadAssetAsync<T>(assetName);
                     while (!request.isDone)
