@@ -378,43 +378,52 @@ public class MapRegenaration : MonoBehaviour
         // list is appended to mapCodes.
         genThread = new Thread(() =>
         {
-            float minPlayerSpeed = GameUIManager.GameConfig.minPlayerSpeed;
-            // A non-positive configured minimum speed is replaced by 0.1 before conversion.
-            if (minPlayerSpeed <= 0)
+            try
             {
-                minPlayerSpeed = 0.1f;
-            }
-            this.midiFile = MidiFile.FromBytes(bytes);
-            if (this.midiFile != null)
-            {
-                List<MidiTrack> noteTracks = this.midiFile.Tracks.Where(t => t.Messages.Any(x => x is NoteOnEvent)).ToList();
-                if (noteTracks != null)
+                float minPlayerSpeed = GameUIManager.GameConfig.minPlayerSpeed;
+                // A non-positive configured minimum speed is replaced by 0.1 before conversion.
+                if (minPlayerSpeed <= 0)
                 {
-                    foreach (var m in noteTracks)
+                    minPlayerSpeed = 0.1f;
+                }
+                this.midiFile = MidiFile.FromBytes(bytes);
+                if (this.midiFile != null)
+                {
+                    List<MidiTrack> noteTracks = this.midiFile.Tracks.Where(t => t.Messages.Any(x => x is NoteOnEvent)).ToList();
+                    if (noteTracks != null)
                     {
-                        List<PlayerState> steps = MidiUtils.midiToStepsCode(m, player.speed, minPlayerSpeed);
-                        if (steps != null)
+                        foreach (var m in noteTracks)
                         {
-                            this.mapCodes.Add(steps);
+                            List<PlayerState> steps = MidiUtils.midiToStepsCode(m, player.speed, minPlayerSpeed);
+                            if (steps != null)
+                            {
+                                this.mapCodes.Add(steps);
+                            }
+                        }
+                        // Success only needs at least one step list. The thread reports success and
+                        // then ends itself.
+                        if (this.mapCodes != null && this.mapCodes.Any())
+                        {
+                            actionOnDone(true);
+                            Thread.CurrentThread.Abort();
+                            genThread = null;
                         }
                     }
-                    // Success only needs at least one step list. The thread reports success and
-                    // then ends itself.
-                    if (this.mapCodes != null && this.mapCodes.Any())
-                    {
-                        actionOnDone(true);
-                        genThread.Abort();
-                        genThread = null;
-                    }
+                }
+
+                // Reached only if no success was reported, so failure is signalled exactly once.
+                if (genThread != null)
+                {
+                    actionOnDone(false);
+                    Thread.CurrentThread.Abort();
+                    genThread = null;
                 }
             }
-
-            // Reached only if no success was reported, so failure is signalled exactly once.
-            if (genThread != null)
+            catch (Exception e) when (!(e is ThreadAbortException))
             {
+                // A file the parser or the step builder cannot take fails the load.
+                UILogView.LogError(e.Message + " at " + e.StackTrace);
                 actionOnDone(false);
-                genThread.Abort();
-                genThread = null;
             }
         });
         genThread.Start();
@@ -483,10 +492,9 @@ public class MapRegenaration : MonoBehaviour
             catch (Exception e)
             {
                 UILogView.LogError(e.Message + " at " + e.StackTrace);
-                // On failure the loop stops, but the code after it still runs and reports true as
-                // well, so the callback can be called twice.
+                // On failure the building stops and reports false only.
                 actionOnDone(false);
-                break;
+                yield break;
             }
         }
 

@@ -76,11 +76,13 @@ public class PlayTests
     [Theory]
     [InlineData("unreachable", "connection was lost")]
     [InlineData("no MIDI", "#6")]
+    [InlineData("no note kept", "#7")]
     public void AFailedLoadRollsBackToTheListWithItsError(string fault, string error)
     {
         var closed = "http://127.0.0.1:" + Server.FreePort() + "/";
         Play.Boot(Database(fault == "unreachable" ? "\"urlAudio\":\"" + closed + "a.wav\",\"urlMidi\":\"" + closed + "a.mid\""
             : "\"source\":\"nothing\",\"note\":\"nothing.mid\"")); // a track that names MIDI nobody has
+        if (fault == "no note kept") File.WriteAllBytes(Path.Combine(Play.DataPath, "nothing.mid"), Play.Midi(1)); // its one note at 0 s
         Play.Load();
         var screen = Play.Screen();
         Assert.Contains(error, Play.Log + screen);
