@@ -286,11 +286,11 @@ public class MidiUtils
                 }
                 else if (lastMusicPos[i] < point2 * tmpCheckTime) //end of level 70%
                 {
-                    jumpRate = GameUIManager.GameConfig.jumpRatePerStar[1];
+                    jumpRate = GameUIManager.GameConfig.jumpRatePerStar[Mathf.Min(1, GameUIManager.GameConfig.jumpRatePerStar.Length - 1)];
                 }
                 else
                 {
-                    jumpRate = GameUIManager.GameConfig.jumpRatePerStar[2];
+                    jumpRate = GameUIManager.GameConfig.jumpRatePerStar[Mathf.Min(2, GameUIManager.GameConfig.jumpRatePerStar.Length - 1)];
                 }
             }
             else

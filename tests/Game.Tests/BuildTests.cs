@@ -19,4 +19,12 @@ public class BuildTests
         Assert.Equal(MapType.NORMAL, steps[0].mapType);
         Assert.All(steps.Where(s => s.mapType >= MapType.VERTICAL).Skip(1), s => Assert.Contains(steps, r => r.mapType == MapType.NORMAL && r.atTime == s.atTime));
     }
+
+    [Fact]
+    public void AShortJumpRateListKeepsItsLastRateInTheLaterPhases()
+    {
+        Play.Boot("{\"config\": {\"jumpRatePerStar\": [1]}}");
+        var steps = MidiUtils.midiToStepsCode(MidiFile.FromBytes(Play.Midi(20)).Tracks[0], 0.15f, 0.12f);
+        Assert.Contains(steps, s => s.isJump && s.atTime > 0.6 * 9.5); // a jump in the last phase
+    }
 }
