@@ -118,7 +118,7 @@ public class CameraFollow : MonoBehaviour
     {
         // Behaviour values outside 0 to 2 fall through and do nothing, but they still advance the
         // counter.
-        switch (cameraBehaviourCount % cameraBehaviour.Length)
+        switch (cameraBehaviour[cameraBehaviourCount % cameraBehaviour.Length])
         {
             case 0:
                 break;

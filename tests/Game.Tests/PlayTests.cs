@@ -49,6 +49,23 @@ public class PlayTests
         Assert.Equal(13, GameUIManager.UserData.currentLife);
     }
 
+    [Fact]
+    public void TheConfiguredCameraBehaviourIsTheOnePlayed()
+    {
+        Play.Boot("{\"config\": {\"cameraBehaviour\": [2]}}"); // each camera change a turn
+        Play.Load();
+        Play.Settings("toggle autoPlay on");
+        Play.Do("tap");
+        bool turned = false;
+        for (int i = 0; i < 60 && !turned; i++)
+        {
+            Play.Do("wait 1");
+            var z = CameraFollow.instance.transform.GetRotation2D(); // 0 to 360
+            turned = z > 2 && z < 358;
+        }
+        Assert.True(turned, "the camera never turned");
+    }
+
     /// <summary>A database publishing one track (it replaces the bundled ones: the server's list is the list).</summary>
     static string Database(string track) =>
         "{\"contents\":{\"served\":{\"index\":0,\"id\":\"Served Song\",\"name\":\"Served\",\"isPublished\":true,\"updateTime\":\"2026-12-01\"," + track + "}}}";
