@@ -105,9 +105,9 @@ public class RhythmHelper : MonoBehaviour
             }
             else
             {
-                // Silence or a disabled effect reads as minValue. Since maxValue never drops below
-                // minValue, this can still count as a beat.
-                lastValue = minValue;
+                // Silence or a disabled effect reads as 0, below the running peak (never under
+                // minValue), so it is never a beat.
+                lastValue = 0;
             }
 
 

@@ -136,9 +136,11 @@ public class ExtrasTests
 
     // Job 17: beat pulses, cross-promotion
 
-    // The largest scale a transform reaches over the next second.
-    static float Pulse(Func<Transform> target)
+    // The largest scale a transform reaches over the next second, after a beat if one is given (raised as the helper
+    // raises it: the placeholder audio is silent, so the helper finds none).
+    static float Pulse(Func<Transform> target, bool beat = true)
     {
+        if (beat) RhythmHelper.instance.OnRhythm.Invoke();
         float max = 0;
         for (int i = 0; i < 60; i++) { Play.Do("wait 0.02"); max = Math.Max(max, target().localScale.x); }
         return max;
@@ -148,11 +150,13 @@ public class ExtrasTests
     public void MenuPulsesOnTheMusicsBeats()
     {
         Play.Boot();
-        // Silent bundled audio reads zero: no beat. With beat effects off the helper reads its minimum: a beat.
-        Assert.Equal(1f, Pulse(() => GameUIManager.curStageView.imageInSide.transform));
+        // Silent bundled audio reads zero: no beat. With beat effects off there is none either.
+        Assert.Equal(1f, Pulse(() => GameUIManager.curStageView.imageInSide.transform, beat: false));
         Play.Do("click buttonSettings", "wait 1", "toggle beatEffects off", "click closeSettings", "wait 1");
         Assert.True(UIManager.instance.musicAudioSource.isPlaying);
         var emits = GameUIManager.curStageView.particleOnBeat.emitCount;
+        Assert.Equal(1f, Pulse(() => GameUIManager.curStageView.imageInSide.transform, beat: false));
+        Assert.Equal(emits, GameUIManager.curStageView.particleOnBeat.emitCount);
         Assert.True(Pulse(() => GameUIManager.curStageView.imageInSide.transform) > 1.01f);
         Assert.True(GameUIManager.curStageView.particleOnBeat.emitCount > emits);
         Assert.True(Pulse(() => EngineLoop.AllGameObjects.First(g => g.name == "giftIconTransform").transform) > 1.01f);
