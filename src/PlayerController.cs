@@ -684,6 +684,7 @@ public partial class PlayerController : MonoBehaviour
         currTrails.Clear();
 
         checkRaycastCount = 0;
+        totalTime = (float)MapRegenaration.instance.midiFile.Duration;
         // CheckPerfect also increments actionCount, but that value is overwritten just below by
         // the saved count.
         CheckPerfect();
@@ -704,8 +705,6 @@ public partial class PlayerController : MonoBehaviour
         perfectCount = perfectCountSaving;
         actionCount = actionCountSaving;
         currentScore = scoreSaving;
-
-        totalTime = (float)MapRegenaration.instance.midiFile.Duration;
 
         if (nextAction != null)
         {
@@ -787,7 +786,7 @@ public partial class PlayerController : MonoBehaviour
         var v = currentVelocity * speed * 60f * Time.smoothDeltaTime;
         transform.Translate(v);
 
-        dynLight.transform.position = transform.position + (Vector3)Vector2.one * 8;
+        dynLight.transform.position = transform.position + dynLightPoint;
 
         if (elapsedToCorrectRoad < timeToCorrentRoad)
         {
@@ -867,6 +866,10 @@ public partial class PlayerController : MonoBehaviour
                 {
                     Die();
                     yield break;
+                }
+                else if (!onRoad)
+                {
+                    yield return wait0dot05s;
                 }
             }
         }
