@@ -49,7 +49,8 @@ public class LatencyHelper : MonoBehaviour {
 
     void Update()
     {
-        elapsedTime += Time.deltaTime;
+        if (isStart)
+            elapsedTime += Time.deltaTime;
     }
 
     void StartGame(){}
