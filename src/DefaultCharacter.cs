@@ -205,7 +205,7 @@ public class DefaultCharacter : ZenCharacter
 
     public override void SetMoveParticleCollisionEnable(bool enable)
     {
-        var col = jumpParticle.collision;
+        var col = moveParticle.collision;
         col.enabled = enable;
     }
 

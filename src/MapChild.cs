@@ -293,7 +293,7 @@ public class MapChild : MonoBehaviour
     /// </summary>
     public float GetRotateByType()
     {
-        if (normal.activeSelf)
+        if (normal.activeSelf || jump.activeSelf)
         {
             return transform.GetRotation2D();
         }
