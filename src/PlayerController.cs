@@ -370,7 +370,7 @@ public partial class PlayerController : MonoBehaviour
 
         if (UIManager.instance.musicToggle.isOn)
         {
-            UIManager.instance.musicAudioSource.volume = 1f;
+            UIManager.instance.musicAudioSource.volume = UIManager.instance.musicVolume.value;
         }
         // Music starts from elapsedTime, so a restart from a checkpoint resumes audio at the saved
         // point.
@@ -515,7 +515,7 @@ public partial class PlayerController : MonoBehaviour
             if (UIManager.instance.musicToggle.isOn)
             {
                 UIManager.instance.musicAudioSource.pitch = s;
-                UIManager.instance.musicAudioSource.volume = s;
+                UIManager.instance.musicAudioSource.volume = s * UIManager.instance.musicVolume.value;
             }
             if (s <= 0)
             {

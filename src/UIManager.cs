@@ -328,7 +328,7 @@ public class UIManager : MonoBehaviour
         {
             foreach (var o in obj)
             {
-                if (!allSounds.ContainsKey(o.name))
+                if (o is AudioClip && !allSounds.ContainsKey(o.name))
                 {
                     allSounds.Add(o.name, o as AudioClip);
                 }
@@ -538,13 +538,13 @@ public class UIManager : MonoBehaviour
             {
                 musicAudioSource.clip = allMusics[fileName];
                 musicAudioSource.volume = musicVolume.value;
-                // The toggle state overrides the slider volume set on the line above.
-                musicAudioSource.volume = musicToggle.isOn ? 1 : 0;
+                // The toggle state mutes the slider volume set on the line above.
+                musicAudioSource.volume = musicToggle.isOn ? musicVolume.value : 0;
                 musicAudioSource.time = atTime;
                 if (autoPlay)
                 {
                     // The track starts from silence and fades in by fadeTime per step, capped at
-                    // about 3 s. The final line pins the volume at 1.
+                    // about 3 s. The final line pins the volume at the slider's.
                     elapsedTime = 0f;
                     musicAudioSource.volume = 0f;
                     //Play new music
@@ -552,7 +552,7 @@ public class UIManager : MonoBehaviour
                     if (musicToggle.isOn)
                     {
                         //fade in
-                        while (musicAudioSource.volume < 1f && musicAudioSource.isPlaying && elapsedTime < 3f)
+                        while (musicAudioSource.volume < musicVolume.value && musicAudioSource.isPlaying && elapsedTime < 3f)
                         {
                             if (!playMusicIsChecking)
                             {
@@ -563,7 +563,7 @@ public class UIManager : MonoBehaviour
                             yield return new WaitForSeconds(fadeTime);
                         }
 
-                        musicAudioSource.volume = 1f;
+                        musicAudioSource.volume = musicVolume.value;
                     }
                 }
                 else
@@ -571,7 +571,7 @@ public class UIManager : MonoBehaviour
                     if (musicToggle.isOn)
                     {
                         musicAudioSource.Stop();
-                        musicAudioSource.volume = 1f;
+                        musicAudioSource.volume = musicVolume.value;
                     }
                 }
 
@@ -626,7 +626,7 @@ public class UIManager : MonoBehaviour
 
     public void UpdateMusicState()
     {
-        musicAudioSource.volume = musicToggle.isOn ? 1 : 0;
+        musicAudioSource.volume = musicToggle.isOn ? musicVolume.value : 0;
     }
 
     public void UpdateMusicVolume()

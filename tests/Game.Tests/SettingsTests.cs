@@ -35,6 +35,24 @@ public class SettingsTests
         Assert.Equal(0f, Music.volume);
     }
 
+    // The slider's volume holds after a restart, for another tile's preview and for a run.
+    [Fact]
+    public void MusicPlaysAtTheSliderVolume()
+    {
+        Play.Boot();
+        Play.Settings("slide musicVolume 0.4");
+        Play.Restart();
+        Assert.Equal(0.4f, Music.volume, 3);
+        Play.Do("click StageTile(Clone)#3", "wait 5");
+        Assert.True(Music.isPlaying);
+        Assert.Equal(0.4f, Music.volume, 3);
+        Play.Do("click StageTile(Clone)#1", "wait 5");
+        Play.Load();
+        Play.Do("tap", "wait 1");
+        Assert.True(Player.isStart);
+        Assert.Equal(0.4f, Music.volume, 3);
+    }
+
     [Theory]
     [InlineData("on")]
     [InlineData("off")]
