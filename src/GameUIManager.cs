@@ -2060,8 +2060,8 @@ public partial class GameUIManager : MonoBehaviour
 					{
 						UserData = ConvertToClient(onCloud);
 					}
-					GooglePlayGamesHelper.isBusy = false;
 				}
+				GooglePlayGamesHelper.isBusy = false;
 			});
 		}
 	}

@@ -99,6 +99,20 @@ public class CloudTests
         Assert.Equal(signedIn ? 25 : 0, Cloud.totalPerfect);
     }
 
+    // A cloud load that finds no save leaves the cloud free: the next progress is still uploaded.
+    [Fact]
+    public void ACloudLoadWithNoSaveLetsLaterSavesThrough()
+    {
+        Play.Boot();
+        Play.Do("click buttonAccount", "wait 1");
+        File.Delete(CloudFile);
+        GameUIManager.instance.GPGLoad(); // nothing in the game calls it
+        Play.Do("wait 1");
+        Progress(25, 1);
+        Play.Do("click buttonShop", "wait 1", "click buttonWatchAdLife", "wait 1");
+        Assert.Equal(25, Cloud.totalPerfect);
+    }
+
     [Fact]
     public void LeaderboardReportsThePerfectTotalAndAchievementsAreIncremented()
     {
