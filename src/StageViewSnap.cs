@@ -73,11 +73,11 @@ public class StageViewSnap : MonoBehaviour
             statusTextLeft.gameObject.SetActive(true);
             titleTextRight.gameObject.SetActive(false);
             statusTextRight.gameObject.SetActive(false);
-            // Names under 5 characters get three spaces on the inner side. This rewrites
-            // track.name itself, so "Hi" becomes "   Hi".
+            // Names under 5 characters get three spaces on the inner side of the label, so "Hi"
+            // shows as "   Hi"; track.name itself is left as it is.
             if (this.track.name.Length < 5)
             {
-              this.track.name = "   " + this.track.name;
+              this.titleTextLeft.text = "   " + this.track.name;
             }
           }
           else
@@ -88,7 +88,7 @@ public class StageViewSnap : MonoBehaviour
             statusTextRight.gameObject.SetActive(true);
             if (this.track.name.Length < 5)
             {
-              this.track.name = this.track.name + "   ";
+              this.titleTextRight.text = this.track.name + "   ";
             }
           }
           // An empty track id marks a placeholder tile, not a song. Index -1 is the rating tile,
@@ -121,9 +121,8 @@ public class StageViewSnap : MonoBehaviour
             else if (this.track.index == 9999 && this.stage.numb <= 10)
             {
               this.isLockedIcon.text = "\uE109";
-              // Once inactive, this tile is skipped by later FillData calls because of the
-              // activeInHierarchy check.
-              this.gameObject.active = false;
+              // The tile stays active, so that it can be tapped and later FillData calls redraw it.
+              this.gameObject.active = true;
               this.isLockedIcon.color = new Color32(255, 200, 0, 255);
               this.titleTextLeft.text = LocalizationHelper.Key("getMore");
               this.statusTextLeft.text = LocalizationHelper.Key("LoveIt");
@@ -348,7 +347,7 @@ public class StageViewSnap : MonoBehaviour
       return;
     }
     // The get-more tile needs a connection, an available Firebase and a successful init before the
-    // game data is reset. A failed init hides the loading toast.
+    // game data is reset. A failed check or init hides the loading toast.
     if (string.IsNullOrEmpty(track.id) && track.index == 9999 && stage.numb <= 10)
     {
       if(GameUIManager.UserData != null && GameUIManager.UserData.tracks != null)
@@ -375,6 +374,10 @@ public class StageViewSnap : MonoBehaviour
                 UIToast.Hide();
               }
             });
+          }
+          else if (UIToast.toastType == ToastType.Loading)
+          {
+            UIToast.Hide(); // a failed dependency check may have put up its own warning instead
           }
         });
       }

@@ -46,7 +46,7 @@ public class EditorTests
     static void EditFourthTrack(string audio, string midi)
     {
         Play.Do("click StageTile(Clone)#4", "wait 2", "click buttonEdit", "wait 1");
-        Assert.Contains("Input trackName \"   Club\"", Play.Screen());
+        Assert.Contains("Input trackName \"Club\"", Play.Screen()); // as named, not as the tile pads it
         Play.Do("type trackId NewSong", "type trackName New Song", "type trackUrlAudio " + audio, "type trackUrlMidi " + midi);
     }
 
