@@ -144,8 +144,8 @@ public class CharacterListView : MonoBehaviour
     {
         get
         {
-            // A negative currentChar means random: pick among unlocked characters, then map back
-            // with a -1 offset to match the data index.
+            // A negative currentChar means random: pick among unlocked characters and take the
+            // picked one's data index, as a chosen character's currentChar is.
             int index = 0;
             if (GameUIManager.UserData.currentChar >= 0)
             {
@@ -160,7 +160,7 @@ public class CharacterListView : MonoBehaviour
                     int indexRnd = UnityEngine.Random.Range(0, chasUnlock);
                     List<CharacterData> _charList = GameUIManager.UserData.chars.Where(x => x.index >= 0 && x.isUnlocked).ToList();
                     CharacterData charObj = _charList[indexRnd];
-                    index = GameUIManager.UserData.chars.IndexOf(charObj) - 1;
+                    index = charObj.index;
                 }
                 catch (Exception e)
                 {
@@ -195,6 +195,7 @@ public class CharacterListView : MonoBehaviour
                 GameUIManager.curCharView.FillData();
                 GameUIManager.SaveUserData(false);
                 SuggestChar();
+                UpdateInfo();
             }
             else
             {

@@ -59,7 +59,9 @@ public class CharacterMapTests
         Assert.Contains("0/1*", screen);
         Assert.Equal(0, GameUIManager.UserData.currentChar);
 
-        Play.Do("click buttonVideo", "wait 1", "click star", "wait 1");
+        Play.Do("click buttonVideo", "wait 1");
+        Assert.DoesNotContain("buttonVideo", Play.Screen()); // the unlock prompt goes at once
+        Play.Do("click star", "wait 1");
         screen = Play.Screen();
         Assert.DoesNotContain("0/1*", screen);
         Assert.DoesNotContain("buttonVideo", screen);
@@ -73,15 +75,18 @@ public class CharacterMapTests
         Assert.DoesNotContain("0/1*", screen);
     }
 
-    // "random" picks among the unlocked characters only (saved data entries, one ahead of the players): with no
-    // stars that is the ball alone, whatever the draw.
-    [Fact]
-    public void RandomPlaysOneOfTheUnlockedCharacters()
+    // "random" picks among the unlocked characters only (by their data index, as a choice is kept): with no
+    // stars that is the ball alone, whatever the draw, also with a saved entry ahead of the others (a view not shown).
+    [Theory]
+    [InlineData(false)]
+    [InlineData(true)]
+    public void RandomPlaysOneOfTheUnlockedCharacters(bool entryAhead)
     {
         Play.Boot();
         Play.Do("click buttonCharacters", "wait 1", "click random", "wait 1");
         Assert.Equal(-1, GameUIManager.UserData.currentChar);
-        Play.Restart();
+        if (entryAhead) Play.EditSaved(u => u.chars.Insert(0, new CharacterData { id = "hidden", index = -1 }));
+        else Play.Restart();
         LoadStage();
         Assert.Equal("Ball", PlayedCharacter());
         Assert.DoesNotContain("CharaterIndex", Play.Log);
