@@ -219,6 +219,9 @@ public class PopupMesBox : MonoBehaviour
 
     public void ShowNewVersion(string appId)
     {
+        // Closing this popup runs nothing, so no cancel action from an earlier popup is kept.
+        cancelAction = null;
+
         // This text is fixed English and skips LocalizationHelper, unlike the other popups.
         title.text = "<size=" + titleSize + ">" + "We're sorry...!".ToUpper() + "</size>" + "\n\n" + "Support for this version of the game will end soon.\n\nPlease download the latest one for the best experience.";
         note.text = "<size=24> Download NOW </size>";

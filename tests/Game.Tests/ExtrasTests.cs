@@ -44,6 +44,17 @@ public class ExtrasTests
         Assert.Equal(!opens, Play.Screen().Contains("Text  message: \"Thank you!\""));
     }
 
+    // The new-version box's close runs nothing, not the action an earlier box left (the rate box's thank-you).
+    [Fact]
+    public void ClosingTheNewVersionBoxRunsNoEarlierAction()
+    {
+        Play.Boot();
+        Play.Do("click buttonRate", "wait 1", "click rateButtonHigh", "wait 4");
+        GameUIManager.MesBox.ShowNewVersion("com.example.rhythmgame"); // nothing in the game calls it
+        Play.Do("wait 1", "click closeButton", "wait 1");
+        Assert.DoesNotContain("Thank you!", Play.Screen());
+    }
+
     [Fact]
     public void FeedbackOpensTheMailWithAnEscapedBody()
     {
