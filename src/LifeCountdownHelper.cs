@@ -236,10 +236,10 @@ public class LifeCountdownHelper : MonoBehaviour
 
         while (true)
         {
-            // For VIP the counter keeps falling below zero each second while the VIP branch holds.
+            // For VIP this branch holds with the counter at zero too; the counter stops there.
             if (GameUIManager.UserData.infinityLifeCountDown > 0 || GameUIManager.UserData.vip)
             {
-                GameUIManager.UserData.infinityLifeCountDown -= 1;
+                if (GameUIManager.UserData.infinityLifeCountDown > 0) GameUIManager.UserData.infinityLifeCountDown -= 1;
                 UpdateLifeText();
                 yield return new WaitForSeconds(1);
             }

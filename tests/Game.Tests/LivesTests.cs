@@ -95,6 +95,18 @@ public class LivesTests
         Assert.Equal(4, GameUIManager.UserData.adsIntersititialImpression);
     }
 
+    // A VIP whose unlimited play has run out: the counter stays at zero, so unlimited play granted later counts in full.
+    [Fact]
+    public void AVipWithNoUnlimitedPlayLeftGetsAllOfALaterGrant()
+    {
+        Play.Boot(Database());
+        Play.EditSaved(u => u.vip = true);
+        Play.Do("wait 90");
+        LifeCountdownHelper.InfiniteLife(1); // as a gift's clamp grants it
+        Play.Do("wait 1");
+        Assert.StartsWith("999+\\n<size=16>VIP", Lives());
+    }
+
     [Fact]
     public void InfiniteLivesShowTheirCountdown_AStartSpendsNothing()
     {
