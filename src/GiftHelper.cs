@@ -240,7 +240,7 @@ public class GiftHelper : MonoBehaviour
                 clampToClose = false;
             }
             instance.giftGroup.SetActive(true);
-            instance.fadeImage.transform.DOKill();
+            instance.fadeImage.DOKill();
             instance.fadeImage.DOFade(0.8f, timeAnimation);
             // Killing the running scale tween drops a pending hide's OnComplete, which would
             // otherwise deactivate the group after this show.
@@ -268,7 +268,7 @@ public class GiftHelper : MonoBehaviour
     public static void HideGift(float timeAnimation = 0.25f, Action onHide = null)
     {
         stage = UIAnimation.State.IsAnimation;
-        instance.fadeImage.transform.DOKill();
+        instance.fadeImage.DOKill();
         instance.fadeImage.DOFade(0f, timeAnimation);
         instance.giftGameObject.transform.DOKill();
         instance.giftGameObject.transform.DOScale(0f, timeAnimation).OnComplete(() =>

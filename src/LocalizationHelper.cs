@@ -148,6 +148,7 @@ public class LocalizationHelper : MonoBehaviour {
             if(onSetLocalized != null) {
                 onSetLocalized.Invoke(false);
             }
+            yield break; // the fallback load sets isLoaded when its table is filled
         }
         isLoaded = true;
     }

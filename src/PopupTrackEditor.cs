@@ -89,7 +89,7 @@ public class PopupTrackEditor : MonoBehaviour
     /// </summary>
     bool ValidateTrack()
     {
-        if(string.IsNullOrEmpty(trackIndex.text))
+        if(!int.TryParse(trackIndex.text, out int index))
         {
             UIToast.ShowError("Index is required!");
 			return false;
@@ -127,10 +127,10 @@ public class PopupTrackEditor : MonoBehaviour
 			return false;
         }
 
-        // int.Parse throws on non-numeric index text; the check above only rejects empty text.
+        // The index was parsed by the first check, which rejects empty and non-numeric text.
         this.tempTrack = new Track()
         {
-            index = int.Parse(trackIndex.text),
+            index = index,
             id = trackId.text,
             name = trackName.text,
 

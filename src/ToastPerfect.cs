@@ -42,6 +42,7 @@ public class ToastPerfect : MonoBehaviour {
     }
     bool hasPrevious = false;
     bool hasInAnimation = false;
+    allToast.RemoveAll(t => t == null); // toasts destroyed with their scene
     for (int i = 0; i < allToast.Count; i++)
     {
       ToastPerfect toast = allToast[i];
@@ -72,8 +73,8 @@ public class ToastPerfect : MonoBehaviour {
     if (!hasInAnimation)
     {
       ToastPerfect obj = prefab.Spawn();
-      obj.Show(value, autoHide, hasPrevious);
-      allToast.Add(obj);
+      obj.Show(value, autoHide != 0 ? autoHide : prefab.timeAutoHide, hasPrevious); // a reused toast gets the prefab's delay back
+      if (!allToast.Contains(obj)) allToast.Add(obj);
     }
   }
   
