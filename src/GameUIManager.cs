@@ -9,6 +9,7 @@ using UnityEngine;
 using UnityEngine.SceneManagement;
 using UnityEngine.UI;
 using UnityEngine.Purchasing;
+using GooglePlayGames.BasicApi.SavedGame;
 
 public partial class GameUIManager : MonoBehaviour
 {
@@ -357,7 +358,7 @@ public partial class GameUIManager : MonoBehaviour
                 assetName,
                 (asset, assetStatus) =>
                 {
-                    if (asset != null && assetStatus == 1)
+                    if (asset != null && assetStatus == (int)AssetBundleStatus.Done)
                     {
                         result((T)asset, assetStatus);
                     }
@@ -378,7 +379,7 @@ public partial class GameUIManager : MonoBehaviour
         }
         else
         {
-            result(null, 3);
+            result(null, (int)AssetBundleStatus.UrlNotFound);
         }
     }
 
@@ -536,7 +537,7 @@ public partial class GameUIManager : MonoBehaviour
                 curTrack,
                 (content, status) =>
                 {
-                    if (content != null && status == 1)
+                    if (content != null && status == (int)AssetBundleStatus.Done)
                     {
                         if (!UIManager.allMusics.ContainsKey(curTrack.source))
                         {
@@ -560,7 +561,7 @@ public partial class GameUIManager : MonoBehaviour
                 curTrack,
                 (asset, status) =>
                 {
-                    if (asset != null && status == 1)
+                    if (asset != null && status == (int)AssetBundleStatus.Done)
                     {
                         if (!UIManager.allMidis.ContainsKey(curTrack.note))
                         {
@@ -672,19 +673,19 @@ public partial class GameUIManager : MonoBehaviour
 
         // Status 2 is reported as no connection, 3 and 4 as a lost connection, and 9 as a failed
         // save. Any other status is shown with its number.
-        if (status == 2)
+        if (status == (int)AssetBundleStatus.NoInternet)
         {
             stringError_1 = LocalizationHelper.Key("PleaseConnectToTheInternet");
             stringError_2 = LocalizationHelper.Key("ToDownloadNecessaryFiles");
             textStatus.text = stringError_1;
         }
-        else if (status == 4 || status == 3)
+        else if (status == (int)AssetBundleStatus.TimeOut || status == (int)AssetBundleStatus.UrlNotFound)
         {
             stringError_1 = LocalizationHelper.Key("ConnetionWasLost");
             stringError_2 = LocalizationHelper.Key("NoInternetNotice");
             textStatus.text = stringError_1;
         }
-        else if (status == 9)
+        else if (status == (int)AssetBundleStatus.CanNotSaveDiskIsFullOrError)
         {
             stringError_1 = "Sorry, we couldn't save content!";
             stringError_2 = "May be your phone is NOT enough space!";
@@ -1910,8 +1911,8 @@ public partial class GameUIManager : MonoBehaviour
 			GooglePlayGamesHelper.isBusy = true;
 			GooglePlayGamesHelper.instance.LoadGameData<PlayerOnCloud>((onLoadDone, onCloud) =>
 			{
-				if (onLoadDone == 1 && onCloud == null) onCloud = new PlayerOnCloud(); // no cloud save yet: the local data is uploaded
-				if (onLoadDone == 1 && onCloud != null)
+				if (onLoadDone == (int)SavedGameRequestStatus.Success && onCloud == null) onCloud = new PlayerOnCloud(); // no cloud save yet: the local data is uploaded
+				if (onLoadDone == (int)SavedGameRequestStatus.Success && onCloud != null)
 				{
 					UILogView.Log("[GooglePlayGamesHelper]: LOAD from Cloud Perfect: " + onCloud.totalPerfect + "/"+ UserData.totalPerfect);
 					
@@ -2050,7 +2051,7 @@ public partial class GameUIManager : MonoBehaviour
 			GooglePlayGamesHelper.isBusy = true;
 			GooglePlayGamesHelper.instance.LoadGameData<PlayerOnCloud>((onLoadDone, onCloud) =>
 			{
-				if (onLoadDone == 1 && onCloud != null)
+				if (onLoadDone == (int)SavedGameRequestStatus.Success && onCloud != null)
 				{
 					// Cloud data is applied only when it has more unlocked stages than the local
 					// data.
