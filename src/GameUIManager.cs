@@ -1397,7 +1397,7 @@ public partial class GameUIManager : MonoBehaviour
 		UserData user = new UserData();
 		try
 		{
-			user = StorageHelper.LoadData<UserData>("UserData") as UserData;
+			user = StorageHelper.LoadData<UserData>("UserData");
 			if (user == null)
 			{
 				TextAsset ta = Resources.Load<TextAsset>("dancing-ballz");
@@ -2118,7 +2118,7 @@ public partial class GameUIManager : MonoBehaviour
 	}
 	PlayerOnCloud ConvertToCloud(UserData user)
 	{
-		var playerOnCloud = new PlayerOnCloud
+		return new PlayerOnCloud
 		{
 			id = user.id,
 			email = user.email,
@@ -2133,7 +2133,6 @@ public partial class GameUIManager : MonoBehaviour
 			totalCoin = user.totalCoin,
 			totalPerfect = user.totalPerfect
 		};
-		return playerOnCloud;
 	}
 
 	public void LocalizationUpdateView()
