@@ -114,28 +114,28 @@ public partial class GameUIManager : MonoBehaviour
         // Entries with an empty id are placeholder padding tracks. Removing them here and
         // re-adding one at each end below keeps exactly one start pad (index -1) and one end pad
         // (index 9999).
-        var checkNothing = UserData.tracks.Where(x => string.IsNullOrEmpty(x.id) && x.index > 0).ToList();
-        if (checkNothing != null)
+        var endPads = UserData.tracks.Where(x => string.IsNullOrEmpty(x.id) && x.index > 0).ToList();
+        if (endPads != null)
         {
-            foreach (var ele in checkNothing)
+            foreach (var pad in endPads)
             {
-                UserData.tracks.Remove(ele);
+                UserData.tracks.Remove(pad);
             }
         }
 
-        var checkNothing2 = UserData.tracks.Where(x => string.IsNullOrEmpty(x.id) && x.index < 0).ToList();
-        if (checkNothing2 != null)
+        var startPads = UserData.tracks.Where(x => string.IsNullOrEmpty(x.id) && x.index < 0).ToList();
+        if (startPads != null)
         {
-            foreach (var ele in checkNothing2)
+            foreach (var pad in startPads)
             {
-                UserData.tracks.Remove(ele);
+                UserData.tracks.Remove(pad);
             }
         }
 
         // For server tracks that have download URLs, the local file names are rebuilt from the id
         // so cached files are always looked up under the same lower-case name.
-        var checkContain = UserData.tracks.Where(x => !string.IsNullOrEmpty(x.id));
-        foreach (var track in checkContain)
+        var realTracks = UserData.tracks.Where(x => !string.IsNullOrEmpty(x.id));
+        foreach (var track in realTracks)
 		{
 			if (!string.IsNullOrEmpty(track.urlMidi))
             {
@@ -193,8 +193,8 @@ public partial class GameUIManager : MonoBehaviour
                     item.smoothCam = 5;
                 }
 
-                var checkOfflineTrack = UserData.tracks.FirstOrDefault(x => x.id == item.id);
-                if (checkOfflineTrack != null)
+                var localTrack = UserData.tracks.FirstOrDefault(x => x.id == item.id);
+                if (localTrack != null)
                 {
                     if (item.isPublished)
                     {
@@ -203,36 +203,36 @@ public partial class GameUIManager : MonoBehaviour
                             // The cached note and audio files are deleted only when the server
                             // copy is newer, so they get downloaded again. This throws if either
                             // updateTime string cannot be parsed.
-                            if (DateTime.Parse(checkOfflineTrack.updateTime) < DateTime.Parse(item.updateTime))
+                            if (DateTime.Parse(localTrack.updateTime) < DateTime.Parse(item.updateTime))
                             {
-                                AssetBundlesHelper.instance.Delete(checkOfflineTrack.note);
-                                AssetBundlesHelper.instance.Delete(checkOfflineTrack.source);
-                                checkOfflineTrack.updateTime = item.updateTime;
+                                AssetBundlesHelper.instance.Delete(localTrack.note);
+                                AssetBundlesHelper.instance.Delete(localTrack.source);
+                                localTrack.updateTime = item.updateTime;
                             }
-                            checkOfflineTrack.index = item.index;
-                            checkOfflineTrack.speed = item.speed;
-                            checkOfflineTrack.smoothCam = item.smoothCam;
-                            checkOfflineTrack.isPublished = item.isPublished;
+                            localTrack.index = item.index;
+                            localTrack.speed = item.speed;
+                            localTrack.smoothCam = item.smoothCam;
+                            localTrack.isPublished = item.isPublished;
 
-                            checkOfflineTrack.urlAudio = item.urlAudio;
-                            checkOfflineTrack.urlMidi = item.urlMidi;
-                            checkOfflineTrack.source = item.source;
-                            checkOfflineTrack.note = item.note;
+                            localTrack.urlAudio = item.urlAudio;
+                            localTrack.urlMidi = item.urlMidi;
+                            localTrack.source = item.source;
+                            localTrack.note = item.note;
                         }
                         else
                         {
-                            checkOfflineTrack.index = item.index;
-                            checkOfflineTrack.speed = item.speed;
-                            checkOfflineTrack.smoothCam = item.smoothCam;
-                            checkOfflineTrack.isPublished = item.isPublished;
+                            localTrack.index = item.index;
+                            localTrack.speed = item.speed;
+                            localTrack.smoothCam = item.smoothCam;
+                            localTrack.isPublished = item.isPublished;
 
-                            var trackDefault = defaultTracks.FirstOrDefault(x => x.id == checkOfflineTrack.id);
+                            var trackDefault = defaultTracks.FirstOrDefault(x => x.id == localTrack.id);
                             if (trackDefault != null)
                             {
-                                checkOfflineTrack.urlAudio = trackDefault.urlAudio;
-                                checkOfflineTrack.urlMidi = trackDefault.urlMidi;
-                                checkOfflineTrack.source = trackDefault.source;
-                                checkOfflineTrack.note = trackDefault.note;
+                                localTrack.urlAudio = trackDefault.urlAudio;
+                                localTrack.urlMidi = trackDefault.urlMidi;
+                                localTrack.source = trackDefault.source;
+                                localTrack.note = trackDefault.note;
                             }
                         }
                     }
@@ -241,7 +241,7 @@ public partial class GameUIManager : MonoBehaviour
                         // Unpublished tracks are dropped locally unless debug mode is on.
                         if (!item.isPublished && !UILogView.isDebugMode)
                         {
-                            UserData.tracks.Remove(checkOfflineTrack);
+                            UserData.tracks.Remove(localTrack);
                         }
                     }
                 }
@@ -281,10 +281,10 @@ public partial class GameUIManager : MonoBehaviour
         {
             // A stage unlocks when the stage just before it (numb - 1) has a real id, has no
             // running temporary unlock, and has reached the configured star rank.
-            var ele = UserData.stages.FirstOrDefault(x => x.numb == stage.numb - 1);
-            if (ele != null && !string.IsNullOrEmpty(ele.id))
+            var previousStage = UserData.stages.FirstOrDefault(x => x.numb == stage.numb - 1);
+            if (previousStage != null && !string.IsNullOrEmpty(previousStage.id))
             {
-                if (ele.unlockTemp < DateTime.Now.Ticks && ele.rank >= GetRankToUnlockNewStage())
+                if (previousStage.unlockTemp < DateTime.Now.Ticks && previousStage.rank >= GetRankToUnlockNewStage())
                 {
                     stage.unlockTemp = 0;
                     stage.unlock = 1;
@@ -387,21 +387,21 @@ public partial class GameUIManager : MonoBehaviour
     {
         // Maps the sub-download's 0..1 progress into the [startProcess, endProcess] slice of the
         // bar. For example, with start 0.1, end 0.8 and process 0.5, the bar shows 0.45.
-        var progressListen = startProcess + process * (endProcess - startProcess);
-        if (progressListen < 1)
+        var barProgress = startProcess + process * (endProcess - startProcess);
+        if (barProgress < 1)
         {
-            var progressView = (100 * progressListen);
+            var percent = (100 * barProgress);
             // At 1% or below, a generic "processing" text is shown instead of a percentage.
-            if (progressView > 1)
+            if (percent > 1)
             {
-                textStatus.text = title + " " + progressView.ToString("F0") + "%";
+                textStatus.text = title + " " + percent.ToString("F0") + "%";
             }
             else
             {
                 textStatus.text = LocalizationHelper.Key("Processing") + " " + LocalizationHelper.Key("pleaseWait");
             }
-            textLoad.text = progressView.ToString("F0");
-            imageLoad.fillAmount = progressListen;
+            textLoad.text = percent.ToString("F0");
+            imageLoad.fillAmount = barProgress;
         }
     }
 
@@ -570,10 +570,10 @@ public partial class GameUIManager : MonoBehaviour
                         // Keep size of Midis
                         if (UIManager.allMidis.Count > UIManager.maxMusics)
                         {
-                            var eleRemove = UIManager.allMidis.FirstOrDefault(x => x.Key != curTrack.note);
-                            if (eleRemove.Key != null)
+                            var midiToEvict = UIManager.allMidis.FirstOrDefault(x => x.Key != curTrack.note);
+                            if (midiToEvict.Key != null)
                             {
-                                UIManager.allMidis.Remove(eleRemove.Key);
+                                UIManager.allMidis.Remove(midiToEvict.Key);
                             }
                         }
                     }
@@ -668,34 +668,34 @@ public partial class GameUIManager : MonoBehaviour
         touchPanel.SetActive(false);
 
         UIToast.Hide(true);
-        string stringError_1 = string.Empty;
-        string stringError_2 = string.Empty;
+        string errorTitle = string.Empty;
+        string errorDetail = string.Empty;
 
         // Status 2 is reported as no connection, 3 and 4 as a lost connection, and 9 as a failed
         // save. Any other status is shown with its number.
         if (status == (int)AssetBundleStatus.NoInternet)
         {
-            stringError_1 = LocalizationHelper.Key("PleaseConnectToTheInternet");
-            stringError_2 = LocalizationHelper.Key("ToDownloadNecessaryFiles");
-            textStatus.text = stringError_1;
+            errorTitle = LocalizationHelper.Key("PleaseConnectToTheInternet");
+            errorDetail = LocalizationHelper.Key("ToDownloadNecessaryFiles");
+            textStatus.text = errorTitle;
         }
         else if (status == (int)AssetBundleStatus.TimeOut || status == (int)AssetBundleStatus.UrlNotFound)
         {
-            stringError_1 = LocalizationHelper.Key("ConnetionWasLost");
-            stringError_2 = LocalizationHelper.Key("NoInternetNotice");
-            textStatus.text = stringError_1;
+            errorTitle = LocalizationHelper.Key("ConnetionWasLost");
+            errorDetail = LocalizationHelper.Key("NoInternetNotice");
+            textStatus.text = errorTitle;
         }
         else if (status == (int)AssetBundleStatus.CanNotSaveDiskIsFullOrError)
         {
-            stringError_1 = "Sorry, we couldn't save content!";
-            stringError_2 = "May be your phone is NOT enough space!";
+            errorTitle = "Sorry, we couldn't save content!";
+            errorDetail = "May be your phone is NOT enough space!";
             textStatus.text = "Please free up space disk and try again!";
         }
         else
         {
-            stringError_1 = LocalizationHelper.Key("UnableToLoadGame");
-            stringError_2 = LocalizationHelper.Key("PleaseSendUsThisErrorReportToHelpFix") + " #" + status;
-            textStatus.text = stringError_2;
+            errorTitle = LocalizationHelper.Key("UnableToLoadGame");
+            errorDetail = LocalizationHelper.Key("PleaseSendUsThisErrorReportToHelpFix") + " #" + status;
+            textStatus.text = errorDetail;
         }
 
         DOVirtual.DelayedCall(3, () =>
@@ -703,7 +703,7 @@ public partial class GameUIManager : MonoBehaviour
             textStatus.text = string.Empty;
         });
 
-        UIToast.ShowError(stringError_1 + "\n" + stringError_2);
+        UIToast.ShowError(errorTitle + "\n" + errorDetail);
     }
 
     private void RollBackLoadStage(Action actionOnDone)
@@ -712,9 +712,9 @@ public partial class GameUIManager : MonoBehaviour
         // Child 1 of the current list item is where the loading canvas shrinks back to.
         var imageView = currentView.GetChild(1);
 
-        float timeScaleView = 0.3f;
-        loadStageCanvas.DOMove(imageView.position, timeScaleView, false);
-        loadStageCanvas.DOScale(1, timeScaleView).OnComplete(() =>
+        float moveDuration = 0.3f;
+        loadStageCanvas.DOMove(imageView.position, moveDuration, false);
+        loadStageCanvas.DOScale(1, moveDuration).OnComplete(() =>
         {
             loadStageCanvas.gameObject.SetActive(false);
             stagesCanvas.Show();
@@ -726,11 +726,11 @@ public partial class GameUIManager : MonoBehaviour
 
     private void GoToGame(Action actionOnDone)
     {
-        var alphaLoad = loadStageCanvas.GetComponent<CanvasGroup>();
-        DOVirtual.Float(1, 0, 0.2f, (x) => alphaLoad.alpha = x).OnComplete(() =>
+        var loadCanvasGroup = loadStageCanvas.GetComponent<CanvasGroup>();
+        DOVirtual.Float(1, 0, 0.2f, (x) => loadCanvasGroup.alpha = x).OnComplete(() =>
         {
-            alphaLoad.gameObject.SetActive(false);
-            alphaLoad.alpha = 1;
+            loadCanvasGroup.gameObject.SetActive(false);
+            loadCanvasGroup.alpha = 1;
 
             textLoad.text = curStage.numb.ToString();
             imageLoad.fillAmount = 0;
@@ -1098,36 +1098,36 @@ public partial class GameUIManager : MonoBehaviour
 				// Event name is 1st parameter
 				var eventName = parameters[0];
 
-				// Another parameters have format: para_name@para_value
-				var para_name = string.Empty;
-				var para_value = string.Empty;
-				var para_level = string.Empty;
-				var para_result = string.Empty;
+				// Another parameters have format: firstName@firstValue
+				var firstName = string.Empty;
+				var firstValue = string.Empty;
+				var secondName = string.Empty;
+				var secondValue = string.Empty;
 
 				if (parameters.Length > 1)
 				{
-					string[] custom_parameters = parameters[1].Split(new string[] { "," }, StringSplitOptions.RemoveEmptyEntries);
-					if (custom_parameters.Length > 0)
+					string[] pairs = parameters[1].Split(new string[] { "," }, StringSplitOptions.RemoveEmptyEntries);
+					if (pairs.Length > 0)
 					{
-						string[] para_tmp = custom_parameters[0].Split(new string[] { "@" }, StringSplitOptions.RemoveEmptyEntries);
-						if (para_tmp.Length >= 2)
+						string[] firstPair = pairs[0].Split(new string[] { "@" }, StringSplitOptions.RemoveEmptyEntries);
+						if (firstPair.Length >= 2)
 						{
-							if (!string.IsNullOrEmpty(para_tmp[0]) && !string.IsNullOrEmpty(para_tmp[1]))
+							if (!string.IsNullOrEmpty(firstPair[0]) && !string.IsNullOrEmpty(firstPair[1]))
 							{
-								para_name = para_tmp[0];
-								para_value = para_tmp[1];
+								firstName = firstPair[0];
+								firstValue = firstPair[1];
 							}
 						}
 					}
-					if (custom_parameters.Length > 1)
+					if (pairs.Length > 1)
 					{
-						string[] para_tmp2 = custom_parameters[1].Split(new string[] { "@" }, StringSplitOptions.RemoveEmptyEntries);
-						if (para_tmp2.Length >= 2)
+						string[] secondPair = pairs[1].Split(new string[] { "@" }, StringSplitOptions.RemoveEmptyEntries);
+						if (secondPair.Length >= 2)
 						{
-							if (!string.IsNullOrEmpty(para_tmp2[0]) && !string.IsNullOrEmpty(para_tmp2[1]))
+							if (!string.IsNullOrEmpty(secondPair[0]) && !string.IsNullOrEmpty(secondPair[1]))
 							{
-								para_level = para_tmp2[0];
-								para_result = para_tmp2[1];
+								secondName = secondPair[0];
+								secondValue = secondPair[1];
 							}
 						}
 					}
@@ -1136,19 +1136,19 @@ public partial class GameUIManager : MonoBehaviour
 				// Check validate event and parameter
 				if (!string.IsNullOrEmpty(eventName))
 				{
-					if (string.IsNullOrEmpty(para_name))
+					if (string.IsNullOrEmpty(firstName))
 					{
 						// OK - Log event
 						AnalyticsHelper.LogEvent(eventName);
 					}
 					else
 					{
-						if (string.IsNullOrEmpty(para_level))
+						if (string.IsNullOrEmpty(secondName))
 						{
 							// OK - Log event with parameter
 							AnalyticsHelper.LogEvent(eventName, new Dictionary<string, object>
 									{
-										{ para_name, para_value }
+										{ firstName, firstValue }
 									});
 						}
 						else
@@ -1156,8 +1156,8 @@ public partial class GameUIManager : MonoBehaviour
 							// OK - Log event with parameter
 							AnalyticsHelper.LogEvent(eventName, new Dictionary<string, object>
 									{
-										{ para_name, para_value },
-										{ para_level, para_result }
+										{ firstName, firstValue },
+										{ secondName, secondValue }
 									});
 						}
 					}
@@ -1400,10 +1400,10 @@ public partial class GameUIManager : MonoBehaviour
 			user = StorageHelper.LoadData<UserData>("UserData");
 			if (user == null)
 			{
-				TextAsset ta = Resources.Load<TextAsset>("dancing-ballz");
-				if (ta != null && !string.IsNullOrEmpty(ta.ToString()))
+				TextAsset bundledJson = Resources.Load<TextAsset>("dancing-ballz");
+				if (bundledJson != null && !string.IsNullOrEmpty(bundledJson.ToString()))
 				{
-					user = JsonUtility.FromJson<UserData>(ta.ToString());
+					user = JsonUtility.FromJson<UserData>(bundledJson.ToString());
 					UILogView.Log("Load from Json");
 				}
 			}
@@ -1517,28 +1517,28 @@ public partial class GameUIManager : MonoBehaviour
 			int i = 0;
 			int level = 0;
 			// fill data start
-			foreach (var item in UserData.tracks.OrderBy(x => x.index))
+			foreach (var track in UserData.tracks.OrderBy(x => x.index))
 			{
 				// Stages are matched on both id and index. numb is the stage's position in index
 				// order, and the start pad is numb 0.
-				var track = UserData.stages.FirstOrDefault(x => x.id == item.id && x.index == item.index);
-				if (track != null)
+				var stage = UserData.stages.FirstOrDefault(x => x.id == track.id && x.index == track.index);
+				if (stage != null)
 				{
-					track.id = item.id;
-					track.index = item.index;
-					track.numb = i;
+					stage.id = track.id;
+					stage.index = track.index;
+					stage.numb = i;
 				}
 				else
 				{
 					UserData.stages.Add(new Stage
 					{
-						id = item.id,
-						index = item.index,
+						id = track.id,
+						index = track.index,
 						numb = i
 					});
 				}
 
-				if (!string.IsNullOrEmpty(item.id))
+				if (!string.IsNullOrEmpty(track.id))
 				{
 					// Difficulty level goes up by one per real track but drops by 3 at i = 8, 15,
 					// 22 and so on. Speed = speedMin + level * speedStep, clamped to 0.12..0.18.
@@ -1547,8 +1547,8 @@ public partial class GameUIManager : MonoBehaviour
 					{
 						level -= 3;
 					}
-					item.level = level;
-					item.speed = Mathf.Clamp(speedMin + item.level * speedStep, speedMin, speedMax);
+					track.level = level;
+					track.speed = Mathf.Clamp(speedMin + track.level * speedStep, speedMin, speedMax);
 					level++;
 				}
 
@@ -1557,13 +1557,13 @@ public partial class GameUIManager : MonoBehaviour
 			// fill data finish
 
 			// Get stages unlock
-			var unlockStages = PlayerPrefs.GetString("StagesUnlock", string.Empty);
-			string[] stagesUnlock = unlockStages.Split(new char[] { '|' });
-			if (stagesUnlock != null && stagesUnlock.Any())
+			var unlockedIdsText = PlayerPrefs.GetString("StagesUnlock", string.Empty);
+			string[] unlockedIds = unlockedIdsText.Split(new char[] { '|' });
+			if (unlockedIds != null && unlockedIds.Any())
 			{
 				foreach (var stage in UserData.stages)
 				{
-					if (stagesUnlock.Any(x => x.Trim() == stage.id.Trim()))
+					if (unlockedIds.Any(x => x.Trim() == stage.id.Trim()))
 					{
 						stage.unlock = 1;
 					}
@@ -1909,27 +1909,27 @@ public partial class GameUIManager : MonoBehaviour
 			button.interactable = false;
 			UIToast.ShowLoading(LocalizationHelper.Key("LoadingPleaseWait"));
 			GooglePlayGamesHelper.isBusy = true;
-			GooglePlayGamesHelper.instance.LoadGameData<PlayerOnCloud>((onLoadDone, onCloud) =>
+			GooglePlayGamesHelper.instance.LoadGameData<PlayerOnCloud>((loadStatus, cloudData) =>
 			{
-				if (onLoadDone == (int)SavedGameRequestStatus.Success && onCloud == null) onCloud = new PlayerOnCloud(); // no cloud save yet: the local data is uploaded
-				if (onLoadDone == (int)SavedGameRequestStatus.Success && onCloud != null)
+				if (loadStatus == (int)SavedGameRequestStatus.Success && cloudData == null) cloudData = new PlayerOnCloud(); // no cloud save yet: the local data is uploaded
+				if (loadStatus == (int)SavedGameRequestStatus.Success && cloudData != null)
 				{
-					UILogView.Log("[GooglePlayGamesHelper]: LOAD from Cloud Perfect: " + onCloud.totalPerfect + "/"+ UserData.totalPerfect);
+					UILogView.Log("[GooglePlayGamesHelper]: LOAD from Cloud Perfect: " + cloudData.totalPerfect + "/"+ UserData.totalPerfect);
 					
-					if (onCloud.removedAds)
+					if (cloudData.removedAds)
 					{
 						UserData.removedAds = true;
 					}
-					if (onCloud.vip)
+					if (cloudData.vip)
 					{
 						UserData.vip = true;
 					}
 
 					// The copy with more perfects wins: cloud data replaces local data, otherwise
 					// local data is uploaded.
-					if (onCloud.totalPerfect > UserData.totalPerfect)
+					if (cloudData.totalPerfect > UserData.totalPerfect)
 					{
-						UserData = ConvertToClient(onCloud);
+						UserData = ConvertToClient(cloudData);
 						if (StageListView.instance != null)
 						{
 							StageListView.instance.FillData(false);
@@ -1941,7 +1941,7 @@ public partial class GameUIManager : MonoBehaviour
 					}
 					else
 					{
-						GooglePlayGamesHelper.instance.SaveGameData<PlayerOnCloud>((onSaveDone) =>
+						GooglePlayGamesHelper.instance.SaveGameData<PlayerOnCloud>((saveStatus) =>
 						{
 							UIToast.Hide(true);
 							button.interactable = true;
@@ -1977,47 +1977,47 @@ public partial class GameUIManager : MonoBehaviour
 		if (GooglePlayGamesHelper.IsAuthenticated())
 		{
 			// Achivement: Sing a song
-			var achievementA = (UserData.stages.Count(x => x.unlock == 1) - 1);
-			if (achievementA > 0)
+			var singASongSteps = (UserData.stages.Count(x => x.unlock == 1) - 1);
+			if (singASongSteps > 0)
 			{
 				GooglePlayGamesHelper.instance.AchievementIncrementing(
                     (onDone) =>
                     {
 
-                    }, "ACHIEVEMENT_SING_A_SONG_ID", achievementA);
+                    }, "ACHIEVEMENT_SING_A_SONG_ID", singASongSteps);
 			}
 
 			// Achivement: Start a song
-			var achievementB = (UserData.stages.Count(x => x.unlock == 1) - 1);
-			if (achievementB > 0)
+			var startASongSteps = (UserData.stages.Count(x => x.unlock == 1) - 1);
+			if (startASongSteps > 0)
 			{
 				GooglePlayGamesHelper.instance.AchievementIncrementing(
 					(onDone) =>
                     {
 
-                    }, "ACHIEVEMENT_START_A_SONG_ID", achievementB);
+                    }, "ACHIEVEMENT_START_A_SONG_ID", startASongSteps);
 			}
 
 			// Achivement: Collect Star
-			var achievementC = UserData.stages.Count(x => x.rank == 3);
-			if (achievementC > 0)
+			var threeStarStages = UserData.stages.Count(x => x.rank == 3);
+			if (threeStarStages > 0)
 			{
 				GooglePlayGamesHelper.instance.AchievementIncrementing(
 					(onDone) =>
                     {
 
-                    }, "ACHIEVEMENT_THREE_STARS_ID", achievementC);
+                    }, "ACHIEVEMENT_THREE_STARS_ID", threeStarStages);
 			}
 
 			// Achivement: Collect Star
-			var achievementD = UserData.stages.Sum(x => x.rank);
-			if (achievementD > 0)
+			var totalStars = UserData.stages.Sum(x => x.rank);
+			if (totalStars > 0)
 			{
 				GooglePlayGamesHelper.instance.AchievementIncrementing(
 					(onDone) =>
                     {
 
-                    }, "ACHIEVEMENT_COLLECT_STARS_ID", achievementD);
+                    }, "ACHIEVEMENT_COLLECT_STARS_ID", totalStars);
 			}
 
 			// Achivement: Dieba Dashing
@@ -2038,7 +2038,7 @@ public partial class GameUIManager : MonoBehaviour
 		// merged.
 		if (GooglePlayGamesHelper.IsAuthenticated() && (!GooglePlayGamesHelper.isBusy))
 		{
-			GooglePlayGamesHelper.instance.SaveGameData<PlayerOnCloud>((onSaveDone) =>
+			GooglePlayGamesHelper.instance.SaveGameData<PlayerOnCloud>((saveStatus) =>
 			{
 
 			}, ConvertToCloud(UserData));
@@ -2049,17 +2049,17 @@ public partial class GameUIManager : MonoBehaviour
 		if (GooglePlayGamesHelper.IsAuthenticated() && (!GooglePlayGamesHelper.isBusy))
 		{
 			GooglePlayGamesHelper.isBusy = true;
-			GooglePlayGamesHelper.instance.LoadGameData<PlayerOnCloud>((onLoadDone, onCloud) =>
+			GooglePlayGamesHelper.instance.LoadGameData<PlayerOnCloud>((loadStatus, cloudData) =>
 			{
-				if (onLoadDone == (int)SavedGameRequestStatus.Success && onCloud != null)
+				if (loadStatus == (int)SavedGameRequestStatus.Success && cloudData != null)
 				{
 					// Cloud data is applied only when it has more unlocked stages than the local
 					// data.
-					var clientUnlock = onCloud.stages.Count(x => x.unlock == 1);
-					var cloudUnlock = UserData.stages.Count(x => x.unlock == 1);
-					if (clientUnlock > cloudUnlock)
+					var cloudUnlock = cloudData.stages.Count(x => x.unlock == 1);
+					var localUnlock = UserData.stages.Count(x => x.unlock == 1);
+					if (cloudUnlock > localUnlock)
 					{
-						UserData = ConvertToClient(onCloud);
+						UserData = ConvertToClient(cloudData);
 					}
 				}
 				GooglePlayGamesHelper.isBusy = false;
