@@ -272,9 +272,6 @@ public partial class PlayerController : MonoBehaviour
                     // the player, so a tap made well past the checkpoint earns no star.
                     if (pos.y - transform.position.y > -1f)
                     {
-                        // The pre-increment star index is captured for the effect before this.star
-                        // advances.
-                        var star = this.star;
                         MapRegenaration.SpawnObjMoveEfx(delayEfxSpawn, star);
                         this.star++;
                     }
@@ -306,29 +303,29 @@ public partial class PlayerController : MonoBehaviour
                 });
                 SetPerfectRank(perfect);
                 {
-                    // This local process is a 0–7 bucket of song progress and shadows the
-                    // percentage field. For example, elapsed 30 s of a 60 s song gives floor(3.5)
+                    // This local progressStep is a 0–7 bucket of song progress, unlike the
+                    // percentage field process. For example, elapsed 30 s of a 60 s song gives floor(3.5)
                     // = 3.
-                    float process = Mathf.FloorToInt(elapsedTime * 7f / totalTime);
+                    float progressStep = Mathf.FloorToInt(elapsedTime * 7f / totalTime);
 
                     // Camera changes grow more likely as the song goes on: the random range
                     // shrinks with progress while the threshold grows with progress plus
                     // additionSpeed.
-                    var randomRange = Random.Range(0f, 20f - process);
+                    var randomRoll = Random.Range(0f, 20f - progressStep);
                     var level2 = (8 - smoothCameraLevel) * 0.5f;
                     var angleLevel = smoothCameraLevel == 1 ? 1f : 2f;
-                    var level3 = (5 - smoothCameraLevel) * 0.8f + 0.6f;
+                    var minZoom = (5 - smoothCameraLevel) * 0.8f + 0.6f;
 
-                    if (process >= 1.75f)
+                    if (progressStep >= 1.75f)
                     {
                         var additionSpeed = GameUIManager.instance.easyMode ? 0.075f * (GameUIManager.curTrack.level - 1) : 0.6f * smoothCameraLevel;
-                        var angle = 45f * (Random.Range(0, 2) == 0 ? -1 : 1) * (process <= level2 ? 1f : angleLevel);
-                        if (randomRange <= process + additionSpeed)
+                        var angle = 45f * (Random.Range(0, 2) == 0 ? -1 : 1) * (progressStep <= level2 ? 1f : angleLevel);
+                        if (randomRoll <= progressStep + additionSpeed)
                         {
-                            // Zoom goes from 6 − 1.5·process, clamped between level3 and 4. At
-                            // process 2 that is 3, which is raised to level3 when level3 is
+                            // Zoom goes from 6 − 1.5·progressStep, clamped between minZoom and 4. At
+                            // progressStep 2 that is 3, which is raised to minZoom when minZoom is
                             // higher.
-                            CameraFollow.instance.Change(Mathf.Clamp(6f - process * 1.5f, level3, 4f), angle);
+                            CameraFollow.instance.Change(Mathf.Clamp(6f - progressStep * 1.5f, minZoom, 4f), angle);
                         }
                     }
                 }
@@ -345,16 +342,16 @@ public partial class PlayerController : MonoBehaviour
                 }
                 else
                 {
-                    var eMap = MapRegenaration.instance.GetEnd();
-                    if (eMap != null)
+                    var endMap = MapRegenaration.instance.GetEnd();
+                    if (endMap != null)
                     {
-                        head = (eMap.transform.position - currAction.point).normalized;
+                        head = (endMap.transform.position - currAction.point).normalized;
                     }
                 }
                 // Atan2 measures angles from +X, and the −90° offset turns that into a rotation
                 // for a sprite that faces up.
-                var dir = Mathf.Atan2(head.y, head.x) * Mathf.Rad2Deg - 90f;
-                character.SetDirector(dir);
+                var facingAngle = Mathf.Atan2(head.y, head.x) * Mathf.Rad2Deg - 90f;
+                character.SetDirector(facingAngle);
             }
         }
     }
@@ -366,7 +363,7 @@ public partial class PlayerController : MonoBehaviour
             yield break;
         }
         isCanTouch = false;
-        var timePerFrame = GameUIManager.instance.latencySlider.GetValueScaled();
+        var latency = GameUIManager.instance.latencySlider.GetValueScaled();
 
         if (UIManager.instance.musicToggle.isOn)
         {
@@ -382,13 +379,13 @@ public partial class PlayerController : MonoBehaviour
         // A negative latency starts movement first and holds the music until elapsedTime has
         // caught up with the offset. Otherwise music plays first and movement waits until the
         // track reaches elapsedTime + latency.
-        if (timePerFrame < 0)
+        if (latency < 0)
         {
             isStart = true;
             isCanTouch = true;
             StartGame();
 
-            while (elapsedTime + timePerFrame < 0)
+            while (elapsedTime + latency < 0)
             {
                 yield return wait0dot1s;
             }
@@ -400,7 +397,7 @@ public partial class PlayerController : MonoBehaviour
         {
             UIManager.instance.musicAudioSource.pitch = 1f;
             UIManager.instance.musicAudioSource.Play();
-            while (UIManager.instance.musicAudioSource.time < elapsedTime + timePerFrame)
+            while (UIManager.instance.musicAudioSource.time < elapsedTime + latency)
             {
                 // If playback stopped while waiting, the start is abandoned and touch is
                 // re-enabled so the player can tap again.
@@ -478,7 +475,7 @@ public partial class PlayerController : MonoBehaviour
         var star = this.star;
         savePointAtStar = star;
         // Reported progress is at least the configured progress of the last star earned.
-        var processTemp = star <= 0 ? process : Mathf.Max(GameUIManager.GameConfig.pointStar[star - 1], process);
+        var reportedProcess = star <= 0 ? process : Mathf.Max(GameUIManager.GameConfig.pointStar[star - 1], process);
         CheckPerfect();
 
         UIToast.ShowLoading(string.Empty, 5f);
@@ -588,7 +585,7 @@ public partial class PlayerController : MonoBehaviour
                     GameUIManager.instance.popupGameOver.totalPlayTime += this.elapsedTime;
                     // The shown perfect rate is scaled by progress: 80% perfect at 50% progress
                     // reports 40.
-                    GameUIManager.instance.popupGameOver.Show(currentScore, (int)(perfectRate * processTemp / 100f), star, (int)processTemp);
+                    GameUIManager.instance.popupGameOver.Show(currentScore, (int)(perfectRate * reportedProcess / 100f), star, (int)reportedProcess);
                 });
             }
         });
@@ -644,16 +641,15 @@ public partial class PlayerController : MonoBehaviour
         waitForPause = false;
         MapRegenaration.instance.completedEfx.gameObject.SetActive (false);
         character.StartGame();
-        var mapCountTemp = 0;
-        var c = MapRegenaration.instance.GetMapAtStar(savePointAtStar, out mapCountTemp);
-        transform.position = c.transform.position;
+        var spawnMap = MapRegenaration.instance.GetMapAtStar(savePointAtStar, out var spawnMapIndex);
+        transform.position = spawnMap.transform.position;
         // The spawn map index is taken from the checkpoint for savePointAtStar. mapCount points
         // one past it.
-        mapCount = mapCountTemp + 1;
-        elapsedTime = c.playerState.atTime;
-        MapRegenaration.instance.Reset(mapCountTemp);
+        mapCount = spawnMapIndex + 1;
+        elapsedTime = spawnMap.playerState.atTime;
+        MapRegenaration.instance.Reset(spawnMapIndex);
 
-        if (mapCountTemp == 0)
+        if (spawnMapIndex == 0)
         {
             currAction.mapType = MapType.UP;
             nextAction = MapRegenaration.GetNextAction();
@@ -662,9 +658,9 @@ public partial class PlayerController : MonoBehaviour
         {
             // After a checkpoint, the first fetched action is the checkpoint's own. It only sets
             // the current heading, and the one after it becomes the target.
-            var tC = MapRegenaration.GetNextAction();
-            currAction.mapType = tC.mapType;
-            currAction.isJump = tC.isJump;
+            var checkpointAction = MapRegenaration.GetNextAction();
+            currAction.mapType = checkpointAction.mapType;
+            currAction.isJump = checkpointAction.isJump;
             nextAction = MapRegenaration.GetNextAction();
         }
         currAction.point = transform.position;
@@ -689,7 +685,7 @@ public partial class PlayerController : MonoBehaviour
         // the saved count.
         CheckPerfect();
 
-        if (mapCountTemp == 0)
+        if (spawnMapIndex == 0)
         {
             perfectCountSaving = 0;
             actionCountSaving = 0;
@@ -699,8 +695,7 @@ public partial class PlayerController : MonoBehaviour
         else
         {
             // The move effect is replayed for the last earned star so the slider shows it again.
-            var star = this.star - 1;
-            MapRegenaration.SpawnObjMoveEfx(0.001f, star);
+            MapRegenaration.SpawnObjMoveEfx(0.001f, star - 1);
         }
         perfectCount = perfectCountSaving;
         actionCount = actionCountSaving;
@@ -709,8 +704,8 @@ public partial class PlayerController : MonoBehaviour
         if (nextAction != null)
         {
             var head = nextAction.point - currAction.point;
-            var dir = Mathf.Atan2(head.y, head.x) * Mathf.Rad2Deg - 90f;
-            character.SetDirector(dir);
+            var facingAngle = Mathf.Atan2(head.y, head.x) * Mathf.Rad2Deg - 90f;
+            character.SetDirector(facingAngle);
         }
         else
         {
@@ -762,11 +757,11 @@ public partial class PlayerController : MonoBehaviour
                     anglePerfect += 90;
                 }
 
-                var lineTemp = elapsedToCorrectRoad / (timeToCorrentRoad);
+                var correctionBlend = elapsedToCorrectRoad / (timeToCorrentRoad);
                 // The lerp runs from the road angle toward its mirror across the ideal angle
                 // (2·real − perfect), as elapsedToCorrectRoad grows. At 0 it follows the road
                 // exactly.
-                var angleMoving = Mathf.Lerp(angleReal, angleReal * 2f - anglePerfect, lineTemp);
+                var angleMoving = Mathf.Lerp(angleReal, angleReal * 2f - anglePerfect, correctionBlend);
 
                 // X is negated to match the convention in PlayerState.GetRotate, where 0° means
                 // left and 180° means right.
@@ -783,8 +778,7 @@ public partial class PlayerController : MonoBehaviour
 
         // speed is in units per frame at 60 fps. The smoothed delta keeps frame spikes from
         // producing jumps in position.
-        var v = currentVelocity * speed * 60f * Time.smoothDeltaTime;
-        transform.Translate(v);
+        transform.Translate(currentVelocity * speed * 60f * Time.smoothDeltaTime);
 
         dynLight.transform.position = transform.position + dynLightPoint;
 
@@ -799,7 +793,6 @@ public partial class PlayerController : MonoBehaviour
         bool onRoad = false;
         var delta = Vector3.zero;
         var raycastPos = Vector3.zero;
-        var moveObjToPos = Vector3.zero;
 
         int mapLayer = LayerMask.GetMask("Map Layer");
         string mapTag = "map";
@@ -845,7 +838,6 @@ public partial class PlayerController : MonoBehaviour
                         {
                             MapRegenaration.instance.completedEfx.gameObject.SetActive (true);
                             MapRegenaration.SpawnStarEfx(0, hitPos);
-                            moveObjToPos = MapRegenaration.instance.checkPointSlider.sliderHandle.position;
                             MapRegenaration.SpawnObjMoveEfx(0, 2);
 
                             star = 3;
@@ -914,16 +906,16 @@ public partial class PlayerController : MonoBehaviour
 
     public void CheckLightSupport()
     {
-        string name = SystemInfo.graphicsDeviceName.ToLower();
+        string gpuName = SystemInfo.graphicsDeviceName.ToLower();
 
-        int integer = 9999;
+        int adrenoModel = 9999;
 
-        if (name.Contains("powervr") || name.Contains("apple a4") || name.Contains("apple a5") || name.Contains("apple a6") || name.Contains("apple a7"))
+        if (gpuName.Contains("powervr") || gpuName.Contains("apple a4") || gpuName.Contains("apple a5") || gpuName.Contains("apple a6") || gpuName.Contains("apple a7"))
         {
             dynLight = dynLightNoGradient;
             isSupportLightEffect = false;
         }
-        else if (name.Contains("adreno") && name.Split(' ') != null &&  int.TryParse(name.Split(' ').LastOrDefault(), out integer) && integer <= 330)
+        else if (gpuName.Contains("adreno") && gpuName.Split(' ') != null &&  int.TryParse(gpuName.Split(' ').LastOrDefault(), out adrenoModel) && adrenoModel <= 330)
         {
             dynLight = dynLightNoGradient;
             isSupportLightEffect = false;
@@ -934,7 +926,7 @@ public partial class PlayerController : MonoBehaviour
             isSupportLightEffect = true;
         }
 
-        UILogView.Log(name + " " + isSupportLightEffect, false);
+        UILogView.Log(gpuName + " " + isSupportLightEffect, false);
 
         dynLightGradient.gameObject.SetActive(isSupportLightEffect);
         dynLightNoGradient.gameObject.SetActive(!isSupportLightEffect);
@@ -996,8 +988,7 @@ public partial class PlayerController : MonoBehaviour
     {
         if (delay > 0f)
         {
-            var wait = new WaitForSeconds(delay);
-            yield return wait;
+            yield return new WaitForSeconds(delay);
         }
         action();
     }
@@ -1038,8 +1029,8 @@ public partial class PlayerController : MonoBehaviour
         // index is 1.
         for (var i = currentRank; i < perfectRanks.Length; i++)
         {
-            var line = perfectRank * perfectRanks[i];
-            if (currentPerfectRank < line)
+            var threshold = perfectRank * perfectRanks[i];
+            if (currentPerfectRank < threshold)
             {
                 if (i == 0)
                 {
