@@ -166,8 +166,7 @@ public class MapRegenaration : MonoBehaviour
     {
         if (delay > 0f)
         {
-            WaitForSeconds wait = new WaitForSeconds(delay);
-            yield return wait;
+            yield return new WaitForSeconds(delay);
         }
 
         action();
@@ -213,13 +212,13 @@ public class MapRegenaration : MonoBehaviour
         // destroyed. That frees the old pools before the new theme creates its own.
         if (currentMap != null && !currentMap.name.Equals(newMap.name))
         {
-            var allmap = currentMap.childPrefab.GetPooled();
+            var pooledMaps = currentMap.childPrefab.GetPooled();
             var allCorner = currentMap.cornerPrefab.GetPooled();
             var allJump = currentMap.jumpPrefab.GetPooled();
-            var allnEffect = currentMap.normalEfxPrefab.GetPooled();
-            var allpEffect = currentMap.perfectEfxPrefab.GetPooled();
+            var pooledNormalEfx = currentMap.normalEfxPrefab.GetPooled();
+            var pooledPerfectEfx = currentMap.perfectEfxPrefab.GetPooled();
 
-            foreach (var item in allmap)
+            foreach (var item in pooledMaps)
             {
                 item.transform.parent = null;
                 Destroy(item.gameObject);
@@ -234,12 +233,12 @@ public class MapRegenaration : MonoBehaviour
                 item.transform.parent = null;
                 Destroy(item.gameObject);
             }
-            foreach (var item in allnEffect)
+            foreach (var item in pooledNormalEfx)
             {
                 item.transform.parent = null;
                 Destroy(item.gameObject);
             }
-            foreach (var item in allpEffect)
+            foreach (var item in pooledPerfectEfx)
             {
                 item.transform.parent = null;
                 Destroy(item.gameObject);
@@ -321,25 +320,25 @@ public class MapRegenaration : MonoBehaviour
     /// </summary>
     public IEnumerator Loading(string fileName, Action<bool> actionOnDone)
     {
-        int onLoadDone = 0;
+        int loadResult = 0;
         // The callback runs on the worker thread, so it only sets a flag. The coroutine polls that
         // flag on the main thread.
-        Regenarate(fileName, (bool onDone) =>
+        Regenarate(fileName, (bool succeeded) =>
         {
-            if (onDone)
+            if (succeeded)
             {
-                onLoadDone = 1;
+                loadResult = 1;
             }
             else
             {
-                onLoadDone = -1;
+                loadResult = -1;
             }
         });
-        while (onLoadDone == 0)
+        while (loadResult == 0)
         {
             yield return null;
         }
-        if (onLoadDone == 1)
+        if (loadResult == 1)
         {
             // Clearing genThread here lets LateUpdate and DoUpdateRoad run again once isLoading
             // also clears.
@@ -392,9 +391,9 @@ public class MapRegenaration : MonoBehaviour
                     List<MidiTrack> noteTracks = this.midiFile.Tracks.Where(t => t.Messages.Any(x => x is NoteOnEvent)).ToList();
                     if (noteTracks != null)
                     {
-                        foreach (var m in noteTracks)
+                        foreach (var track in noteTracks)
                         {
-                            List<PlayerState> steps = MidiUtils.midiToStepsCode(m, player.speed, minPlayerSpeed);
+                            List<PlayerState> steps = MidiUtils.midiToStepsCode(track, player.speed, minPlayerSpeed);
                             if (steps != null)
                             {
                                 this.mapCodes.Add(steps);
@@ -431,9 +430,9 @@ public class MapRegenaration : MonoBehaviour
 
     IEnumerator DoRegenarate(Action<bool> actionOnDone)
     {
-        yield return DoRegenarate(player.speed, (bool onDone) =>
+        yield return DoRegenarate(player.speed, (bool succeeded) =>
         {
-            if (onDone)
+            if (succeeded)
             {
                 player.dynLight.Rebuild(true);
                 // Clears garbage left by parsing and spawning before play begins, so it does not
@@ -448,7 +447,7 @@ public class MapRegenaration : MonoBehaviour
                 CameraFollow.instance.SetZoom(.5f, true);
             }
 
-            actionOnDone(onDone);
+            actionOnDone(succeeded);
         });
     }
 
@@ -462,7 +461,6 @@ public class MapRegenaration : MonoBehaviour
             atTime = 0,
             mapType = MapType.UP
         };
-        int maxLevel = Mathf.Min(mapCodes.Count, 3);
         // Only the first step list in mapCodes is built; the other parsed tracks are ignored.
         yield return DoRegenateMapAtLevel(0, Vector3.zero, speed, actionOnDone);
     }
@@ -536,25 +534,25 @@ public class MapRegenaration : MonoBehaviour
     /// </summary>
     public void Reset(int fromIndex = 0)
     {
-        int starIndex = 0, index = 0;
+        int index = 0;
 
         playerActionQueue.Clear();
 
-        foreach (var tf in allMaps)
+        foreach (var map in allMaps)
         {
-            tf.gameObject.SetActive(index < 10);
-            tf.star.SetActive(false);
-            tf.playerState.isStar = false;
-            tf.playerState.isEggs = false;
+            map.gameObject.SetActive(index < 10);
+            map.star.SetActive(false);
+            map.playerState.isStar = false;
+            map.playerState.isEggs = false;
             // mapType values of 2 or more are action pieces; lower values are connecting road. The
             // same test is used in GenarateMapAtIndex.
-            if ((int)tf.playerState.mapType >= 2 && index >= fromIndex)
+            if (map.playerState.mapType >= MapType.VERTICAL && index >= fromIndex)
             {
                 if (fromIndex <= 0 && index < 11)
                 {
-                    tf.ShowTutorial();
+                    map.ShowTutorial();
                 }
-                tf.FillColor(Color.white);
+                map.FillColor(Color.white);
             }
             index++;
         }
@@ -572,27 +570,27 @@ public class MapRegenaration : MonoBehaviour
         {
             for (int i = 0; i < GameUIManager.GameConfig.pointStar.Length; i++)
             {
-                int star = 0;
+                int starMapIndex = 0;
                 int checkPoint = GameUIManager.GameConfig.pointStar[i];
-                GetMapAtProcess(checkPoint * 0.01f, out star);
+                GetMapAtProcess(checkPoint * 0.01f, out starMapIndex);
                 // An index of 0 means no piece matched that percentage, since the start piece is
                 // index 0, so no star is placed.
-                if (star != 0)
+                if (starMapIndex != 0)
                 {
-                    allMaps[star].action.SetActive(false);
-                    allMaps[star].star.SetActive(true);
-                    allMaps[star].playerState.isStar = true;
+                    allMaps[starMapIndex].action.SetActive(false);
+                    allMaps[starMapIndex].star.SetActive(true);
+                    allMaps[starMapIndex].playerState.isStar = true;
                     // The star's position on the progress bar is its note time divided by the file
                     // duration, with 0 at the start and 1 at the end.
-                    var realCheckPointProcess = (float)(allMaps[star].playerState.atTime / midiFile.Duration);
-                    var realPoint = new Vector2(0.5f, realCheckPointProcess);
+                    var starFraction = (float)(allMaps[starMapIndex].playerState.atTime / midiFile.Duration);
+                    var realPoint = new Vector2(0.5f, starFraction);
                     if (i < checkPoints.Count)
                     {
 
                         checkPoints[i].rectTransform.anchorMax = realPoint;
                         checkPoints[i].rectTransform.anchoredPosition = Vector2.zero;
                     }
-                    this.realCheckpointProcess.Add(realCheckPointProcess * 100);
+                    this.realCheckpointProcess.Add(starFraction * 100);
                 }
             }
            
@@ -615,7 +613,7 @@ public class MapRegenaration : MonoBehaviour
         index = 0;
         foreach (var map in allMaps)
         {
-            if ((int)map.playerState.mapType >= 2 && index >= fromIndex)
+            if (map.playerState.mapType >= MapType.VERTICAL && index >= fromIndex)
             {
                 this.playerActionQueue.Enqueue(map.playerState);
             }
@@ -654,9 +652,8 @@ public class MapRegenaration : MonoBehaviour
     {
         mapChildIndex = 0;
         var offset = GameUIManager.GetMapOffsetAppear();
-        int i = 0;
         WaitForSeconds wait0dot7s = new WaitForSeconds(0.7f);
-        WaitForSeconds wait0dot02s = new WaitForSeconds(0.2f);
+        WaitForSeconds wait0dot2s = new WaitForSeconds(0.2f);
         WaitForSeconds wait1s = new WaitForSeconds(1f);
         while (true)
         {
@@ -670,9 +667,7 @@ public class MapRegenaration : MonoBehaviour
                 {
                     preCount = player.mapCount;
                     mapChildIndex = player.mapCount + 1;
-                    i = 0;
-                    i = mapChildIndex - (int)(offset * 2.5f);
-                    for (; i < mapChildIndex + offset + 7; i++)
+                    for (int i = mapChildIndex - (int)(offset * 2.5f); i < mapChildIndex + offset + 7; i++)
                     {
                         if (i >= 0 && i < allMaps.Count)
                         {
@@ -683,7 +678,7 @@ public class MapRegenaration : MonoBehaviour
                 }
                 else
                 {
-                    yield return wait0dot02s;
+                    yield return wait0dot2s;
                 }
             }
 
@@ -699,31 +694,29 @@ public class MapRegenaration : MonoBehaviour
         // Index 0 also places the START piece at the origin and resets the generation position.
         if (i == 0)
         {
-            var tf = currentMap.childPrefab.Spawn();
-            tf.SetType(new PlayerState() { mapType = MapType.START }, MapType.NORMAL);
-            tf.transform.SetParent(transform, false);
-            tf.transform.position = Vector3.zero;
-            tf.Run(false, false);
-            allMaps.Insert(0, tf);
+            var startMap = currentMap.childPrefab.Spawn();
+            startMap.SetType(new PlayerState() { mapType = MapType.START }, MapType.NORMAL);
+            startMap.transform.SetParent(transform, false);
+            startMap.transform.position = Vector3.zero;
+            startMap.Run(false, false);
+            allMaps.Insert(0, startMap);
             currPosGen = Vector3.zero;
         }
-        int k, codeCount = mapCodes[0].Count;
+        int codeCount = mapCodes[0].Count;
         float lastTime = lastCode.atTime;
         MapType lastType = lastCode.mapType;
 
-        k = i;
-
-        PlayerState code = mapCodes[0][k];
-        PlayerState nextCode = (k < codeCount - 1) ? mapCodes[0][k + 1] : new PlayerState();
+        PlayerState code = mapCodes[0][i];
+        PlayerState nextCode = (i < codeCount - 1) ? mapCodes[0][i + 1] : new PlayerState();
         // The time gap is turned into a distance as seconds times speed times 60. For example, 0.5
         // s at speed 0.1 gives a distance of 3.
-        float deltaTime = (code.atTime - lastTime) * (speed * 60);
+        float gapLength = (code.atTime - lastTime) * (speed * 60);
         Vector3 velocity = PlayerState.GetVelocity((int)lastType);
-        if ((int)code.mapType >= 2)
+        if (code.mapType >= MapType.VERTICAL)
         {
             // An action piece is placed at the end of the gap, along the previous direction. Its
             // state joins the player's queue.
-            currPosGen += velocity * deltaTime;
+            currPosGen += velocity * gapLength;
             var child = currentMap.childPrefab.Spawn();
             child.SetType(code, lastType);
             child.transform.SetParent(transform, false);
@@ -736,7 +729,7 @@ public class MapRegenaration : MonoBehaviour
 
             // Decorations skip the first 8 codes, the last 2 and jump codes, keeping them away
             // from the start, the end and jumps.
-            if (k < codeCount - 2 && k >= 8 && !code.isJump)
+            if (i < codeCount - 2 && i >= 8 && !code.isJump)
             {
                 SpawnTrash(child, 1, !onTrash);
             }
@@ -748,20 +741,19 @@ public class MapRegenaration : MonoBehaviour
         }
         else if (code.mapType == MapType.NORMAL)
         {
-            bool noteJump = false;
-            noteJump = lastCode.isJump;
+            bool afterJump = lastCode.isJump;
             // A NORMAL code is the road between two actions. It starts half a unit past the last
             // action piece.
             Vector3 pos = currPosGen + velocity * 0.5f;
-            if (noteJump)
+            if (afterJump)
             {
                 // After a jump the road starts jumpDistance further on and is shortened by that
                 // amount. That leaves room for the jump border.
-                deltaTime -= MidiUtils.jumpDistance;
+                gapLength -= MidiUtils.jumpDistance;
                 pos += velocity * MidiUtils.jumpDistance;
                 code.isSmall = false;
             }
-            float length = deltaTime - 1;
+            float length = gapLength - 1;
             MapChild mapChild = currentMap.childPrefab.Spawn();
             mapChild.SetType(new PlayerState() { atTime = code.atTime, isSmall = code.isSmall }, lastType);
             mapChild.transform.SetParent(transform, false);
@@ -771,9 +763,9 @@ public class MapRegenaration : MonoBehaviour
             }
             float scaleUpLength = 1f;
 
-            // Small segments, once k is 8 or more, spend one unit on a corner piece and use half
+            // Small segments, once i is 8 or more, spend one unit on a corner piece and use half
             // width. They need a remaining length of at least 1.
-            if (code.isSmall && length >= scaleUpLength && k >= 8)
+            if (code.isSmall && length >= scaleUpLength && i >= 8)
             {
                 length -= scaleUpLength;
                 mapChild.transform.position = pos + velocity * scaleUpLength * 0.5f;
@@ -788,7 +780,7 @@ public class MapRegenaration : MonoBehaviour
             else
             {
                 mapChild.transform.position = pos;
-                if (noteJump)
+                if (afterJump)
                 {
                     MapJumpBorder jumpBorder = currentMap.jumpPrefab.Spawn();
                     jumpBorder.transform.position = pos - velocity * (MidiUtils.jumpDistance + .5f);
@@ -799,7 +791,7 @@ public class MapRegenaration : MonoBehaviour
                 }
                 mapChild.SetScale(1f, Mathf.Max(length, 0f));
             }
-            if (length >= 1f && k >= 8 && k < codeCount - 2)
+            if (length >= 1f && i >= 8 && i < codeCount - 2)
             {
                 // One decoration size step per 2 units of road. For example, length 5.3 gives
                 // floor 5, and 5 / 2 = 2.
@@ -816,24 +808,24 @@ public class MapRegenaration : MonoBehaviour
         if (i == codeCount - 1)
         {
             //move the END map to the end
-            var largeMap = allMaps[allMaps.Count - 1];
-            var nearThenend = allMaps[allMaps.Count - 2];
-            allMaps.Remove(largeMap);
+            var lastMap = allMaps[allMaps.Count - 1];
+            var secondLastMap = allMaps[allMaps.Count - 2];
+            allMaps.Remove(lastMap);
 
 
             var end = currentMap.childPrefab.Spawn();
-            end.SetType(new PlayerState() { mapType = MapType.END, atTime = largeMap.playerState.atTime }, MapType.NORMAL);
+            end.SetType(new PlayerState() { mapType = MapType.END, atTime = lastMap.playerState.atTime }, MapType.NORMAL);
             end.transform.SetParent(transform, false);
-            end.transform.position = largeMap.transform.position;
-            end.transform.SetRotation2D(nearThenend.transform.GetRotation2D());
+            end.transform.position = lastMap.transform.position;
+            end.transform.SetRotation2D(secondLastMap.transform.GetRotation2D());
             end.playerState.point = end.transform.position;
             allMaps.Add(end);
-            largeMap.Recycle();
+            lastMap.Recycle();
         }
 
     }
 
-    void SpawnTrash(MapChild tf, int size, bool isActive)
+    void SpawnTrash(MapChild road, int size, bool isActive)
     {
         if (!onTrash || size == 0)
         {
@@ -845,20 +837,20 @@ public class MapRegenaration : MonoBehaviour
         int flip = trashCount % 2 == 0 ? 1 : -1;
         if (allTrashes.Count > 0)
         {
-            var preTf = allTrashes[allTrashes.Count - 1];
+            var prevTrash = allTrashes[allTrashes.Count - 1];
             // Decorations need a minimum vertical gap from the previous one. The gap shrinks as
             // graphicQuality rises; for example, quality 2 needs more than 4 units.
-            if (tf.transform.position.y - preTf.transform.position.y < 6 - (int)UIManager.graphicQuality)
+            if (road.transform.position.y - prevTrash.transform.position.y < 6 - (int)UIManager.graphicQuality)
             {
                 return;
             }
         }
         int index = UnityEngine.Random.Range(0, currentMap.trashObjPrefabs.Length);
         var trash = currentMap.trashObjPrefabs[index].Spawn();
-        float rot = tf.GetRotateByType();
+        float rot = road.GetRotateByType();
 
         trash.transform.SetParent(transform, false);
-        if ((int)UIManager.graphicQuality == 0)
+        if (UIManager.graphicQuality == UIManager.Quality.Low)
         {
             trash.SetSize(size, false);
         }
@@ -872,15 +864,15 @@ public class MapRegenaration : MonoBehaviour
         trash.SetChildRotate(-rot * flip);
         trash.SetFlip(flip, 1f);
         // Taller road pieces push the decoration up by a quarter of their extra height.
-        trash.SetChildPositionOffset(((tf.transform.GetScaleY() - 1) * Vector3.up) * 0.25f);
-        trash.transform.SetPosition(tf.transform.position);        
+        trash.SetChildPositionOffset(((road.transform.GetScaleY() - 1) * Vector3.up) * 0.25f);
+        trash.transform.SetPosition(road.transform.position);        
         trash.SetActive(isActive);
 
         if(index == 1)
         {
             trashCount++;
         }
-        tf.trash = trash;
+        road.trash = trash;
         allTrashes.Add(trash);
     }
 
@@ -912,11 +904,6 @@ public class MapRegenaration : MonoBehaviour
         int starIndex = 0;
         for (int i = 0; i < allMaps.Count; i++)
         {
-            if (i < 0)
-            {
-                continue;
-            }
-
             var code = allMaps[i].playerState;
             if (code.isStar)
             {
@@ -950,14 +937,9 @@ public class MapRegenaration : MonoBehaviour
         float nextProcess = process + epsion * 2;
         for (int i = 0; i < allMaps.Count; i++)
         {
-            if (i < 0)
-            {
-                continue;
-            }
-
             var nextTime = i >= allMaps.Count - 2 ? 99999 : allMaps[i + 1].playerState.atTime;
             var code = allMaps[i].playerState;
-            if (code.atTime >= preProcess * midiFile.Duration && (int)code.mapType >= 2 && !code.isJump)
+            if (code.atTime >= preProcess * midiFile.Duration && code.mapType >= MapType.VERTICAL && !code.isJump)
             {
                 if ((nextTime - code.atTime) >= offset || code.atTime >= nextProcess * midiFile.Duration)
                 {
