@@ -264,11 +264,11 @@ public class MapChild : MonoBehaviour
         // tiles get 0,1,2,0.
         if (normal.activeSelf && normalSprites.Length > 0)
         {
-            int rand = NORMAL_ROAD_COUNT % normalSprites.Length;
-            normal_bottom_image.sprite = normalSprites[rand];
+            int spriteIndex = NORMAL_ROAD_COUNT % normalSprites.Length;
+            normal_bottom_image.sprite = normalSprites[spriteIndex];
             if (normal_top_image != null)
             {
-                normal_top_image.sprite = normalSprites[rand];
+                normal_top_image.sprite = normalSprites[spriteIndex];
             }
             NORMAL_ROAD_COUNT++;
         }
@@ -324,37 +324,37 @@ public class MapChild : MonoBehaviour
         {
             Vector2 sprSize = small.transform.GetChild(0).GetComponent<SpriteRenderer>().size;
             sprSize.y = y;
-            float x1 = small.transform.GetChild(1).GetScaleX();
+            float scaleX = small.transform.GetChild(1).GetScaleX();
 
             small.transform.GetChild(0).GetComponent<SpriteRenderer>().size = sprSize;
-            small.transform.GetChild(1).SetScale(x1, y);
+            small.transform.GetChild(1).SetScale(scaleX, y);
 
             actualType = MapType.SMALL;
         }
         else
         {
-            float x1 = normal.transform.GetChild(0).GetScaleX();
-            normal.transform.GetChild(0).SetScale(x1, y);
+            float scaleX = normal.transform.GetChild(0).GetScaleX();
+            normal.transform.GetChild(0).SetScale(scaleX, y);
 
-            var child1R = normal.transform.GetChild(1).GetComponent<SpriteRenderer>();
+            var bottomImage = normal.transform.GetChild(1).GetComponent<SpriteRenderer>();
 
             if (normal.transform.childCount == 2)
             {
-                child1R.SetSizeY(y);
+                bottomImage.SetSizeY(y);
             }
             else
             {
                 // With top and bottom images, each takes half the height and the top starts at y
                 // so they stack to y.
-                child1R.SetSizeY(y * 0.5f);
-                var child2R = normal.transform.GetChild(2).GetComponent<SpriteRenderer>();
-                child2R.SetSizeY(y * 0.5f);
-                child2R.transform.SetLocalY(y);
+                bottomImage.SetSizeY(y * 0.5f);
+                var topImage = normal.transform.GetChild(2).GetComponent<SpriteRenderer>();
+                topImage.SetSizeY(y * 0.5f);
+                topImage.transform.SetLocalY(y);
 
                 // Both halves get the same random horizontal flip, 1 or -1, for variety.
-                int r = UnityEngine.Random.Range(0, 2) == 0 ? 1 : -1;
-                child1R.transform.SetScaleX(r);
-                child2R.transform.SetScaleX(r);
+                int flipX = UnityEngine.Random.Range(0, 2) == 0 ? 1 : -1;
+                bottomImage.transform.SetScaleX(flipX);
+                topImage.transform.SetScaleX(flipX);
             }
         }
     }
