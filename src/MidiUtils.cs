@@ -17,7 +17,6 @@ public class MidiUtils
     /// </summary>
     public static double ticksToSeconds(float ticks, double bpm, double ticksPerQn, int grid = 4)
     {
-        var beatLength = 60d / (bpm * grid); //Beat Length (sec per beat)
         //Number of beats convirted to seconds pass
         var seconds = (60d / bpm) * (ticks / ticksPerQn);
         return seconds;
@@ -58,16 +57,16 @@ public class MidiUtils
 
         Debug.Log("all notes: " + midi.Messages.Count(x => x is NoteOnEvent));
         //get list note at time
-        Dictionary<double, NoteOnEvent> noteDict = midi.Messages.Where(x => x is NoteOnEvent).GroupBy(x => (x as NoteOnEvent).AtTime, x => x as NoteOnEvent, (name, notes) =>
+        Dictionary<double, NoteOnEvent> noteDict = midi.Messages.Where(x => x is NoteOnEvent).GroupBy(x => (x as NoteOnEvent).AtTime, x => x as NoteOnEvent, (atTime, notes) =>
         {
             var sp = notes.FirstOrDefault(nn => nn.Key == specialNoteKey);
             if (sp == null)
             {
                 sp = notes.FirstOrDefault();
             }
-            return new { name, note = sp };
+            return new { atTime, note = sp };
         })
-            .ToDictionary(x => x.name, x => x.note);
+            .ToDictionary(x => x.atTime, x => x.note);
 
         Debug.Log("count special note: " + midi.Messages.Count(x => x is NoteOnEvent && (x as NoteOnEvent).Key == specialNoteKey));
 
@@ -100,10 +99,10 @@ public class MidiUtils
             var timeLevelPerStarPoint = GameUIManager.GetTimeLevelPerStarPoint(progress);
             // Interpolates the required gap from msMinPerNote at 0 % difficulty toward
             // msMaxPerNote at 100 %. For example, 0.5 and 0.2 at 50 % gives 0.35.
-            var tmpSpeed = msMinPerNote + (msMaxPerNote - msMinPerNote) * timeLevelPerStarPoint * 0.01f;
+            var requiredGap = msMinPerNote + (msMaxPerNote - msMinPerNote) * timeLevelPerStarPoint * 0.01f;
             // A note is kept only if it is more than the required gap after the last kept note.
             // Before any note is kept, the gap is measured from 0.
-            if (diff > tmpSpeed)
+            if (diff > requiredGap)
             {
                 if (diff < minSTep)
                 {
@@ -114,7 +113,7 @@ public class MidiUtils
             else
             {
                 Debug.LogWarning("Note: " + lastMusicPos.Count() + " - " + cur.ToString("#0.000") + " - " + diff.ToString("#0.000") + "\n" +
-                        "max: " + msMaxPerNote.ToString("0.000") + "   min: " + msMinPerNote.ToString("0.000") + "   msPerNote: " + tmpSpeed.ToString("0.000") + " progress: " + progress.ToString("0.0") + "   timePerNotePercent: " + timeLevelPerStarPoint);
+                        "max: " + msMaxPerNote.ToString("0.000") + "   min: " + msMinPerNote.ToString("0.000") + "   msPerNote: " + requiredGap.ToString("0.000") + " progress: " + progress.ToString("0.0") + "   timePerNotePercent: " + timeLevelPerStarPoint);
             }
         }
 
@@ -146,7 +145,6 @@ public class MidiUtils
             var nextTime = i + 1 >= lastMusicPos.Count ? 10000 : lastMusicPos[i + 1];
             var lastMap = playerState.LastOrDefault(c => c.mapType >= MapType.UP);
             var lastEnum = lastMap != null ? lastMap.mapType : MapType.UP;
-            var lastEnumFactor = playerState.Count == 0 ? 0 : (int)Mathf.FloorToInt((int)playerState[playerState.Count - 1].mapType);
             // A narrow stretch may be queued only if none is pending, this is not the final entry,
             // and the last turn was not a jump. It also needs at least minDistanceForSmallRoad *
             // msMaxPerNote since that turn, e.g. 3 * 0.167 ≈ 0.5.
@@ -301,7 +299,7 @@ public class MidiUtils
 
             playerState.Add(new PlayerState
             {
-                mapType = (MapType)(i == 0 ? (int)MapType.LEFT : (int)newEnum),
+                mapType = i == 0 ? MapType.LEFT : newEnum,
                 atTime = (float)lastMusicPos[i],
                 isJump = newEnum == lastEnum,
                 isSmall = isSmallNote
@@ -314,7 +312,7 @@ public class MidiUtils
         // before the last straight segment ahead of that point are dropped.
         for (int i = 0; i < 10; i++)
         {
-            if ((int)playerState[i].mapType >= 2)
+            if (playerState[i].mapType >= MapType.VERTICAL)
                 break;
             if (playerState[i].mapType == MapType.NORMAL)
             {
