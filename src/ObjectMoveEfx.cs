@@ -27,10 +27,10 @@ public class ObjectMoveEfx : MonoBehaviour {
     /// Moves a pooled star or circle from one point to another along a curve bent by dir. It then
     /// holds, fades out, calls back and returns itself to the pool.
     /// </summary>
-    public void Run(ObjectMoveType type, Vector3 from, Vector3 to, float rotate, int clipIndex, Vector3 dir, System.Action onComp = null)
+    public void Run(ObjectMoveType type, Vector3 from, Vector3 to, float rotate, int clipIndex, Vector3 dir, System.Action onComplete = null)
     {
 
-        // A NaN target recycles at once, and onComp is never called.
+        // A NaN target recycles at once, and onComplete is never called.
         if (float.IsNaN(to.x) || float.IsNaN(to.y))
         {
             gameObject.Recycle();
@@ -47,7 +47,7 @@ public class ObjectMoveEfx : MonoBehaviour {
 
         transform.SetScale(1);
         transform.localPosition = from;
-        onCompleted = onComp;
+        onCompleted = onComplete;
         // Stopping earlier coroutines lets a reused object restart cleanly. A replaced callback
         // never fires.
         StopAllCoroutines();
