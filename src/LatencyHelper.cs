@@ -18,12 +18,12 @@ public class LatencyHelper : MonoBehaviour {
     IEnumerator StartGameAfterMusic() {
         elapsedTime = 0;
         isStart = false;
-        float timePerFrame = latencySlider.value;
-        if(timePerFrame < 0)
+        float latency = latencySlider.value;
+        if(latency < 0)
         {
             isStart = true;
             StartGame();
-            while(elapsedTime + timePerFrame < 0) yield return null;
+            while(elapsedTime + latency < 0) yield return null;
             musicAudioSource.pitch = 1;
             musicAudioSource.Play();
         }
@@ -31,7 +31,7 @@ public class LatencyHelper : MonoBehaviour {
         {
             musicAudioSource.pitch = 1;
             musicAudioSource.Play();
-            while(musicAudioSource.time < elapsedTime + timePerFrame) {
+            while(musicAudioSource.time < elapsedTime + latency) {
                 // If playback stops before the wait ends, the game is never started.
                 if(!musicAudioSource.isPlaying) {
                     isStart = false;
