@@ -136,7 +136,7 @@ public partial class GooglePlayGamesHelper : MonoBehaviour
 #endif
     }
 
-    static void OnStats(bool onDone)
+    static void OnStats(bool isSignedIn)
     {
         UILogView.Log("[GPGHelper] GetStats ");
         ((PlayGamesLocalUser)Social.localUser).GetStats((CommonStatusCodes status, PlayerStats stats) =>
@@ -165,9 +165,9 @@ public partial class GooglePlayGamesHelper : MonoBehaviour
                 }
                 else if (requireSignIn)
                 {
-                    SignIn((bool onDone) =>
+                    SignIn((bool isSignedIn) =>
                         {
-                            if (onDone)
+                            if (isSignedIn)
                             {
                                 Social.ReportScore(score, id, (bool success) =>
                                     {
@@ -200,9 +200,9 @@ public partial class GooglePlayGamesHelper : MonoBehaviour
                 {
                     try
                     {
-                        PlayGamesPlatform.Instance.ShowLeaderboardUI(id, (UIStatus onDone) =>
+                        PlayGamesPlatform.Instance.ShowLeaderboardUI(id, (UIStatus status) =>
                             {
-                                UILogView.Log("[GPGHelper] LeaderboardUIShow: " + onDone);
+                                UILogView.Log("[GPGHelper] LeaderboardUIShow: " + status);
                             });
                     }
                     catch (Exception ex)
@@ -218,10 +218,10 @@ public partial class GooglePlayGamesHelper : MonoBehaviour
     {
 #if UNITY_ANDROID
         var lb = PlayGamesPlatform.Instance.GetLeaderboard(id);
-        SignIn((onDone) =>
+        SignIn((isSignedIn) =>
             {
-                UILogView.Log("[GPGHelper] LeaderBoardShowData: " + onDone);
-                if (onDone)
+                UILogView.Log("[GPGHelper] LeaderBoardShowData: " + isSignedIn);
+                if (isSignedIn)
                 {
                     LeaderBoardLoadUsersAndDisplay(lb);
                 }
@@ -289,9 +289,9 @@ public partial class GooglePlayGamesHelper : MonoBehaviour
                 }
                 else if (requireSignIn)
                 {
-                    SignIn((bool onDone) =>
+                    SignIn((bool isSignedIn) =>
                         {
-                            if (onDone)
+                            if (isSignedIn)
                             {
                                 AchievementIncrementing(actionOnDone, id, step);
                             }
@@ -317,9 +317,9 @@ public partial class GooglePlayGamesHelper : MonoBehaviour
 #endif
     }
 
-    static void OnAchievementsShow(bool onDone)
+    static void OnAchievementsShow(bool isSignedIn)
     {
-        if (onDone)
+        if (isSignedIn)
             Social.ShowAchievementsUI();
     }
 
@@ -332,9 +332,9 @@ public partial class GooglePlayGamesHelper : MonoBehaviour
 #if UNITY_ANDROID
         if (isInitialized)
         {
-            SignIn((onDone) =>
+            SignIn((isSignedIn) =>
                 {
-                    if (onDone)
+                    if (isSignedIn)
                         SaveCloud<T>(actionOnDone, data);
                     else
                         actionOnDone((int)SavedGameRequestStatus.AuthenticationError);
@@ -348,9 +348,9 @@ public partial class GooglePlayGamesHelper : MonoBehaviour
 #if UNITY_ANDROID
         if (isInitialized)
         {
-            SignIn((onDone) =>
+            SignIn((isSignedIn) =>
                 {
-                    if (onDone)
+                    if (isSignedIn)
                         LoadCloud<T>(actionOnDone);
                     else
                         actionOnDone((int)SavedGameRequestStatus.AuthenticationError, null);
@@ -456,9 +456,7 @@ public partial class GooglePlayGamesHelper : MonoBehaviour
         if (data != null && game != null)
         {
             byte[] savedData = System.Text.Encoding.UTF8.GetBytes(ToString<T>(data));
-            SavedGameMetadataUpdate updatedMetadata;
-            SavedGameMetadataUpdate.Builder builder = new SavedGameMetadataUpdate.Builder();
-            updatedMetadata = builder.Build();
+            SavedGameMetadataUpdate updatedMetadata = new SavedGameMetadataUpdate.Builder().Build();
             ((PlayGamesPlatform)Social.Active).SavedGame.CommitUpdate(game, updatedMetadata, savedData, (SavedGameRequestStatus status, ISavedGameMetadata metaData) =>
                 {
                     UILogView.Log("[GPGHelper] OnSaveGameDone Read: " + status + "   " + metaData.LastModifiedTimestamp);
@@ -496,9 +494,9 @@ public partial class GooglePlayGamesHelper : MonoBehaviour
         {
             ISavedGameClient savedGameClient = PlayGamesPlatform.Instance.SavedGame;
             savedGameClient.OpenWithAutomaticConflictResolution(saveName, DataSource.ReadCacheOrNetwork, ConflictResolutionStrategy.UseLastKnownGood,
-                (SavedGameRequestStatus s, ISavedGameMetadata g) =>
+                (SavedGameRequestStatus status, ISavedGameMetadata game) =>
                     {
-                        DeleteSavedGame(actionOnDone, s, g);
+                        DeleteSavedGame(actionOnDone, status, game);
                     });
         }
 #endif
@@ -508,8 +506,7 @@ public partial class GooglePlayGamesHelper : MonoBehaviour
     {
         if (status == SavedGameRequestStatus.Success)
         {
-            ISavedGameClient savedGame = PlayGamesPlatform.Instance.SavedGame;
-            savedGame.Delete(game);
+            PlayGamesPlatform.Instance.SavedGame.Delete(game);
         }
         UILogView.Log("[GPGHelper] DeleteSavedGame " + status);
         if (actionOnDone != null)
@@ -522,8 +519,7 @@ public partial class GooglePlayGamesHelper : MonoBehaviour
         {
             try
             {
-                string text = JsonUtility.ToJson((T)data);
-                return text;
+                return JsonUtility.ToJson((T)data);
             }
             catch (Exception ex)
             {
@@ -538,8 +534,7 @@ public partial class GooglePlayGamesHelper : MonoBehaviour
     {
         try
         {
-            T jsonObj = JsonUtility.FromJson<T>(data);
-            return jsonObj;
+            return JsonUtility.FromJson<T>(data);
         }
         catch (Exception ex)
         {
