@@ -29,7 +29,7 @@ public class FirebaseHelper : MonoBehaviour
 	{
 		get
 		{
-			if ((bool)instance)
+			if (instance)
 			{
 				return instance.dependencyStatus;
 			}
@@ -37,7 +37,7 @@ public class FirebaseHelper : MonoBehaviour
 		}
 		set
 		{
-			if ((bool)instance)
+			if (instance)
 			{
 				instance.dependencyStatus = value;
 			}
@@ -48,7 +48,7 @@ public class FirebaseHelper : MonoBehaviour
 	{
 		get
 		{
-			if ((bool)instance)
+			if (instance)
 			{
 				return instance.status;
 			}
@@ -56,7 +56,7 @@ public class FirebaseHelper : MonoBehaviour
 		}
 		private set
 		{
-			if ((bool)instance)
+			if (instance)
 			{
 				instance.status = value;
 			}
@@ -92,9 +92,9 @@ public class FirebaseHelper : MonoBehaviour
 	{
 		bool isProcess = true;
 		float elapsedTime = 0f;
-		CheckAndFixDependencies(delegate(FirebaseStatus d)
+		CheckAndFixDependencies(delegate(FirebaseStatus checkResult)
 		{
-			if (d == FirebaseStatus.Available)
+			if (checkResult == FirebaseStatus.Available)
 			{
 				Initialize(delegate
 				{
@@ -165,9 +165,9 @@ public class FirebaseHelper : MonoBehaviour
 					actionOnDone(FirebaseStatus.Faulted);
 				}
 			}
-			catch (Exception ex2)
+			catch (Exception ex)
 			{
-				Debug.LogError("[Firebase] CheckDependencies: " + ex2.Message);
+				Debug.LogError("[Firebase] CheckDependencies: " + ex.Message);
 				if (actionOnDone != null)
 				{
 					actionOnDone(FirebaseStatus.Faulted);
@@ -210,19 +210,19 @@ public class FirebaseHelper : MonoBehaviour
 					result(Status);
 				}
 			}
-			catch (FirebaseException ex2)
+			catch (FirebaseException ex)
 			{
 				Status = FirebaseStatus.UnkownError;
-				Debug.LogError("[Firebase] Initialize " + Status + "\n" + ex2.Message);
+				Debug.LogError("[Firebase] Initialize " + Status + "\n" + ex.Message);
 				if (result != null)
 				{
 					result(Status);
 				}
 			}
-			catch (Exception ex3)
+			catch (Exception ex)
 			{
 				Status = FirebaseStatus.UnkownError;
-				Debug.LogError("[Firebase] Initialize " + Status + "\n" + ex3.Message);
+				Debug.LogError("[Firebase] Initialize " + Status + "\n" + ex.Message);
 				if (result != null)
 				{
 					result(Status);
@@ -273,13 +273,13 @@ public class FirebaseHelper : MonoBehaviour
 					{
 						Debug.Log("[Firebase] GetData IsCompleted - " + e.Snapshot.Key);
 						string rawJsonValue = e.Snapshot.GetRawJsonValue();
-						T val4 = JsonUtility.FromJson<T>(rawJsonValue);
-						result(val4, FirebaseStatus.Completed);
+						T value = JsonUtility.FromJson<T>(rawJsonValue);
+						result(value, FirebaseStatus.Completed);
 					}
-					catch (Exception ex2)
+					catch (Exception ex)
 					{
 						result(null, FirebaseStatus.Faulted);
-						Debug.LogError("[Firebase] GetData Exception " + ex2.Message);
+						Debug.LogError("[Firebase] GetData Exception " + ex.Message);
 					}
 				}
 				else
@@ -333,29 +333,29 @@ public class FirebaseHelper : MonoBehaviour
 					Debug.Log("[Firebase] GetListData IsCompleted - " + e.Snapshot.Key);
 					try
 					{
-						List<T> list2 = new List<T>();
+						List<T> items = new List<T>();
 						foreach (DataSnapshot child in e.Snapshot.Children)
 						{
 							try
 							{
 								string rawJsonValue = child.GetRawJsonValue();
-								T val4 = JsonUtility.FromJson<T>(rawJsonValue);
-								if (val4 != null)
+								T item = JsonUtility.FromJson<T>(rawJsonValue);
+								if (item != null)
 								{
-									list2.Add(val4);
+									items.Add(item);
 								}
 							}
-							catch (Exception ex2)
+							catch (Exception ex)
 							{
-								Debug.Log("[Firebase] GetListData Paser Exception: " + ex2.Message);
+								Debug.Log("[Firebase] GetListData Paser Exception: " + ex.Message);
 							}
 						}
-						result(list2, FirebaseStatus.Completed);
+						result(items, FirebaseStatus.Completed);
 					}
-					catch (Exception ex3)
+					catch (Exception ex)
 					{
 						result(null, FirebaseStatus.Faulted);
-						Debug.LogError("[Firebase] GetListData Exception " + ex3.Message);
+						Debug.LogError("[Firebase] GetListData Exception " + ex.Message);
 					}
 				}
 				else
@@ -529,7 +529,7 @@ public class FirebaseHelper : MonoBehaviour
 	{
 		try
 		{
-			if (!(instance == null) && DependencyStatus == DependencyStatus.Available)
+			if (instance != null && DependencyStatus == DependencyStatus.Available)
 			{
 				FirebaseAnalytics.SetUserProperty(name, property.ToString());
 			}
@@ -551,12 +551,12 @@ public class FirebaseHelper : MonoBehaviour
 		{
 			return;
 		}
-		string text = string.Empty;
-		foreach (KeyValuePair<string, string> datum in e.Message.Data)
+		string dataLog = string.Empty;
+		foreach (KeyValuePair<string, string> pair in e.Message.Data)
 		{
-			text = text + "[" + datum.Key + "]: " + datum.Value + "\n";
+			dataLog = dataLog + "[" + pair.Key + "]: " + pair.Value + "\n";
 		}
-		Debug.Log("[Firebase] OnMessageReceived: " + text);
+		Debug.Log("[Firebase] OnMessageReceived: " + dataLog);
 		if (e.Message.Data.ContainsKey("infinityLife"))
 		{
 			infinityLifeGift = 1;
@@ -569,10 +569,10 @@ public class FirebaseHelper : MonoBehaviour
 		}
 		if (e.Message.Data.ContainsKey("openUrl"))
 		{
-			string text2 = e.Message.Data["openUrl"];
-			if (!string.IsNullOrEmpty(text2))
+			string openUrl = e.Message.Data["openUrl"];
+			if (!string.IsNullOrEmpty(openUrl))
 			{
-				Application.OpenURL(text2);
+				Application.OpenURL(openUrl);
 			}
 		}
 	}
