@@ -223,9 +223,9 @@ public class UIManager : MonoBehaviour
 
     public static void ApplicationQuit()
     {
-        AndroidJavaClass jc = new AndroidJavaClass("com.unity3d.player.UnityPlayer");
-        AndroidJavaObject jo = jc.GetStatic<AndroidJavaObject>("currentActivity");
-        jo.Call("exitGame"); //called from android
+        AndroidJavaClass unityPlayer = new AndroidJavaClass("com.unity3d.player.UnityPlayer");
+        AndroidJavaObject activity = unityPlayer.GetStatic<AndroidJavaObject>("currentActivity");
+        activity.Call("exitGame"); //called from android
     }
 
     #region Methods: DoTween
@@ -322,15 +322,15 @@ public class UIManager : MonoBehaviour
     #region Methods: Sound loader
     static public void LoadAllSounds(string path)
     {
-        UnityEngine.Object[] obj = Resources.LoadAll(path);
+        UnityEngine.Object[] assets = Resources.LoadAll(path);
 
-        if (obj != null && obj.Length > 0)
+        if (assets != null && assets.Length > 0)
         {
-            foreach (var o in obj)
+            foreach (var asset in assets)
             {
-                if (o is AudioClip && !allSounds.ContainsKey(o.name))
+                if (asset is AudioClip && !allSounds.ContainsKey(asset.name))
                 {
-                    allSounds.Add(o.name, o as AudioClip);
+                    allSounds.Add(asset.name, asset as AudioClip);
                 }
             }
         }
@@ -380,7 +380,7 @@ public class UIManager : MonoBehaviour
     /// which always loops. playMusicIsChecking is the guard: only one load runs at a time, and
     /// clearing it from outside makes every wait loop below exit early.
     /// </summary>
-    public IEnumerator DoPlayMusic(string fileName = "", float atTime = 0f, bool autoPlay = true, float fadeTime = 0.01f, bool loop = false, bool showLoading = true, Action<bool> isLoaded = null)
+    public IEnumerator DoPlayMusic(string fileName = "", float atTime = 0f, bool autoPlay = true, float fadeTime = 0.01f, bool loop = false, bool showLoading = true, Action<bool> onLoaded = null)
     {
         if (string.IsNullOrEmpty(fileName))
         {
@@ -423,12 +423,11 @@ public class UIManager : MonoBehaviour
             }
             else
             {
-                bool isCateched = AssetBundlesHelper.instance.IsCached(GameUIManager.GetAssetName<AudioClip>(GameUIManager.curTrack));
-                if (isCateched)
+                if (AssetBundlesHelper.instance.IsCached(GameUIManager.GetAssetName<AudioClip>(GameUIManager.curTrack)))
                 {
                     yield return GameUIManager.instance.GetContent<AudioClip>(GameUIManager.curTrack, (content, status) =>
                     {
-                        if (content != null && status == 1)
+                        if (content != null && status == (int)AssetBundleStatus.Done)
                         {
                             clip = content as AudioClip;
                             // A clip found in a bundle is cached under the track's source as well
@@ -533,7 +532,7 @@ public class UIManager : MonoBehaviour
             musicAudioSource.Stop();
 
             // A cache hit for the requested file, or for the default file after the fallback, is
-            // the only case in which isLoaded reports true.
+            // the only case in which onLoaded reports true.
             if (allMusics.ContainsKey(fileName))
             {
                 musicAudioSource.clip = allMusics[fileName];
@@ -582,16 +581,16 @@ public class UIManager : MonoBehaviour
                     if (kvp.Key != null)
                         allMusics.Remove(kvp.Key);
                 }
-                if (isLoaded != null)
+                if (onLoaded != null)
                 {
-                    isLoaded(true);
+                    onLoaded(true);
                 }
             }
             else
             {
-                if (isLoaded != null)
+                if (onLoaded != null)
                 {
-                    isLoaded(false);
+                    onLoaded(false);
                 }
             }
         }
@@ -652,7 +651,7 @@ public class UIManager : MonoBehaviour
     /// Loads MIDI bytes from Resources, or failing that from persistentDataPath, and caches them.
     /// An empty name, or one already cached, reports true without loading anything.
     /// </summary>
-    public IEnumerator DoLoadMidi(string fileName, Action<bool> isLoaded = null)
+    public IEnumerator DoLoadMidi(string fileName, Action<bool> onLoaded = null)
     {
         byte[] bytes = null;
 
@@ -695,25 +694,25 @@ public class UIManager : MonoBehaviour
                     if (kvp.Key != null)
                         allMidis.Remove(kvp.Key);
                 }
-                if (isLoaded != null)
+                if (onLoaded != null)
                 {
-                    isLoaded(true);
+                    onLoaded(true);
                 }
             }
             else
             {
-                if (isLoaded != null)
+                if (onLoaded != null)
                 {
-                    isLoaded(false);
+                    onLoaded(false);
                 }
                 UILogView.LogError("[DoLoadMidi] There is no [" + fileName + "] in any of the Resources or Local folders.");
             }
         }
         else
         {
-            if (isLoaded != null)
+            if (onLoaded != null)
             {
-                isLoaded(true);
+                onLoaded(true);
             }
         }
     }
