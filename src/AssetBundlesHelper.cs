@@ -179,9 +179,9 @@ public class AssetBundlesHelper : MonoBehaviour
             UILogView.Log("[DoLoadContent] "+ urlSubstring + "\n" +
                 "FileName: " + fileName + "\n" + "FileType" + typeof(T));
 
-            string realPath = "file://" + path;
+            string fileUrl = "file://" + path;
 
-            using WWW localWWW = new WWW(realPath);
+            using WWW localWWW = new WWW(fileUrl);
             while (!localWWW.isDone) yield return null;
 
             if (string.IsNullOrEmpty(localWWW.error) == false)
@@ -279,8 +279,8 @@ public class AssetBundlesHelper : MonoBehaviour
     #region AssetBundles
 
     /// <summary>
-    /// Status codes here are bare ints: 1 done, 2 no host, 3 other request error, 4 timeout, 5 name
-    /// not in bundle, 6 null asset or name, 8 bundle null.
+    /// Status codes are AssetBundleStatus values as ints: 1 done, 2 no host, 3 other request error,
+    /// 4 timeout, 5 name not in bundle, 6 null asset or name; 8 bundle null has no member (bare int).
     /// </summary>
     public void GetAsset<T>(string bundleURL, int version, string assetName, Action<object, int> result, float startProcess = 0f, float endProcess = 1f, bool unloadsAllAssetsInIheBundle = false)
     {
@@ -298,7 +298,7 @@ public class AssetBundlesHelper : MonoBehaviour
         if (string.IsNullOrEmpty(assetName))
         {
             UILogView.LogError("[DoGetAsset] Error assetName NULL");
-            result.Invoke(null, 6);
+            result.Invoke(null, (int)AssetBundleStatus.AssetNull);
             yield break;
         }
 
@@ -325,7 +325,7 @@ public class AssetBundlesHelper : MonoBehaviour
                 if (elapsedTime >= timeOut)
                 {
                     UILogView.LogError("[DoGetAsset] Error time out");
-                    result.Invoke(null, 4);
+                    result.Invoke(null, (int)AssetBundleStatus.TimeOut);
                     yield break;
                 }
                 yield return null;
@@ -335,9 +335,9 @@ public class AssetBundlesHelper : MonoBehaviour
             {
                 UILogView.LogError("[DoGetAsset] Error " + www.error);
                 if (www.error.Contains("Couldn't resolve host name"))
-                    result.Invoke(null, 2);
+                    result.Invoke(null, (int)AssetBundleStatus.NoInternet);
                 else
-                    result.Invoke(null, 3);
+                    result.Invoke(null, (int)AssetBundleStatus.UrlNotFound);
                 yield break;
             }
             #endregion
@@ -361,19 +361,19 @@ public class AssetBundlesHelper : MonoBehaviour
                             OnAssetDownloadProgress.Invoke("Processing...", 1f, startProcess, endProcess);
 
                         UILogView.Log("[DoGetAsset] Done " + assetName + " ");
-                        result.Invoke(request.asset, 1);
+                        result.Invoke(request.asset, (int)AssetBundleStatus.Done);
                     }
                     else
                     {
                         UILogView.LogError("[DoGetAsset] Error " + assetName + " asset NULL");
-                        result.Invoke(null, 6);
+                        result.Invoke(null, (int)AssetBundleStatus.AssetNull);
                     }
 
                 }
                 else
                 {
                     UILogView.LogError("[DoGetAsset] Error " + assetName + " not found in AssetBundle");
-                    result.Invoke(null, 5);
+                    result.Invoke(null, (int)AssetBundleStatus.AssetNotFound);
                 }
 
                 // The bundle is unloaded after every call, found or not; passing true also
@@ -425,7 +425,7 @@ public class AssetBundlesHelper : MonoBehaviour
                 if (elapsedTime >= timeOut)
                 {
                     UILogView.LogError("[DoGetAsset] Error time out");
-                    result.Invoke(null, 4);
+                    result.Invoke(null, (int)AssetBundleStatus.TimeOut);
                     yield break;
                 }
                 yield return null;
@@ -435,9 +435,9 @@ public class AssetBundlesHelper : MonoBehaviour
             {
                 UILogView.LogError("[DoGetAssetBundle] Error " + www.error);
                 if (www.error.Contains("Couldn't resolve host name"))
-                    result.Invoke(null, 2);
+                    result.Invoke(null, (int)AssetBundleStatus.NoInternet);
                 else
-                    result.Invoke(null, 3);
+                    result.Invoke(null, (int)AssetBundleStatus.UrlNotFound);
                 yield break;
             }
             #endregion
@@ -445,7 +445,7 @@ public class AssetBundlesHelper : MonoBehaviour
             if (www.isDone && www.assetBundle != null)
             {
                 UILogView.Log("[DoGetAssetBundle] Done ");
-                result.Invoke(www.assetBundle, 1);
+                result.Invoke(www.assetBundle, (int)AssetBundleStatus.Done);
             }
             else
             {
