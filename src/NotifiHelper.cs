@@ -149,15 +149,15 @@ public class NotifiHelper : MonoBehaviour
 
     public static void SetLivesIsFull(int secondsToMaxLife = 30)
     {
-        var m = 0;
+        var delayMs = 0;
 
         // Waits under five minutes (300 s) schedule nothing. For example, 600 s gives 600,000 ms.
         if (secondsToMaxLife >= TimeSpan.FromMinutes(5).TotalSeconds)
         {
-            m = (int)TimeSpan.FromSeconds(secondsToMaxLife).TotalMilliseconds;
+            delayMs = (int)TimeSpan.FromSeconds(secondsToMaxLife).TotalMilliseconds;
 
-            NotifiHelper.NotiData notiData = new NotifiHelper.NotiData(NotifiId.LiveIsFull, DateTime.Now.AddMilliseconds(m));
-            SetNotification(notiData, m,
+            NotifiHelper.NotiData notiData = new NotifiHelper.NotiData(NotifiId.LiveIsFull, DateTime.Now.AddMilliseconds(delayMs));
+            SetNotification(notiData, delayMs,
                         "Lives is full... let's play!",
                         "Have a good time...!");
         }
@@ -243,8 +243,8 @@ public class NotifiHelper : MonoBehaviour
         bool autoClear = true,
         bool autoCancel = true)
     {
-        int v = 0;
-        var n = string.Empty;
+        int totalValue = 0;
+        var names = string.Empty;
 
         foreach (NotifiId id in Enum.GetValues(typeof(NotifiId)))
         {
@@ -255,8 +255,8 @@ public class NotifiHelper : MonoBehaviour
             {
                 if (notiData.type == (int)type)
                 {
-                    v += notiData.value;
-                    n += notiData.name + "_";
+                    totalValue += notiData.value;
+                    names += notiData.name + "_";
                 }
             }
         }
@@ -272,7 +272,7 @@ public class NotifiHelper : MonoBehaviour
             CancelAll();
         }
 
-        actionOnDone(v, n);
+        actionOnDone(totalValue, names);
     }
 
     public static void Cancel(NotifiId id)
@@ -316,8 +316,7 @@ public class NotifiHelper : MonoBehaviour
             {
                 if (Ajc != null)
                 {
-                    var tempData = Ajc.CallStatic<string>("GetNotifiData", PluginHelper.Activity, id.ToString());
-                    notiData = FromString(tempData);
+                    notiData = FromString(Ajc.CallStatic<string>("GetNotifiData", PluginHelper.Activity, id.ToString()));
 
                     if (autoDel)
                     {
