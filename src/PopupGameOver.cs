@@ -139,8 +139,8 @@ public class PopupGameOver : MonoBehaviour
         // and logged.
         anim.Show(false, null, () =>
         {
-            int nextScore = 0;
-            int tempScore = 0;
+            int lastTickedPercent = 0;
+            int wholePercent = 0;
             if (rank == 3)
             {
                 // The tween length scales with the value at 1% per second and is clamped between
@@ -150,12 +150,12 @@ public class PopupGameOver : MonoBehaviour
                     title.text = "<size=48>" + GameUIManager.curTrack.name.Trim() + "</size>\n";
                     title.text += (int)p + "% " + LocalizationHelper.Key("perfect");
 
-                    tempScore = Mathf.FloorToInt(p);
+                    wholePercent = Mathf.FloorToInt(p);
                     // The tick sound plays once per whole percent, not on every tween update.
-                    if (nextScore != tempScore)
+                    if (lastTickedPercent != wholePercent)
                     {
                         UIManager.PlaySound("sfx_progress_count");
-                        nextScore = tempScore;
+                        lastTickedPercent = wholePercent;
                     }
                 }).OnComplete(() =>
                 {
@@ -172,11 +172,11 @@ public class PopupGameOver : MonoBehaviour
                     title.text = "<size=48>" + GameUIManager.curTrack.name.Trim() + "</size>\n";
                     title.text += LocalizationHelper.Key("NeedMore") + " " + (int)p + "% " + LocalizationHelper.Key("toGet") + " " + (rank + 1) + " " + LocalizationHelper.Key("stars");
 
-                    tempScore = Mathf.FloorToInt(p);
-                    if (nextScore != tempScore)
+                    wholePercent = Mathf.FloorToInt(p);
+                    if (lastTickedPercent != wholePercent)
                     {
                         UIManager.PlaySound("sfx_progress_count");
-                        nextScore = tempScore;
+                        lastTickedPercent = wholePercent;
                     }
                 }).OnComplete(() =>
                 {
