@@ -66,8 +66,7 @@ public class StageViewSnap : MonoBehaviour
           statusTextLeft.gameObject.SetActive(true);
           titleTextRight.gameObject.SetActive(true);
           statusTextRight.gameObject.SetActive(true);
-          int idx = this.index;
-          if (idx % 2 == 0)
+          if (index % 2 == 0)
           {
             titleTextLeft.gameObject.SetActive(true);
             statusTextLeft.gameObject.SetActive(true);
@@ -173,7 +172,7 @@ public class StageViewSnap : MonoBehaviour
               this.statusTextLeft.text = content;
               this.statusTextRight.text = content;
             }
-            if (idx % 2 == 0)
+            if (index % 2 == 0)
             {
               if (this.track.name.Length < 5)
               {
@@ -316,9 +315,8 @@ public class StageViewSnap : MonoBehaviour
           // The centred tile must have at least two children. Child 1 gives the start point of the
           // loading canvas, which then moves to the origin and grows from scale 1 to 1.35 over 0.3
           // s. LoadStage runs only after the stage canvas hide and that scale tween both finish.
-          Transform parent = StageListView.instance.uiListView.GetCurrentView<Transform>();
-          Transform child = parent.GetChild(1);
-          GameUIManager.instance.loadStageCanvas.position = child.position;
+          Transform currentView = StageListView.instance.uiListView.GetCurrentView<Transform>();
+          GameUIManager.instance.loadStageCanvas.position = currentView.GetChild(1).position;
           GameUIManager.instance.loadStageCanvas.SetScale(1);
           GameUIManager.instance.loadStageCanvas.gameObject.SetActive(true);
           
