@@ -207,16 +207,16 @@ public class AdIronSourceInterstitialHelper : AdsHelper
         }
     }
 
-    private void LoadFailedEvent(IronSourceError obj)
+    private void LoadFailedEvent(IronSourceError error)
     {
         // Clearing both flags lets the next Load() issue a fresh request instead of waiting on a
         // dead one.
         available = false;
         isLoading = false;
 
-        if (obj != null)
+        if (error != null)
         {
-            UILogView.LogError("[IronSource] Interstitial: LoadFailed: " + obj.getErrorCode() + " - Description: " + obj.getDescription());
+            UILogView.LogError("[IronSource] Interstitial: LoadFailed: " + error.getErrorCode() + " - Description: " + error.getDescription());
         }
         else
         {
@@ -237,7 +237,7 @@ public class AdIronSourceInterstitialHelper : AdsHelper
         if (UIToast.instance) { UIToast.Hide(true); }
     }
 
-    private void ShowFailedEvent(IronSourceError obj)
+    private void ShowFailedEvent(IronSourceError error)
     {
         if (UIToast.instance) { UIToast.Hide(true); }
 
@@ -245,9 +245,9 @@ public class AdIronSourceInterstitialHelper : AdsHelper
         available = false;
         isLoading = false;
 
-        if (obj != null)
+        if (error != null)
         {
-            UILogView.LogError("[IronSource] Interstitial: ShowFailed: " + obj.getErrorCode() + " - Description: " + obj.getDescription());
+            UILogView.LogError("[IronSource] Interstitial: ShowFailed: " + error.getErrorCode() + " - Description: " + error.getDescription());
         }
         else
         {

@@ -135,10 +135,10 @@ public class AdIronSourceVideoRewardHelper : AdsHelper
 
     #region CallBack Event 
 
-    private void AvailabilityChangedEvent(bool obj)
+    private void AvailabilityChangedEvent(bool isAvailable)
     {
         // Mirrors the SDK's current state. It can turn false without any show attempt.
-        available = obj;
+        available = isAvailable;
     }
 
     private void ClosedEvent()
@@ -146,7 +146,7 @@ public class AdIronSourceVideoRewardHelper : AdsHelper
         if (UIToast.instance) { UIToast.Hide(true); }
     }
 
-    private void ClickedEvent(IronSourcePlacement obj)
+    private void ClickedEvent(IronSourcePlacement placement)
     {
         AppsFlyerHelper.Log(AppsFlyerHelper.eventId.video_ads_click);
 
@@ -157,13 +157,13 @@ public class AdIronSourceVideoRewardHelper : AdsHelper
         }
     }
 
-    private void ShowFailedEvent(IronSourceError obj)
+    private void ShowFailedEvent(IronSourceError error)
     {
         if (UIToast.instance) { UIToast.Hide(true); }
 
-        if (obj != null)
+        if (error != null)
         {
-            UILogView.LogError("[IronSource] RewardedVideoShowFailed: " + obj.getErrorCode() + " - Description: " + obj.getDescription());
+            UILogView.LogError("[IronSource] RewardedVideoShowFailed: " + error.getErrorCode() + " - Description: " + error.getDescription());
         }
         else
         {
