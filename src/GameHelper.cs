@@ -121,9 +121,9 @@ public class GameHelper : MonoBehaviour
 			Application.OpenURL ("mailto:" + email + "?subject=" + subject + "&body=" + body);
 	}
 
-	string escapeURL (string url)
+	string escapeURL (string text)
 	{
-		return WWW.EscapeURL (url).Replace ("+", "%20");
+		return WWW.EscapeURL (text).Replace ("+", "%20");
 	}
 
 	public void ShareScreenshot ()
@@ -187,11 +187,10 @@ public class GameHelper : MonoBehaviour
 
 			AndroidJavaClass unity = new AndroidJavaClass ("com.unity3d.player.UnityPlayer");
 			AndroidJavaObject currentActivity = unity.GetStatic<AndroidJavaObject> ("currentActivity");
-			AndroidJavaObject chooser = null;
 
 			// The chooser title joins both strings, e.g. "MyGame - Are you better than me?
 			// ...", or is the text alone when there is no subject.
-			chooser = intentClass.CallStatic<AndroidJavaObject> ("createChooser", new object[] {
+			AndroidJavaObject chooser = intentClass.CallStatic<AndroidJavaObject> ("createChooser", new object[] {
 				intentObject, string.IsNullOrEmpty (subject) ? shareText : subject + " - " + shareText
 			});
 			currentActivity.Call ("startActivity", chooser);
