@@ -196,9 +196,9 @@ public class LocalizationHelper : MonoBehaviour {
         if(languagesToggles != null && languagesToggles.Any()) {
             // Toggle GameObject names must equal language codes. The first toggle that is on
             // decides, and nothing reloads if it already matches.
-            Toggle myToggle = languagesToggles.FirstOrDefault(x => x.isOn);
-            if(myToggle != null && myToggle.name != localize) {
-                SetLocalized(myToggle.name);
+            Toggle selectedToggle = languagesToggles.FirstOrDefault(x => x.isOn);
+            if(selectedToggle != null && selectedToggle.name != localize) {
+                SetLocalized(selectedToggle.name);
             }
         }
     }
@@ -210,11 +210,11 @@ public class LocalizationHelper : MonoBehaviour {
             imageCode = image;
         }
         if(languagesToggles != null && languagesToggles.Any()) {
-            Toggle myToggle = languagesToggles.FirstOrDefault(x => x.name == localize);
-            Image myImage = myToggle != null ? myToggle.targetGraphic as Image : null;
+            Toggle currentToggle = languagesToggles.FirstOrDefault(x => x.name == localize);
+            Image toggleImage = currentToggle != null ? currentToggle.targetGraphic as Image : null;
 
-            if(myImage) {
-                imageCode.sprite = myImage.sprite;
+            if(toggleImage) {
+                imageCode.sprite = toggleImage.sprite;
             }
         }
     }
