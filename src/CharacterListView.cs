@@ -52,9 +52,6 @@ public class CharacterListView : MonoBehaviour
                 if (c.playerTrail)
                     trailList.Add(c.playerTrail);
             }
-            else
-            {
-            }
         }
 
         // Stored count from the last check; the notice shows when the current count exceeds it.
@@ -64,40 +61,40 @@ public class CharacterListView : MonoBehaviour
     public void FillData()
     {
         int totalStar = 0;
-        int charLock = 0;
+        int activeCount = 0;
         if (GameUIManager.UserData != null && GameUIManager.UserData.chars != null && GameUIManager.UserData.chars.Any())
         {
-            foreach (CharacterView cha in characterViewList)
+            foreach (CharacterView view in characterViewList)
             {
-                CharacterData data = GameUIManager.UserData.chars.FirstOrDefault(x => x.id == cha.data.id);
+                CharacterData data = GameUIManager.UserData.chars.FirstOrDefault(x => x.id == view.data.id);
                 if (data != null)
                 {
-                    cha.data = data;
+                    view.data = data;
                 }
             }
         }
         else
             GameUIManager.UserData.chars = new List<CharacterData>();
 
-        foreach (CharacterView cha in characterViewList)
+        foreach (CharacterView view in characterViewList)
         {
-            cha.notice.SetActive(false);
+            view.notice.SetActive(false);
             // The star threshold grows with position. For active views k=0,1,2,3 the sum
-            // charLock+totalStar is 0,1,3,6, so with discount 0.61 the thresholds are 0,0,1,3.
-            cha.data.unlockFree = Mathf.FloorToInt((charLock + totalStar) * discount);
+            // activeCount+totalStar is 0,1,3,6, so with discount 0.61 the thresholds are 0,0,1,3.
+            view.data.unlockFree = Mathf.FloorToInt((activeCount + totalStar) * discount);
             // index is the active position minus one, so the first active view gets -1;
             // CheckNewUnlock counts only index >= 0.
-            cha.data.index = charLock - 1;
-            cha.FillData();
+            view.data.index = activeCount - 1;
+            view.FillData();
 
             // Views missing from saved data are added, so a view's data object is the saved entry.
-            if (GameUIManager.UserData.chars.Any(x => x.id == cha.data.id) == false)
-                GameUIManager.UserData.chars.Add(cha.data);
+            if (GameUIManager.UserData.chars.Any(x => x.id == view.data.id) == false)
+                GameUIManager.UserData.chars.Add(view.data);
 
-            if (cha.gameObject.activeSelf)
+            if (view.gameObject.activeSelf)
             {
-                totalStar += charLock;
-                charLock++;
+                totalStar += activeCount;
+                activeCount++;
             }
 
         }
@@ -123,13 +120,13 @@ public class CharacterListView : MonoBehaviour
 
     public void SuggestChar()
     {
-        List<CharacterView> charLock = characterViewList.Where(x => x.data.index > 0 && x.data.isUnlocked == false).ToList();
+        List<CharacterView> lockedViews = characterViewList.Where(x => x.data.index > 0 && x.data.isUnlocked == false).ToList();
         // Suggests a locked character only when at least three are locked.
-        if (charLock != null && charLock.Count > 2)
+        if (lockedViews != null && lockedViews.Count > 2)
         {
-            int index = UnityEngine.Random.Range(0, charLock.Count);
-            charLock[index].notice.SetActive(true);
-            suggestTransform = charLock[index].notice.transform;
+            int index = UnityEngine.Random.Range(0, lockedViews.Count);
+            lockedViews[index].notice.SetActive(true);
+            suggestTransform = lockedViews[index].notice.transform;
         }
     }
 
@@ -137,7 +134,7 @@ public class CharacterListView : MonoBehaviour
 
     public void ShowNotice(bool show)
     {
-        notice.gameObject.SetActive(show);
+        notice.SetActive(show);
     }
 
     public static int charaterIndex
@@ -158,9 +155,8 @@ public class CharacterListView : MonoBehaviour
                     // The range bound is the stored unlock count; if it exceeds the filtered list,
                     // the catch falls back to 0.
                     int indexRnd = UnityEngine.Random.Range(0, chasUnlock);
-                    List<CharacterData> _charList = GameUIManager.UserData.chars.Where(x => x.index >= 0 && x.isUnlocked).ToList();
-                    CharacterData charObj = _charList[indexRnd];
-                    index = charObj.index;
+                    List<CharacterData> unlockedChars = GameUIManager.UserData.chars.Where(x => x.index >= 0 && x.isUnlocked).ToList();
+                    index = unlockedChars[indexRnd].index;
                 }
                 catch (Exception e)
                 {
@@ -171,8 +167,7 @@ public class CharacterListView : MonoBehaviour
 
             // Clamped to playerList, so a bad index selects a valid player; an empty playerList
             // still gives 0.
-            index = Mathf.Clamp(index, 0, playerList.Count - 1);
-            return index;
+            return Mathf.Clamp(index, 0, playerList.Count - 1);
         }
     }
 
@@ -210,7 +205,7 @@ public class CharacterListView : MonoBehaviour
         {
             if (GameUIManager.curCharView.data.isUnlocked)
             {
-                instance.infoGroup.gameObject.SetActive(false);
+                instance.infoGroup.SetActive(false);
             }
             else
             {
@@ -219,7 +214,7 @@ public class CharacterListView : MonoBehaviour
                 instance.infoStatus.text = LocalizationHelper.Key("Collect") + " <color=#FFCC00>" + totalStar + "/" + GameUIManager.curCharView.data.unlockFree + "*</color> ";
                 instance.infoVideo.text = "<size=18>" + LocalizationHelper.Key("WatchVideo").ToLower() + "</size>" +
                     "\n<color=#FFCC00>" + (GameUIManager.curCharView.data.costUnlock - GameUIManager.curCharView.data.unlockCost) + "</color> " + LocalizationHelper.Key("left").ToLower();
-                instance.infoGroup.gameObject.SetActive(true);
+                instance.infoGroup.SetActive(true);
             }
         }
     }
