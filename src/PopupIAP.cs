@@ -134,20 +134,20 @@ public class PopupIAP : MonoBehaviour
                 discountInHours = GameUIManager.GameConfig.discountInHours;
                 discountEndDayOfWeek = (DayOfWeek)GameUIManager.GameConfig.discountEndDayOfWeek;
 
-                DateTime Today = DateTime.Today;
+                DateTime today = DateTime.Today;
 
                 // Days until next desired day.
-                int startDayOfWeek = (int)Today.DayOfWeek;
+                int todayDayOfWeek = (int)today.DayOfWeek;
                 int endDayOfWeek = (int)discountEndDayOfWeek;
                 // Moves the end day into the next week when it has already passed. When today is
                 // the end day, daysUntil is 0 and the discount ends tonight.
-                if (endDayOfWeek <= startDayOfWeek && Today.DayOfWeek != discountEndDayOfWeek)
+                if (endDayOfWeek <= todayDayOfWeek && today.DayOfWeek != discountEndDayOfWeek)
                     endDayOfWeek += 7;
-                int daysUntil = endDayOfWeek - startDayOfWeek;
+                int daysUntil = endDayOfWeek - todayDayOfWeek;
 
                 // The discount ends at 23:59:59 on the end day and starts discountInHours earlier.
                 // For example, with 72 hours and a Sunday end, it starts Thursday at 23:59:59.
-                discountEndTime = Today.AddDays(daysUntil).AddHours(23).AddMinutes(59).AddSeconds(59);
+                discountEndTime = today.AddDays(daysUntil).AddHours(23).AddMinutes(59).AddSeconds(59);
                 discountStartTime = discountEndTime.AddHours(-discountInHours);
                 UpdateStatus();
 
@@ -184,9 +184,9 @@ public class PopupIAP : MonoBehaviour
         {
             // Kills running tweens first so quick beats do not stack scale tweens. The scale-up
             // and the delayed scale-down then start together.
-            buttonVipDisCountTransform.transform.DOKill();
-            buttonVipDisCountTransform.transform.DOScale(scale, 0.1f).SetEase(Ease.InCubic);
-            buttonVipDisCountTransform.transform.DOScale(1, 0.25f).SetDelay(0.1f).SetEase(Ease.OutCubic);
+            buttonVipDisCountTransform.DOKill();
+            buttonVipDisCountTransform.DOScale(scale, 0.1f).SetEase(Ease.InCubic);
+            buttonVipDisCountTransform.DOScale(1, 0.25f).SetDelay(0.1f).SetEase(Ease.OutCubic);
             particleStars.Emit(1);
         }
     }
