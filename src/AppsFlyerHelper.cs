@@ -73,42 +73,42 @@ public class AppsFlyerHelper : MonoBehaviour
         {
             // The counter is bumped and saved before throttling, so events that are skipped still
             // advance it.
-            int activity = SetEvent(id);
-            string eventName = id + "_" + activity;
+            int count = SetEvent(id);
+            string eventName = id + "_" + count;
 
             // Full-screen ads report every call up to the 4th, then only multiples of 5: counts
             // 1-4, 5, 10, 15 are sent and 6-9 are not.
             if (id == eventId.interstitial_ads || id == eventId.fullads_click)
             {
-                if (activity >= 5 && activity % 5 != 0)
+                if (count >= 5 && count % 5 != 0)
                 {
-                    UILogView.Log("[AppsFlyerHelper] Log " + eventName + " RETURN " + activity);
+                    UILogView.Log("[AppsFlyerHelper] Log " + eventName + " RETURN " + count);
                     return;
                 }
             }
             if (id == eventId.video_ads || id == eventId.video_ads_click)
             {
-                if (activity >= 5 && activity % 5 != 0)
+                if (count >= 5 && count % 5 != 0)
                 {
-                    UILogView.Log("[AppsFlyerHelper] Log " + eventName + " RETURN " + activity);
+                    UILogView.Log("[AppsFlyerHelper] Log " + eventName + " RETURN " + count);
                     return;
                 }
             }
             // Banners throttle by 10 instead: counts 1-9, 10, 20 are sent and 11-19 are not.
             if (id == eventId.banner_ad || id == eventId.banner_ad_click)
             {
-                if (activity >= 10 && activity % 10 != 0)
+                if (count >= 10 && count % 10 != 0)
                 {
-                    UILogView.Log("[AppsFlyerHelper] Log " + eventName + " RETURN " + activity);
+                    UILogView.Log("[AppsFlyerHelper] Log " + eventName + " RETURN " + count);
                     return;
                 }
             }
 
             // The payload carries one pair, the enum name mapped to the running count, and the
             // event name carries the same count as a suffix.
-            Dictionary<string, string> eventValue = new Dictionary<string, string> { { id.ToString(), activity.ToString() } };
+            Dictionary<string, string> eventValue = new Dictionary<string, string> { { id.ToString(), count.ToString() } };
             AppsFlyer.trackRichEvent(eventName, eventValue);
-            UILogView.Log("[AppsFlyerHelper] Log " + eventName + " " + activity);
+            UILogView.Log("[AppsFlyerHelper] Log " + eventName + " " + count);
         }
         catch(Exception e)
         {
@@ -122,10 +122,10 @@ public class AppsFlyerHelper : MonoBehaviour
     static void LoadEvent()
     {
         eventDic = new Dictionary<eventId, int>();
-        foreach (eventId eventId in Enum.GetValues(typeof(eventId)))
+        foreach (eventId id in Enum.GetValues(typeof(eventId)))
         {
-            int value = PlayerPrefs.GetInt(eventId.ToString(), 0);
-            eventDic.Add(eventId, value);
+            int value = PlayerPrefs.GetInt(id.ToString(), 0);
+            eventDic.Add(id, value);
         }
     }
 
