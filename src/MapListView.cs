@@ -29,11 +29,11 @@ public class MapListView : MonoBehaviour
     {
         // Counts unlocked maps minus one, so the first map, which starts open, never counts as a
         // new unlock. The notice shows only when this count grows past the stored value.
-        int i = mapViewList.Count(x => x.data.isUnlocked) - 1;
-        ShowNotice(mapsUnlock < i);
+        int unlockedCount = mapViewList.Count(x => x.data.isUnlocked) - 1;
+        ShowNotice(mapsUnlock < unlockedCount);
         // The new count is stored even when nothing changed, so the notice shows once per new
         // unlock and is cleared on the next check.
-        mapsUnlock = i;
+        mapsUnlock = unlockedCount;
         PlayerPrefs.SetInt("mapsUnlock", mapsUnlock);
         PlayerPrefs.Save();
     }
