@@ -38,24 +38,23 @@ public class StageListView : MonoBehaviour
                 try
                 {
                     // A track with no stage matching both id and index gets no entry in the list.
-                    var preStage = GameUIManager.UserData.stages.FirstOrDefault(x => x.id == track.id && x.index == track.index);
-                    if (preStage != null)
+                    var stage = GameUIManager.UserData.stages.FirstOrDefault(x => x.id == track.id && x.index == track.index);
+                    if (stage != null)
                     {
                         var item = listView.FirstOrDefault(x => x.stage.id == track.id && x.track.index == track.index);
                         if (item == null)
                         {
-                            var obj = uiListView.GetDetailView();
-                            item = uiListView.GetUIView<StageViewSnap>(obj);
+                            item = uiListView.GetUIView<StageViewSnap>(uiListView.GetDetailView());
                             // New views get their list position (0, 1, 2, ...) as the third
                             // argument; refreshes pass -1.
-                            item.FillData(preStage, track, (listView.Count));
+                            item.FillData(stage, track, (listView.Count));
                             listView.Add(item);
 
                             uiListView.AddChild(item.gameObject, isCached: true);
                         }
                         else
                         {
-                            item.FillData(preStage, track, -1);
+                            item.FillData(stage, track, -1);
                         }
                     }
                 }
