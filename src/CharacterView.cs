@@ -22,7 +22,7 @@ public class CharacterView : MonoBehaviour
     {
         // Clearing listeners first keeps repeat Awake calls from stacking OnSelect handlers.
         characterToggle.onValueChanged.RemoveAllListeners();
-        characterToggle.onValueChanged.AddListener((a) => { OnSelect(); });
+        characterToggle.onValueChanged.AddListener((isOn) => { OnSelect(); });
     }
 
     void OnSelect()
@@ -32,7 +32,7 @@ public class CharacterView : MonoBehaviour
             GameUIManager.curCharView = this;
             CharacterListView.currentCharTransform = GameUIManager.curCharView.mainImage.transform;
 
-            string target = "Lock";
+            string unlockBy = "Lock";
             if (data.isUnlocked)
             {
                 // Analytics fire only when an unlocked selection changes the current character; a
@@ -41,19 +41,19 @@ public class CharacterView : MonoBehaviour
                 {
                     GameUIManager.UserData.currentChar = data.index;
                     UILogView.Log("Character Seclect: index: " + GameUIManager.UserData.currentChar + " id: " + data.id);
-                    // The target reports which path unlocked the character: paid progress counts
+                    // unlockBy reports which path unlocked the character: paid progress counts
                     // as "Ads", otherwise stars.
                     if (data.unlockCost >= data.costUnlock)
-                        target = "Ads";
+                        unlockBy = "Ads";
                     else
-                        target = "Star";
+                        unlockBy = "Star";
 
-                    AnalyticsHelper.CharacterSelect(data.id, target);
+                    AnalyticsHelper.CharacterSelect(data.id, unlockBy);
                 }
             }
             else
             {
-                AnalyticsHelper.CharacterSelect(data.id, target);
+                AnalyticsHelper.CharacterSelect(data.id, unlockBy);
             }
 
             if (notice)
