@@ -72,9 +72,9 @@ public class ToastPerfect : MonoBehaviour {
     
     if (!hasInAnimation)
     {
-      ToastPerfect obj = prefab.Spawn();
-      obj.Show(value, autoHide != 0 ? autoHide : prefab.timeAutoHide, hasPrevious); // a reused toast gets the prefab's delay back
-      if (!allToast.Contains(obj)) allToast.Add(obj);
+      ToastPerfect spawned = prefab.Spawn();
+      spawned.Show(value, autoHide != 0 ? autoHide : prefab.timeAutoHide, hasPrevious); // a reused toast gets the prefab's delay back
+      if (!allToast.Contains(spawned)) allToast.Add(spawned);
     }
   }
   
@@ -111,13 +111,12 @@ public class ToastPerfect : MonoBehaviour {
   {
     state = UIAnimation.State.IsAnimation;
     
-    float x = 0;
     // y is half the canvas height plus the part of the toast above its pivot. With a 1920 canvas
     // and a 200-high toast at pivot 0.5, y = 1060 and the slide starts at 530.
     float y = (rootCanvasTransform.rect.height / 2) + (rectTransform.rect.height * rectTransform.pivot.y);
     
-    from = new Vector3(x, y * 0.5f);
-    to = new Vector3(x, 0);
+    from = new Vector3(0, y * 0.5f);
+    to = new Vector3(0, 0);
     
     rectTransform.offsetMin = Vector2.zero;
     rectTransform.offsetMax = Vector2.zero;
