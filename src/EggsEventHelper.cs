@@ -74,11 +74,11 @@ public class EggsEventHelper : MonoBehaviour
     {
         instance = this;
         eggsStage = PlayerPrefs.GetString(EATER_STAGE, string.Empty);
-        var arr = eggsStage.Split('|');
+        var stageIds = eggsStage.Split('|');
         if (string.IsNullOrEmpty(eggsStage ) )
             currentProgressIndex = 0;
         else
-        currentProgressIndex = arr.Count(x => !string.IsNullOrEmpty(x));
+        currentProgressIndex = stageIds.Count(x => !string.IsNullOrEmpty(x));
         if (instance.currentProgressIndex >= instance.eggsProgress.Length)
             instance.currentProgress = 1000;
         else
