@@ -116,11 +116,11 @@ public class BGColorHelper : MonoBehaviour
     /// </summary>
     public static Color[] GetColor()
     {
-        var c = new Color[2];
+        var colors = new Color[2];
 
-        c[0] = instance.target.color;
-        c[1] = instance.targetLight.LightMaterial.color;
+        colors[0] = instance.target.color;
+        colors[1] = instance.targetLight.LightMaterial.color;
 
-        return c;
+        return colors;
     }
 }
