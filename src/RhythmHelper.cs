@@ -98,8 +98,7 @@ public class RhythmHelper : MonoBehaviour
 
                     // Samples every musicDataScale-th bin. With 128 and 5 this gives 64 readings
                     // at bins 0, 5, …, 315, which must stay below channelValue.
-                    int x = i * musicDataScale;
-                    spectrumList.Add(spectrumLeftData[x]);
+                    spectrumList.Add(spectrumLeftData[i * musicDataScale]);
                 }
                 lastValue = Mathf.Max(spectrumList.ToArray()) * sensibility;
             }
