@@ -20,8 +20,8 @@ public class PluginHelper : MonoBehaviour
         {
             if (activity == null)
             {
-                var player = new AndroidJavaClass("com.unity3d.player.UnityPlayer");
-                activity = player.GetStatic<AndroidJavaObject>("currentActivity");
+                var unityPlayer = new AndroidJavaClass("com.unity3d.player.UnityPlayer");
+                activity = unityPlayer.GetStatic<AndroidJavaObject>("currentActivity");
             }
 
             return activity;
