@@ -165,7 +165,7 @@ namespace MidiCS
                     }
                     else throw new InvalidDataException("Bad status byte " + status.ToString("X2") + " at " + pos);
                     track.Messages.Add(msg);
-                    if (msg is MetaEvent && ((MetaEvent)msg).MetaType == MetaEventType.EndOfTrack) break;
+                    if (msg is MetaEvent meta && meta.MetaType == MetaEventType.EndOfTrack) break;
                 }
                 if (pos > end) throw new InvalidDataException("Event runs past the end of its track");
                 lastTick = Math.Max(lastTick, tick);
