@@ -70,10 +70,8 @@ public class GameConfig
     public GameConfig()
     {
         appIdAndroid = string.Empty;
-        lastCheck = 0L
-            .ToString();
-        contentUpdateTime = 0L
-            .ToString();
+        lastCheck = "0";
+        contentUpdateTime = "0";
         checkPerHour = 12;
         countDieToRate = 20;
         countDieToShowAds = 1;

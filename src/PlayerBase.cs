@@ -20,8 +20,7 @@ public class PlayerBase
 
     public PlayerBase()
     {
-        updateTime = 0L
-            .ToString();
+        updateTime = "0";
         stages = new List<Stage>();
     }
 }

@@ -33,8 +33,7 @@ public class TrackBase
         speed = 0.135f;
         smoothCam = 5;
         zoomCam = new float[5] { 8f, 5f, 6f, 9f, 10f };
-        updateTime = 0L
-            .ToString();
+        updateTime = "0";
     }
 
     public TrackBase(Track track)
@@ -45,8 +44,7 @@ public class TrackBase
         speed = 0.135f;
         smoothCam = 5;
         zoomCam = new float[5] { 8f, 5f, 6f, 9f, 10f };
-        updateTime = 0L
-            .ToString();
+        updateTime = "0";
         index = track.index;
         id = track.id;
         name = track.name;
