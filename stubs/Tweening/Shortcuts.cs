@@ -5,26 +5,26 @@ using UnityEngine.UI;
 
 namespace DG.Tweening
 {
-    public static class TweenShortcuts
+    public static class ShortcutExtensions
     {
         static readonly System.Random shakeRandom = new System.Random(7);
-        static Vector3 V3(Vector3 a, Vector3 b, float t) => a + (b - a) * t;
-        static Vector2 V2(Vector2 a, Vector2 b, float t) => a + (b - a) * t;
-        static Color C(Color a, Color b, float t) => new Color(DOTween.Lerp(a.r, b.r, t), DOTween.Lerp(a.g, b.g, t), DOTween.Lerp(a.b, b.b, t), DOTween.Lerp(a.a, b.a, t));
+        static Vector3 LerpVector3(Vector3 a, Vector3 b, float t) => a + (b - a) * t;
+        static Vector2 LerpVector2(Vector2 a, Vector2 b, float t) => a + (b - a) * t;
+        static Color LerpColor(Color a, Color b, float t) => new Color(DOTween.Lerp(a.r, b.r, t), DOTween.Lerp(a.g, b.g, t), DOTween.Lerp(a.b, b.b, t), DOTween.Lerp(a.a, b.a, t));
         static Color Alpha(Color c, float a) { c.a = a; return c; }
 
         public static int DOKill(this Component target, bool complete = false) => DOTween.Kill(target, complete);
 
         public static Tween DOScale(this Transform t, float endValue, float duration) => t.DOScale(new Vector3(endValue, endValue, endValue), duration);
         public static Tween DOScale(this Transform t, Vector3 endValue, float duration)
-            => DOTween.To(t, () => t.localScale, v => t.localScale = v, endValue, duration, V3);
+            => DOTween.To(t, () => t.localScale, v => t.localScale = v, endValue, duration, LerpVector3);
 
         /// <summary>The game never asks for snapping.</summary>
         public static Tween DOMove(this Transform t, Vector3 endValue, float duration, bool snapping = false)
-            => DOTween.To(t, () => t.position, v => t.position = v, endValue, duration, V3);
+            => DOTween.To(t, () => t.position, v => t.position = v, endValue, duration, LerpVector3);
 
         public static Tween DOAnchorPos(this RectTransform t, Vector2 endValue, float duration)
-            => DOTween.To(t, () => t.anchoredPosition, v => t.anchoredPosition = v, endValue, duration, V2);
+            => DOTween.To(t, () => t.anchoredPosition, v => t.anchoredPosition = v, endValue, duration, LerpVector2);
 
         public static Tween DOAnchorPosY(this RectTransform t, float endValue, float duration)
             => DOTween.To(t, () => t.anchoredPosition.y, y => t.anchoredPosition = new Vector2(t.anchoredPosition.x, y), endValue, duration, DOTween.Lerp);
@@ -36,7 +36,7 @@ namespace DG.Tweening
             => DOTween.To(r, () => r.color.a, a => r.color = Alpha(r.color, a), endValue, duration, DOTween.Lerp);
 
         public static Tween DOColor(this Material m, Color endValue, float duration)
-            => DOTween.To(m, () => m.color, c => m.color = c, endValue, duration, C);
+            => DOTween.To(m, () => m.color, c => m.color = c, endValue, duration, LerpColor);
 
         public static Tween DOShakePosition(this Transform t, float duration, float strength = 1f, int vibrato = 10, float randomness = 90f)
             => Shake(t, () => t.localPosition, v => t.localPosition = v, duration, strength, vibrato, randomness);

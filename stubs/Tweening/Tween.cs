@@ -146,7 +146,7 @@ namespace DG.Tweening
         }
     }
 
-    public static class TweenSettings
+    public static class TweenSettingsExtensions
     {
         public static T SetEase<T>(this T t, Ease ease) where T : Tween { t.ease = ease; return t; }
         public static T SetDelay<T>(this T t, float delay) where T : Tween { t.delay = delay; return t; }
