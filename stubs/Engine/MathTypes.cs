@@ -25,7 +25,7 @@ namespace UnityEngine
         public bool Equals(Vector2 o) => x.Equals(o.x) && y.Equals(o.y);
         public override bool Equals(object o) => o is Vector2 v && Equals(v);
         public override int GetHashCode() => x.GetHashCode() ^ (y.GetHashCode() << 2);
-        public override string ToString() => $"({F.S(x)}, {F.S(y)})";
+        public override string ToString() => $"({Invariant.OneDecimal(x)}, {Invariant.OneDecimal(y)})";
     }
 
     public struct Vector3 : IEquatable<Vector3>
@@ -64,14 +64,14 @@ namespace UnityEngine
         public bool Equals(Vector3 o) => x.Equals(o.x) && y.Equals(o.y) && z.Equals(o.z);
         public override bool Equals(object o) => o is Vector3 v && Equals(v);
         public override int GetHashCode() => x.GetHashCode() ^ (y.GetHashCode() << 2) ^ (z.GetHashCode() >> 2);
-        public override string ToString() => $"({F.S(x)}, {F.S(y)}, {F.S(z)})";
+        public override string ToString() => $"({Invariant.OneDecimal(x)}, {Invariant.OneDecimal(y)}, {Invariant.OneDecimal(z)})";
     }
 
     public struct Vector4
     {
         public float x, y, z, w;
         public Vector4(float x, float y, float z, float w) { this.x = x; this.y = y; this.z = z; this.w = w; }
-        public override string ToString() => $"({F.S(x)}, {F.S(y)}, {F.S(z)}, {F.S(w)})";
+        public override string ToString() => $"({Invariant.OneDecimal(x)}, {Invariant.OneDecimal(y)}, {Invariant.OneDecimal(z)}, {Invariant.OneDecimal(w)})";
     }
 
     public struct Quaternion
@@ -136,7 +136,7 @@ namespace UnityEngine
         }
         public override bool Equals(object o) => o is Quaternion q && x.Equals(q.x) && y.Equals(q.y) && z.Equals(q.z) && w.Equals(q.w);
         public override int GetHashCode() => x.GetHashCode() ^ (y.GetHashCode() << 2) ^ (z.GetHashCode() >> 2) ^ (w.GetHashCode() >> 1);
-        public override string ToString() => $"({F.S(x)}, {F.S(y)}, {F.S(z)}, {F.S(w)})";
+        public override string ToString() => $"({Invariant.OneDecimal(x)}, {Invariant.OneDecimal(y)}, {Invariant.OneDecimal(z)}, {Invariant.OneDecimal(w)})";
     }
 
     public struct Color : IEquatable<Color>
@@ -212,7 +212,7 @@ namespace UnityEngine
         public Rect(float x, float y, float width, float height) { this.x = x; this.y = y; this.width = width; this.height = height; }
         public Vector2 position { get => new Vector2(x, y); set { x = value.x; y = value.y; } }
         public Vector2 size { get => new Vector2(width, height); set { width = value.x; height = value.y; } }
-        public override string ToString() => $"(x:{F.S(x)}, y:{F.S(y)}, width:{F.S(width)}, height:{F.S(height)})";
+        public override string ToString() => $"(x:{Invariant.OneDecimal(x)}, y:{Invariant.OneDecimal(y)}, width:{Invariant.OneDecimal(width)}, height:{Invariant.OneDecimal(height)})";
     }
 
     public struct GradientColorKey
@@ -274,8 +274,8 @@ namespace UnityEngine
         }
     }
 
-    static class F
+    static class Invariant
     {
-        internal static string S(float f) => f.ToString("F1", CultureInfo.InvariantCulture);
+        internal static string OneDecimal(float f) => f.ToString("F1", CultureInfo.InvariantCulture);
     }
 }
