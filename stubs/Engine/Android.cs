@@ -54,23 +54,23 @@ namespace UnityEngine
             throw new AndroidJavaException("java.lang.NoSuchFieldError: " + className + "." + field);
         }
 
-        object Invoke(string method, object[] a)
+        object Invoke(string method, object[] args)
         {
-            string S(int i) => a.Length > i ? a[i]?.ToString() : null;
+            string Arg(int i) => args.Length > i ? args[i]?.ToString() : null;
             switch (className + "." + method)
             {
                 case Notifer + ".Validate": case Picker + ".Validate": case Utils + ".Validate":
                     return className.Substring(className.LastIndexOf('.') + 1);
                 case Notifer + ".SetCallbackObject": case Picker + ".SetCallbackObject":
                 case Notifer + ".SetCallbackMethodSuccess": case Picker + ".SetCallbackMethodSuccess": case Picker + ".SetCallbackMethodFailure":
-                    callbacks[className + "." + method.Replace("SetCallback", "")] = S(0); return null;
+                    callbacks[className + "." + method.Replace("SetCallback", "")] = Arg(0); return null;
 
                 case Notifer + ".SetNotification":   // (activity, id, delayMs, title, message, smallIcon, largeIcon, sound, bundle, channel, name, data)
                 {
                     var list = Notifications.Load();
-                    int id = Convert.ToInt32(a[1]);
+                    int id = Convert.ToInt32(args[1]);
                     list.RemoveAll(n => n.id == id && !n.delivered);
-                    var rec = new Notifications.Record { id = id, fireAt = DateTime.Now.AddMilliseconds(Convert.ToInt64(a[2])), title = S(3), message = S(4), name = S(10), data = S(11) };
+                    var rec = new Notifications.Record { id = id, fireAt = DateTime.Now.AddMilliseconds(Convert.ToInt64(args[2])), title = Arg(3), message = Arg(4), name = Arg(10), data = Arg(11) };
                     list.Add(rec);
                     Notifications.Save(list);
                     Record($"[Notify] scheduled #{id} {rec.name} at {rec.fireAt:yyyy-MM-dd HH:mm:ss}: {rec.title} / {rec.message}");
@@ -78,7 +78,7 @@ namespace UnityEngine
                 }
                 case Notifer + ".CancelNotification":
                 {
-                    int id = Convert.ToInt32(a[1]);
+                    int id = Convert.ToInt32(args[1]);
                     var list = Notifications.Load();
                     if (list.RemoveAll(n => n.id == id && !n.IsDelivered) > 0) { Notifications.Save(list); Record($"[Notify] cancelled #{id}"); }
                     return null;
@@ -91,23 +91,23 @@ namespace UnityEngine
                     return null;
                 }
                 case Notifer + ".GetNotifiData":   // data of a delivered notification with that name, else ""
-                    return Notifications.Load().LastOrDefault(n => n.name == S(1) && n.IsDelivered)?.data ?? "";
+                    return Notifications.Load().LastOrDefault(n => n.name == Arg(1) && n.IsDelivered)?.data ?? "";
                 case Notifer + ".DelNotifiData":
                 {
                     var list = Notifications.Load();
-                    if (list.RemoveAll(n => n.name == S(1) && n.IsDelivered) > 0) Notifications.Save(list);
+                    if (list.RemoveAll(n => n.name == Arg(1) && n.IsDelivered) > 0) Notifications.Save(list);
                     return null;
                 }
 
                 case Picker + ".Show":   // (activity, title, fileType, copyToLocal, fileNameCopyToLocal)
                 {
                     var file = StandInSettings.Get("GAME_PICKER_FILE");
-                    Record($"[Picker] {S(1)} ({S(2)}): {(string.IsNullOrEmpty(file) ? "nothing picked" : file)}");
+                    Record($"[Picker] {Arg(1)} ({Arg(2)}): {(string.IsNullOrEmpty(file) ? "nothing picked" : file)}");
                     if (string.IsNullOrEmpty(file) || !File.Exists(file)) { Callback(Picker, "MethodFailure", string.IsNullOrEmpty(file) ? "Cancelled" : "File not found: " + file); return null; }
                     var result = file;
-                    if (a.Length > 3 && Convert.ToBoolean(a[3]))
+                    if (args.Length > 3 && Convert.ToBoolean(args[3]))
                     {
-                        result = Path.Combine(Application.persistentDataPath, string.IsNullOrEmpty(S(4)) ? Path.GetFileName(file) : S(4));
+                        result = Path.Combine(Application.persistentDataPath, string.IsNullOrEmpty(Arg(4)) ? Path.GetFileName(file) : Arg(4));
                         Directory.CreateDirectory(Path.GetDirectoryName(result));
                         File.Copy(file, result, true);
                     }
@@ -116,24 +116,24 @@ namespace UnityEngine
                 }
 
                 case Utils + ".ShareText":   // (activity, name, title, message)
-                    Record($"[Share] {S(1)} | {S(2)} | {S(3)}"); return null;
+                    Record($"[Share] {Arg(1)} | {Arg(2)} | {Arg(3)}"); return null;
 
-                case Intent + ".setAction": fields["action"] = S(0); return this;
-                case Intent + ".setType": fields["type"] = S(0); return this;
-                case Intent + ".putExtra": fields[S(0)] = a[1]; return this;
+                case Intent + ".setAction": fields["action"] = Arg(0); return this;
+                case Intent + ".setType": fields["type"] = Arg(0); return this;
+                case Intent + ".putExtra": fields[Arg(0)] = args[1]; return this;
                 case Intent + ".createChooser":
                 {
                     var chooser = new AndroidJavaObject(Intent);
                     chooser.fields["action"] = "android.intent.action.CHOOSER";
-                    chooser.fields["android.intent.extra.INTENT"] = a[0];
-                    chooser.fields["android.intent.extra.TITLE"] = S(1);
+                    chooser.fields["android.intent.extra.INTENT"] = args[0];
+                    chooser.fields["android.intent.extra.TITLE"] = Arg(1);
                     return chooser;
                 }
-                case Uri + ".parse": { var u = new AndroidJavaObject(Uri); u.fields["uri"] = S(0); return u; }
+                case Uri + ".parse": { var u = new AndroidJavaObject(Uri); u.fields["uri"] = Arg(0); return u; }
 
                 case Activity + ".startActivity":
                 {
-                    var intent = a[0] as AndroidJavaObject;
+                    var intent = args[0] as AndroidJavaObject;
                     var title = intent?.Get<string>("android.intent.extra.TITLE");
                     var inner = intent?.Get<AndroidJavaObject>("android.intent.extra.INTENT") ?? intent;
                     Record("[Share] " + (title != null ? "chooser \"" + title + "\" " : "") + inner?.Describe());
