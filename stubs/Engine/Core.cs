@@ -79,10 +79,10 @@ namespace UnityEngine
         public GameObject(string name, params Type[] types)
         {
             this.name = name;
-            var tt = types.FirstOrDefault(t => typeof(Transform).IsAssignableFrom(t)) ?? typeof(Transform);
-            AddRaw((Component)Activator.CreateInstance(tt, true));
+            var transformType = types.FirstOrDefault(t => typeof(Transform).IsAssignableFrom(t)) ?? typeof(Transform);
+            AddRaw((Component)Activator.CreateInstance(transformType, true));
             EngineLoop.objects.Add(this);
-            foreach (var t in types) if (t != tt) AddComponent(t);
+            foreach (var t in types) if (t != transformType) AddComponent(t);
         }
         internal GameObject(bool raw) { EngineLoop.objects.Add(this); }
 
@@ -248,7 +248,7 @@ namespace UnityEngine
     {
         internal Transform parentT;
         internal readonly List<Transform> children = new List<Transform>();
-        Vector3 lpos, lscale = new Vector3(1, 1, 1);
+        Vector3 lpos, lscale = Vector3.one;
         Quaternion lrot = Quaternion.identity;
 
         public Vector3 localPosition { get => lpos; set => lpos = value; }
@@ -305,7 +305,7 @@ namespace UnityEngine
             if (worldPositionStays)
             {
                 position = wp; rotation = wr;
-                var ps = p == null ? new Vector3(1, 1, 1) : p.lossyScale;
+                var ps = p == null ? Vector3.one : p.lossyScale;
                 lscale = new Vector3(Div(ws.x, ps.x), Div(ws.y, ps.y), Div(ws.z, ps.z));
             }
             if (was != go.activeInHierarchy) Lifecycle.Activation(go, !was);
@@ -337,9 +337,9 @@ namespace UnityEngine
         Vector2 AnchorOffset()
         {
             var s = ParentSize();
-            var pp = parentT is RectTransform pr ? pr.pivot : new Vector2(0.5f, 0.5f);
-            var ref0 = Vector2.Scale(anchorMin, s) + Vector2.Scale(anchorMax - anchorMin, Vector2.Scale(pivot, s));
-            return ref0 - Vector2.Scale(pp, s);
+            var parentPivot = parentT is RectTransform pr ? pr.pivot : new Vector2(0.5f, 0.5f);
+            var anchorPoint = Vector2.Scale(anchorMin, s) + Vector2.Scale(anchorMax - anchorMin, Vector2.Scale(pivot, s));
+            return anchorPoint - Vector2.Scale(parentPivot, s);
         }
         public Rect rect
         {
@@ -352,11 +352,11 @@ namespace UnityEngine
         public Vector2 offsetMin
         {
             get => anchoredPosition - Vector2.Scale(sizeDelta, pivot);
-            set { var d = value - offsetMin; sizeDelta -= d; anchoredPosition += Vector2.Scale(d, new Vector2(1, 1) - pivot); }
+            set { var d = value - offsetMin; sizeDelta -= d; anchoredPosition += Vector2.Scale(d, Vector2.one - pivot); }
         }
         public Vector2 offsetMax
         {
-            get => anchoredPosition + Vector2.Scale(sizeDelta, new Vector2(1, 1) - pivot);
+            get => anchoredPosition + Vector2.Scale(sizeDelta, Vector2.one - pivot);
             set { var d = value - offsetMax; sizeDelta += d; anchoredPosition += Vector2.Scale(d, pivot); }
         }
         internal override void CopyFrom(Transform o)
