@@ -1,4 +1,4 @@
-// Job 3: the MIDI becomes the road's steps.
+// The MIDI becomes the road's steps.
 using System.Linq;
 using MidiCS;
 using Xunit;

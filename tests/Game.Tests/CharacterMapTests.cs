@@ -1,4 +1,4 @@
-// Characters and map themes (jobs 9, 10): lists, unlocks by stars or videos, the choice kept and used in play.
+// Characters and map themes: lists, unlocks by stars or videos, the choice kept and used in play.
 using System.Linq;
 using UnityEngine;
 using Xunit;

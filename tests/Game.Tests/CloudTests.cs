@@ -1,4 +1,4 @@
-// Google Play Games (job 14): the account button signs in or out and syncs the progress with the cloud save (a file
+// Google Play Games: the account button signs in or out and syncs the progress with the cloud save (a file
 // kept by the stand-in), the leaderboard and achievements buttons report to the platform.
 using System.IO;
 using System.Linq;

@@ -1,4 +1,4 @@
-// Job 15: the track editor for admins. Edit logs in through Facebook, only an email the database config lists as admin
+// The track editor for admins. Edit logs in through Facebook, only an email the database config lists as admin
 // opens the editor on the current track, and Preview checks the fields and makes the edited track current for play.
 using System;
 using System.Collections.Generic;

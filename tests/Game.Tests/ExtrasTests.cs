@@ -1,4 +1,4 @@
-// Jobs 16-18: rate, feedback, share; reset; debug switches; beat pulses; cross-promotion relay; picker; eggs.
+// Rate, feedback, share; reset; debug switches; beat pulses; cross-promotion relay; picker; eggs.
 using System;
 using System.IO;
 using System.Linq;
@@ -16,7 +16,7 @@ public class ExtrasTests
 
     const string Store = "[OpenURL] http://play.google.com/store/apps/details?id=com.example.rhythmgame";
 
-    // Job 16: rate, feedback, share
+    // Rate, feedback, share
 
     [Theory]
     [InlineData("rateButtonHigh", true)]
@@ -82,7 +82,7 @@ public class ExtrasTests
         Assert.StartsWith("[Share] chooser \"Are you better than me?", AndroidJavaObject.Log.Last());
     }
 
-    // Job 16: reset
+    // Reset
 
     [Theory]
     [InlineData("okButton", true)]
@@ -98,7 +98,7 @@ public class ExtrasTests
         Assert.Equal(wiped ? 1 : 5, Unlocked());
     }
 
-    // Job 16: debug switches
+    // Debug switches
 
     [Theory]
     [InlineData("on", 5)]  // on unlocks them all
@@ -145,7 +145,7 @@ public class ExtrasTests
         Assert.Equal(speed, MapRegenaration.instance.player.speed, 3);
     }
 
-    // Job 17: beat pulses, cross-promotion
+    // Beat pulses, cross-promotion
 
     // The largest scale a transform reaches over the next second, after a beat if one is given (raised as the helper
     // raises it: the placeholder audio is silent, so the helper finds none).
@@ -254,7 +254,7 @@ public class ExtrasTests
         Assert.False(toast.gameObject.activeSelf); // faded out after 3 s and recycled
     }
 
-    // Job 18: eggs event
+    // Eggs event
 
     [Fact]
     public void EggsTakenPerStageAreKeptAcrossRestarts()

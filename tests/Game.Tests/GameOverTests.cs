@@ -1,4 +1,4 @@
-// Jobs 5-6: the game-over popup (result, unlock, revive, restart, back and next), pause and the back key, suspend.
+// The game-over popup (result, unlock, revive, restart, back and next), pause and the back key, suspend.
 using System.Linq;
 using Xunit;
 

@@ -1,4 +1,4 @@
-// Job 13: the gift box and its clamp (infinite lives), notification payloads turned into a gift at launch, reminders
+// The gift box and its clamp (infinite lives), notification payloads turned into a gift at launch, reminders
 // scheduled on suspend and quit, push messages.
 using System;
 using System.Linq;

@@ -1,4 +1,4 @@
-// Lives (job 7): a start spends one, the countdown gives them back (also for the time away), videos give more,
+// Lives: a start spends one, the countdown gives them back (also for the time away), videos give more,
 // infinite lives spend nothing.
 using System;
 using Firebase.Analytics;

@@ -1,4 +1,4 @@
-// Jobs 2-4: a tile of the stage list loads its stage (bundled or downloaded), and the run ends at the finish or by a fall.
+// A tile of the stage list loads its stage (bundled or downloaded), and the run ends at the finish or by a fall.
 using System.IO;
 using System.Linq;
 using Xunit;

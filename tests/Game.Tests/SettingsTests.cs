@@ -1,4 +1,4 @@
-// Settings (job 11) and language (job 12), driven through the settings popup as a player would.
+// Settings and language, driven through the settings popup as a player would.
 using System;
 using System.Globalization;
 using System.Linq;

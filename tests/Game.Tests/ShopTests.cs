@@ -1,4 +1,4 @@
-// Shop (job 8): the offers popup, purchases through the billing stand-in (it answers unpaid unless the test itself
+// Shop: the offers popup, purchases through the billing stand-in (it answers unpaid unless the test itself
 // marks a product owned) and restore, driven through the shop's buttons as a player would.
 using System;
 using System.Linq;
