@@ -14,7 +14,7 @@ public class CloudTests
     static PlayerOnCloud Cloud => JsonUtility.FromJson<PlayerOnCloud>(File.ReadAllText(CloudFile));
 
     /// <summary>Local progress as if played: perfects in total and the first stage's best.</summary>
-    static void Progress(long perfects, int rank)
+    static void SetProgress(long perfects, int rank)
     {
         User.totalPerfect = perfects;
         User.stages[1].rank = rank;
@@ -27,7 +27,7 @@ public class CloudTests
     public void SignInUploadsAndAfterAResetTheCloudCopyComesBack()
     {
         Play.Boot();
-        Progress(40, 2);
+        SetProgress(40, 2);
         User.vip = true; // as bought
         Play.Do("click buttonAccount", "wait 1");
         Assert.True(SignedIn);
@@ -59,10 +59,10 @@ public class CloudTests
     public void SignInMergesTheCopyWithMorePerfects(long cloud, long local)
     {
         Play.Boot();
-        Progress(cloud, cloud > local ? 3 : 1);
+        SetProgress(cloud, cloud > local ? 3 : 1);
         Play.Do("click buttonAccount", "wait 1", "click buttonAccount", "wait 1");
         Assert.False(SignedIn);
-        Progress(local, cloud > local ? 1 : 3);
+        SetProgress(local, cloud > local ? 1 : 3);
         Play.Do("click buttonAccount", "wait 1");
 
         long best = System.Math.Max(cloud, local);
@@ -77,10 +77,10 @@ public class CloudTests
     public void ATrackIdThatIsNotAsciiKeepsItsProgressThroughTheCloud()
     {
         Play.Boot("{\"contents\":{\"0\":{\"index\":0,\"id\":\"Café Ñandú\",\"name\":\"Café\",\"isPublished\":true}}}");
-        Progress(30, 3);
+        SetProgress(30, 3);
         Play.Do("click buttonAccount", "wait 1", "click buttonAccount", "wait 1");
         Assert.Equal("Café Ñandú", Cloud.stages[1].id);
-        Progress(10, 1);
+        SetProgress(10, 1);
         Play.Do("click buttonAccount", "wait 1");
         Assert.Equal(3, User.stages[1].rank);
     }
@@ -94,7 +94,7 @@ public class CloudTests
         Play.Boot();
         Play.Do("click buttonAccount", "wait 1");
         if (!signedIn) Play.Do("click buttonAccount", "wait 1");
-        Progress(25, 1);
+        SetProgress(25, 1);
         Play.Do("click buttonShop", "wait 1", "click buttonWatchAdLife", "wait 1");
         Assert.Equal(signedIn ? 25 : 0, Cloud.totalPerfect);
     }
@@ -108,7 +108,7 @@ public class CloudTests
         File.Delete(CloudFile);
         GameUIManager.instance.GPGLoad(); // nothing in the game calls it
         Play.Do("wait 1");
-        Progress(25, 1);
+        SetProgress(25, 1);
         Play.Do("click buttonShop", "wait 1", "click buttonWatchAdLife", "wait 1");
         Assert.Equal(25, Cloud.totalPerfect);
     }
@@ -117,7 +117,7 @@ public class CloudTests
     public void LeaderboardReportsThePerfectTotalAndAchievementsAreIncremented()
     {
         Play.Boot();
-        Progress(37, 3);
+        SetProgress(37, 3);
         Play.Do("click buttonLeaderboard", "wait 1");
         Assert.Empty(PlayGamesPlatform.Scores); // signed out: nothing is reported
 
