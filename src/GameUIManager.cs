@@ -1098,7 +1098,7 @@ public partial class GameUIManager : MonoBehaviour
 				// Event name is 1st parameter
 				var eventName = parameters[0];
 
-				// Another parameters have format: firstName@firstValue
+				// Another parameters have format: name@value
 				var firstName = string.Empty;
 				var firstValue = string.Empty;
 				var secondName = string.Empty;
